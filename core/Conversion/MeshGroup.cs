@@ -1,0 +1,7 @@
+namespace Kompas.Mcp.Core.Conversion;
+
+/// <summary>
+/// Сетка одного цвета: цвет 0–255, непрозрачность 0–1, позиции и нормали по три числа на вершину,
+/// индексы по три на треугольник.
+/// </summary>
+public sealed record MeshGroup(byte R, byte G, byte B, float Opacity, float[] Positions, float[] Normals, uint[] Indices);

@@ -1,0 +1,7 @@
+namespace Kompas.Mcp.Core.Drawings;
+
+/// <summary>Разбор стороны стрелок: left | right.</summary>
+public static class ArrowSides
+{
+    public static ArrowSide Parse(string value) => EnumWords.Parse<ArrowSide>(value, "arrowSide");
+}

@@ -1,0 +1,7 @@
+namespace Kompas.Mcp.Core.Drawings;
+
+/// <summary>Объекты чертежа или фрагмента по типам и габарит геометрии.</summary>
+public sealed record DrawingObjectsReport
+{
+    public string Describe() => throw new NotImplementedException();
+}

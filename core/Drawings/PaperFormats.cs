@@ -1,0 +1,7 @@
+namespace Kompas.Mcp.Core.Drawings;
+
+/// <summary>Разбор формата листа: A0–A5 | user.</summary>
+public static class PaperFormats
+{
+    public static PaperFormat Parse(string value) => EnumWords.Parse<PaperFormat>(value, "format");
+}

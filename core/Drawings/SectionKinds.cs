@@ -1,0 +1,7 @@
+namespace Kompas.Mcp.Core.Drawings;
+
+/// <summary>Разбор вида разреза: cut | section.</summary>
+public static class SectionKinds
+{
+    public static SectionKind Parse(string value) => EnumWords.Parse<SectionKind>(value, "kind");
+}

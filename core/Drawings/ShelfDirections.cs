@@ -1,0 +1,7 @@
+namespace Kompas.Mcp.Core.Drawings;
+
+/// <summary>Разбор направления полки выноски: auto | right | left | up | down.</summary>
+public static class ShelfDirections
+{
+    public static ShelfDirection Parse(string value) => EnumWords.Parse<ShelfDirection>(value, "shelfDirection");
+}

@@ -1,0 +1,7 @@
+namespace Kompas.Mcp.Core.Modeling;
+
+/// <summary>Ось поворота наклонной плоскости: координатная ось X | Y | Z либо прямое ребро edge:N.</summary>
+public sealed record AuxPlaneAxis(char? Coordinate, int? Edge)
+{
+    public override string ToString() => Coordinate is { } c ? $"оси {c}" : $"ребра {Edge}";
+}

@@ -1,0 +1,9 @@
+namespace Kompas.Mcp.Core.Modeling;
+
+/// <summary>Базовая плоскость детали.</summary>
+public enum BasePlane
+{
+    XOY,
+    XOZ,
+    YOZ,
+}

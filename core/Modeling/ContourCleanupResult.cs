@@ -1,0 +1,10 @@
+using System.Globalization;
+
+namespace Kompas.Mcp.Core.Modeling;
+
+/// <summary>Итог чистки: оставшиеся примитивы, порог и сколько было до неё.</summary>
+public sealed record ContourCleanupResult(IReadOnlyList<SketchEntity> Entities, double MinSegment, int Before)
+{
+    public string Describe() => string.Create(CultureInfo.InvariantCulture,
+        $"Чистка контура (minSegment={MinSegment} мм): выброшено примитивов {Before - Entities.Count} из {Before}.");
+}

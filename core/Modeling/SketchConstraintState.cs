@@ -1,0 +1,9 @@
+namespace Kompas.Mcp.Core.Modeling;
+
+/// <summary>Определённость эскиза по решателю КОМПАС.</summary>
+public enum SketchConstraintState
+{
+    Underdefined,
+    FullyDefined,
+    Overdefined,
+}

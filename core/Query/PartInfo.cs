@@ -1,0 +1,4 @@
+namespace Kompas.Mcp.Core.Query;
+
+/// <summary>Сводка активной модели: объём, мм³.</summary>
+public sealed record PartInfo(double Volume);

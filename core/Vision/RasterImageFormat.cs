@@ -1,0 +1,4 @@
+namespace Kompas.Mcp.Core.Vision;
+
+/// <summary>Формат растровой картинки.</summary>
+public enum RasterImageFormat { Png, Jpg, Bmp, Gif, Tif }
