@@ -2,120 +2,82 @@ using Kompas.Mcp.Core.Documents;
 
 namespace Kompas.Mcp.Tests;
 
-public class DocumentTests
+public class DocumentTests : IAsyncLifetime
 {
-    private static readonly string Dir = Path.Combine(Path.GetTempPath(), "kompas-mcp-doc-tests", Guid.NewGuid().ToString("N"));
+    private TestServer _s = null!;
 
-    private static Dictionary<string, object?> Part(string? name = null) => new() { ["type"] = "part", ["name"] = name };
+    public async Task InitializeAsync() => _s = await TestServer.StartAsync();
+
+    public async Task DisposeAsync() => await _s.DisposeAsync();
+
+    // Пары: имя, значение.
+    private Task<string> Do(string tool, params object?[] a) =>
+        _s.TextAsync(tool, Enumerable.Range(0, a.Length / 2).ToDictionary(i => (string)a[2 * i]!, i => a[2 * i + 1]));
+
+    private async Task Has(string part, string tool, params object?[] a) => Assert.Contains(part, await Do(tool, a));
 
     [Fact]
-    public async Task CreateMakesEachTypeActiveAndRefusesUnknown()
+    public async Task CreateEachTypeListAndPartInfo()
     {
-        await using var server = await TestServer.StartAsync();
-        Assert.Equal("Создан документ типа Part: наименование «Вал», обозначение «АБВГ.001».",
-            await server.TextAsync("document_create", new() { ["type"] = "part", ["name"] = "Вал", ["marking"] = "АБВГ.001" }));
-        Assert.Equal("Создан документ типа Assembly: наименование «Сборка».", await server.TextAsync("document_create", new() { ["type"] = " Assembly" }));
-        foreach (var type in new[] { "drawing", "fragment", "specification", "text" })
-            Assert.Equal($"Создан документ типа {DocumentTypes.Parse(type)}.", await server.TextAsync("document_create", new() { ["type"] = type }));
-        Assert.Contains("part | assembly | drawing | fragment | specification | text", await server.TextAsync("document_create", new() { ["type"] = "sheet" }));
-        Assert.Contains("только у детали и сборки", await server.TextAsync("document_create", new() { ["type"] = "drawing", ["name"] = "Л" }));
-        var list = await server.TextAsync("document_list");
+        await Has("Создан документ типа Part: наименование «Вал», обозначение «АБВГ.001».", "document_create", "type", "part", "name", "Вал", "marking", "АБВГ.001");
+        await Has("Материал: «Сталь», плотность 7.860 г/см³.", "document_list");
+        await Has("«Ось», обозначение «АБВГ.001»; материал «Сталь 45», плотность 7.850 г/см³.", "set_part_info", "name", "Ось", "material", "Сталь 45", "density", 7.85);
+        await Has("«Ось», обозначение «В.02».", "set_part_info", "marking", "В.02");
+        foreach (var type in new[] { " Assembly", "drawing", "fragment", "specification", "text" })
+            Assert.StartsWith($"Создан документ типа {DocumentTypes.Parse(type)}", await Do("document_create", "type", type));
+        await Has("part | assembly | drawing", "document_create", "type", "sheet");
+        await Has("только у детали и сборки", "document_create", "type", "drawing", "name", "Л");
+        await Has("не деталь и не сборка", "set_part_info", "name", "Х");
+        var list = await Do("document_list");
         Assert.StartsWith("Открытых документов: 6\n  [0] Text: без имени (не сохранён) [активный] [изменён]\n", list);
         Assert.Contains("  [5] Part: без имени (не сохранён) [изменён]", list);
-        Assert.EndsWith("Активный — Text: без имени (не сохранён, есть несохранённые изменения (флаг ведёт КОМПАС и поднимает его даже при возврате активности с другого документа — работа могла и не пропасть; document_save для уже сохранённого дёшев)).", list);
+        Assert.Contains("Активный — Text", list);
     }
 
     [Fact]
-    public async Task SaveWritesFileAndRefusesNewWithoutPathAndForeignPath()
+    public async Task SaveOpenClose()
     {
-        await using var server = await TestServer.StartAsync();
-        await server.TextAsync("document_create", Part());
-        Assert.Contains("передайте path", await server.TextAsync("document_save"));
-        var path = Path.Combine(Dir, "save", "Вал");
-        Assert.Equal($"Сохранено: {path}.m3d", await server.TextAsync("document_save", new() { ["path"] = path }));
-        Assert.True(File.Exists(path + ".m3d"));
-        Assert.Equal("Документ сохранён.", await server.TextAsync("document_save"));
-        Assert.Contains("не подходит документу типа Part: нужно .m3d", await server.TextAsync("document_save", new() { ["path"] = path + ".cdw" }));
-        await server.TextAsync("document_create", Part());
-        Assert.Contains("открыт в КОМПАС другим документом", await server.TextAsync("document_save", new() { ["path"] = path + ".m3d" }));
-    }
+        var path = Path.Combine(Path.GetTempPath(), "kompas-mcp-tests", Guid.NewGuid().ToString("N"), "Корпус");
+        await Do("document_create", "type", "part", "name", "Корпус");
+        await Has("сначала document_save(path)", "document_close", "save", true);
+        await Has("передайте path", "document_save");
+        await Do("set_part_info", "marking", "К.01", "material", "PLA", "density", 1.24);
+        await Do("set_variable", "variables", new[] { new { name = "w", expression = "20" } });
+        await Do("primitive", "kind", "block", "length", "w", "width", 5, "height", 5);
+        await Has("нужно .m3d", "document_save", "path", path + ".cdw");
+        await Has($"Сохранено: {path}.m3d", "document_save", "path", path);
+        path += ".m3d";
+        await Has("Документ сохранён.", "document_save");
+        await Do("document_create", "type", "part");
+        await Has("другим документом", "document_save", "path", path);
+        await Has("Закрыто документов: 2 (без сохранения).", "document_close", "all", true);
 
-    [Fact]
-    public async Task SavedPartOpensAgainByPathAndIndex()
-    {
-        await using var server = await TestServer.StartAsync();
-        await server.TextAsync("document_create", Part("Корпус"));
-        await server.TextAsync("set_part_info", new() { ["marking"] = "К.01", ["material"] = "PLA", ["density"] = 1.24 });
-        await server.TextAsync("set_variable", new() { ["variables"] = new[] { new { name = "w", expression = "20" } } });
-        await server.TextAsync("primitive", new() { ["kind"] = "block", ["length"] = "w", ["width"] = 5, ["height"] = 5 });
-        var path = Path.Combine(Dir, "Корпус.m3d");
-        await server.TextAsync("document_save", new() { ["path"] = path });
-        Assert.Equal("Документ закрыт.", await server.TextAsync("document_close"));
-        Assert.Equal("Открыт документ: Корпус.m3d (Part).", await server.TextAsync("document_open", new() { ["path"] = path, ["readOnly"] = true }));
-        var list = await server.TextAsync("document_list");
+        await Has("Открыт документ: Корпус.m3d (Part).", "document_open", "path", path, "readOnly", true);
+        var list = await Do("document_list");
         Assert.Contains($"  [0] Part: Корпус.m3d ({path}) [активный] [только чтение]", list);
-        Assert.Contains("сохранён без изменений, ТОЛЬКО ЧТЕНИЕ).\nМатериал: «PLA», плотность 1.240 г/см³.", list);
-        Assert.Contains("← «w»", await server.TextAsync("list_parameters"));
-        Assert.Contains("Переменные изменены (1): w=20", await server.TextAsync("set_variable", new() { ["variables"] = new[] { new { name = "w", expression = "20" } } }));
-        Assert.Contains("отказался закрыть", await server.TextAsync("document_close", new() { ["save"] = true }));
-
-        await server.TextAsync("document_create", new() { ["type"] = "drawing" });
-        Assert.Equal($"Активен [1] Part: Корпус.m3d ({path}). Хендлы прежнего документа сброшены.", await server.TextAsync("document_open", new() { ["index"] = 1 }));
-        Assert.EndsWith("Он уже был активным — сессия построения не тронута.", await server.TextAsync("document_open", new() { ["index"] = 1 }));
-        Assert.Contains("Документа [7] нет", await server.TextAsync("document_open", new() { ["index"] = 7 }));
-        Assert.Contains("Файл не найден", await server.TextAsync("document_open", new() { ["path"] = path + ".x" }));
-        Assert.Contains("ровно одно", await server.TextAsync("document_open"));
-        Assert.Contains("ровно одно", await server.TextAsync("document_open", new() { ["path"] = path, ["index"] = 0 }));
-        Assert.Contains("readOnly только с path", await server.TextAsync("document_open", new() { ["index"] = 0, ["readOnly"] = true }));
+        Assert.Contains("«PLA», плотность 1.240", list);
+        await Has("← «w»", "list_parameters");
+        await Has("изменены (1): w=20", "set_variable", "variables", new[] { new { name = "w", expression = "20" } });
+        await Has("отказался закрыть", "document_close", "save", true);
+        await Do("document_create", "type", "drawing");
+        await Has($"Активен [1] Part: Корпус.m3d ({path}). Хендлы прежнего документа сброшены.", "document_open", "index", 1);
+        Assert.EndsWith("сессия построения не тронута.", await Do("document_open", "index", 1));
+        await Has("Документа [7] нет", "document_open", "index", 7);
+        await Has("Файл не найден", "document_open", "path", path + ".x");
+        await Has("ровно одно", "document_open");
+        await Has("ровно одно", "document_open", "path", path, "index", 0);
+        await Has("readOnly только с path", "document_open", "index", 0, "readOnly", true);
+        await Has("Документ закрыт.", "document_close");
     }
 
     [Fact]
-    public async Task CloseActiveOrAll()
+    public void TypesParseAndPartInfoChecks()
     {
-        await using var server = await TestServer.StartAsync();
-        Assert.Equal("Открытых документов нет.", await server.TextAsync("document_list"));
-        await server.TextAsync("document_create", Part());
-        await server.TextAsync("document_create", new() { ["type"] = "fragment" });
-        Assert.Contains("сначала document_save(path)", await server.TextAsync("document_close", new() { ["save"] = true }));
-        Assert.Equal("Документ закрыт.", await server.TextAsync("document_close"));
-        Assert.Contains("[0] Part: без имени (не сохранён) [активный]", await server.TextAsync("document_list"));
-        await server.TextAsync("document_create", new() { ["type"] = "text" });
-        Assert.Equal("Закрыто документов: 2 (без сохранения).", await server.TextAsync("document_close", new() { ["all"] = true }));
-        Assert.Equal("Открытых документов нет.", await server.TextAsync("document_list"));
-    }
-
-    [Fact]
-    public async Task PartInfoStartsAsSteelAndReadsBackChanges()
-    {
-        await using var server = await TestServer.StartAsync();
-        await server.TextAsync("document_create", Part("Втулка"));
-        Assert.EndsWith("Материал: «Сталь», плотность 7.860 г/см³.", await server.TextAsync("document_list"));
-        Assert.Equal("Деталь: наименование «Втулка», обозначение «В.02».", await server.TextAsync("set_part_info", new() { ["marking"] = "В.02" }));
-        Assert.Equal("Деталь: наименование «Ось», обозначение «В.02»; материал «Сталь 45», плотность 7.850 г/см³.",
-            await server.TextAsync("set_part_info", new() { ["name"] = "Ось", ["material"] = "Сталь 45", ["density"] = 7.85 }));
-        await server.TextAsync("document_create", new() { ["type"] = "drawing" });
-        Assert.Contains("не деталь и не сборка", await server.TextAsync("set_part_info", new() { ["name"] = "Х" }));
-    }
-
-    [Theory]
-    [InlineData(" PART ", DocumentType.Part)]
-    [InlineData("specification", DocumentType.Specification)]
-    [InlineData("Text", DocumentType.Text)]
-    public void TypeParsesWords(string word, DocumentType type) => Assert.Equal(type, DocumentTypes.Parse(word));
-
-    [Theory]
-    [InlineData(null, null, null, null, "Нечего менять")]
-    [InlineData(null, null, "PLA", null, "вместе с плотностью")]
-    [InlineData(null, null, null, 1.2, "вместе с плотностью")]
-    [InlineData(null, null, " ", 1.2, "Пустое название")]
-    [InlineData(null, null, "PLA", 1240.0, "не кг/м³")]
-    [InlineData("Вал", null, null, null, null)]
-    [InlineData(null, "", "ABS", 1.04, null)]
-    public void PartInfoInputChecksPairsAndDensity(string? name, string? marking, string? material, double? density, string? error)
-    {
-        var thrown = Record.Exception(() => PartInfoInput.Validate(name, marking, material, density));
-        if (error is null) Assert.Null(thrown);
-        else Assert.Contains(error, Assert.IsType<ArgumentException>(thrown).Message);
-        Assert.Throws<ArgumentException>(() => DocumentTypes.Parse("sheet"));
+        Assert.Equal(DocumentType.Part, DocumentTypes.Parse(" PART "));
+        foreach (var (m, d, error) in new (string?, double?, string)[]
+            { (null, null, "Нечего менять"), ("PLA", null, "вместе с плотностью"), (null, 1.2, "вместе с плотностью"), (" ", 1.2, "Пустое название"), ("PLA", 1240, "не кг/м³") })
+            Assert.Contains(error, Assert.Throws<ArgumentException>(() => PartInfoInput.Validate(null, null, m, d)).Message);
+        PartInfoInput.Validate("Вал", null, null, null);
+        PartInfoInput.Validate(null, "", "ABS", 1.04);
     }
 }

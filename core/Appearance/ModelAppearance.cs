@@ -1,12 +1,7 @@
 namespace Kompas.Mcp.Core.Appearance;
 
-/// <summary>
-/// Оформление модели: цвет документа (#RRGGBB), прозрачность 0…1, объекты со своим цветом,
-/// есть ли текстуры и вырезы.
-/// </summary>
-public sealed record ModelAppearance(
-    string Color,
-    double Transparency,
-    IReadOnlyList<ColoredObject> Objects,
-    bool HasTextures,
-    bool HasCutouts);
+/// <summary>Оформление: цвет #RRGGBB, прозрачность 0…1, тела со своим цветом.</summary>
+public sealed record ModelAppearance(string Color, double Transparency, IReadOnlyList<ModelAppearance.ColoredObject> Objects, bool HasTextures, bool HasCutouts)
+{
+    public sealed record ColoredObject(string Name, string Color, double Transparency);
+}

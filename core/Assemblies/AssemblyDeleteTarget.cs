@@ -1,8 +1,3 @@
 namespace Kompas.Mcp.Core.Assemblies;
 
-/// <summary>Что удаляется из сборки.</summary>
-public enum AssemblyDeleteTarget
-{
-    Component,
-    Mate,
-}
+public enum AssemblyDeleteTarget { Component, Mate }

@@ -1,7 +1,4 @@
 namespace Kompas.Mcp.Core.Assemblies;
 
-/// <summary>
-/// Компонент или сопряжение, затронутые правкой сборки: Rebuilt — перестроение прошло;
-/// RemovedMates — снятые вместе с компонентом сопряжения (null — прочитать не удалось).
-/// </summary>
+/// <summary>Затронутый компонент или сопряжение; RemovedMates — снятые с компонентом сопряжения (null — не прочитано).</summary>
 public sealed record AssemblyObjectRef(int Index, string Name, bool Rebuilt, int? RemovedMates = null);

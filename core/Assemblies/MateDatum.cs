@@ -1,13 +1,4 @@
 namespace Kompas.Mcp.Core.Assemblies;
 
-/// <summary>Вспомогательный объект стороны сопряжения: плоскость, ось или начало координат.</summary>
-public enum MateDatum
-{
-    PlaneXy,
-    PlaneXz,
-    PlaneYz,
-    AxisX,
-    AxisY,
-    AxisZ,
-    Origin,
-}
+/// <summary>Вспомогательный объект стороны сопряжения.</summary>
+public enum MateDatum { PlaneXy, PlaneXz, PlaneYz, AxisX, AxisY, AxisZ, Origin }

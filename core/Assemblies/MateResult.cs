@@ -1,7 +1,4 @@
 namespace Kompas.Mcp.Core.Assemblies;
 
-/// <summary>
-/// Наложенное сопряжение: индекс (отрицательный — неизвестен), признак решённости и что найдено по
-/// каждой стороне.
-/// </summary>
+/// <summary>Наложенное сопряжение: индекс (&lt; 0 — неизвестен), действительно ли, что найдено по сторонам.</summary>
 public sealed record MateResult(int Index, bool Valid, string Side1, string Side2);

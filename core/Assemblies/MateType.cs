@@ -1,13 +1,3 @@
 namespace Kompas.Mcp.Core.Assemblies;
 
-/// <summary>Тип сопряжения компонентов сборки.</summary>
-public enum MateType
-{
-    Coincidence,
-    Distance,
-    Concentric,
-    Parallel,
-    Perpendicular,
-    Angle,
-    Tangency,
-}
+public enum MateType { Coincidence, Distance, Concentric, Parallel, Perpendicular, Angle, Tangency }

@@ -10,20 +10,17 @@ public static class ModelExportFormats
         {
             ".step" or ".stp" => ModelExportFormat.Ap214,
             ".stl" => ModelExportFormat.Stl,
-            var ext => throw new ArgumentException(
-                $"Формат по расширению '{ext}' не определить — задайте format: step | ap203 | ap214 | ap242 | stl."),
+            var ext => throw new ArgumentException($"Формат по расширению '{ext}' не определить — задайте format: step | ap203 | ap214 | ap242 | stl."),
         },
         "step" or "ap214" => ModelExportFormat.Ap214,
         "ap203" => ModelExportFormat.Ap203,
         "ap242" => ModelExportFormat.Ap242,
         "stl" => ModelExportFormat.Stl,
-        _ => throw new ArgumentException(
-            $"Неизвестный формат '{format}'. Допустимо: auto | step | ap203 | ap214 | ap242 | stl."),
+        _ => throw new ArgumentException($"Неизвестный формат '{format}'. Допустимо: auto | step | ap203 | ap214 | ap242 | stl."),
     };
 
     /// <summary>Название формата для ответа.</summary>
-    public static string Describe(ModelExportFormat format) =>
-        format == ModelExportFormat.Stl ? "STL" : "STEP " + format.ToString().ToUpperInvariant();
+    public static string Describe(ModelExportFormat format) => format == ModelExportFormat.Stl ? "STL" : "STEP " + format.ToString().ToUpperInvariant();
 
     /// <summary>Формат — сетка треугольников, а не точная геометрия.</summary>
     public static bool IsMesh(ModelExportFormat format) => format == ModelExportFormat.Stl;

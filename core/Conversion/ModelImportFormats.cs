@@ -29,29 +29,15 @@ public static class ModelImportFormats
     public static ModelImportFormat Parse(string format, string path)
     {
         var word = (format ?? "").Trim().ToLowerInvariant();
-        if (word is "" or "auto")
-        {
-            var ext = Path.GetExtension(path ?? "").ToLowerInvariant();
-            if (ext is ".prt" or ".asm")
-            {
-                throw new ArgumentException($"Расширение {ext} бывает у разных систем — задайте format: nx | creo | solidedge.");
-            }
-
-            foreach (var t in Table)
-            {
-                if (t.Extensions.Contains(ext)) return t.Format;
-            }
-
-            throw new ArgumentException($"Формат по расширению '{ext}' не определить — задайте format: {Words}.");
-        }
-
-        foreach (var t in Table)
-        {
-            if (t.Word == word) return t.Format;
-        }
-
-        throw new ArgumentException($"Неизвестный формат '{format}'. Допустимо: auto | {Words}.");
+        if (word is not ("" or "auto"))
+            return Find(Array.FindIndex(Table, t => t.Word == word), $"Неизвестный формат '{format}'. Допустимо: auto | {Words}.");
+        var ext = Path.GetExtension(path ?? "").ToLowerInvariant();
+        return ext is ".prt" or ".asm"
+            ? throw new ArgumentException($"Расширение {ext} бывает у разных систем — задайте format: nx | creo | solidedge.")
+            : Find(Array.FindIndex(Table, t => t.Extensions.Contains(ext)), $"Формат по расширению '{ext}' не определить — задайте format: {Words}.");
     }
+
+    private static ModelImportFormat Find(int i, string error) => i >= 0 ? Table[i].Format : throw new ArgumentException(error);
 
     /// <summary>Название формата для ответа.</summary>
     public static string Describe(ModelImportFormat format) => Table.First(t => t.Format == format).Name;

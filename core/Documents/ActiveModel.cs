@@ -2,7 +2,7 @@ using KompasAPI7;
 
 namespace Kompas.Mcp.Core.Documents;
 
-/// <summary>Активная деталь или сборка; вызывается в потоке КОМПАС.</summary>
+/// <summary>Активная деталь или сборка; на потоке КОМПАС.</summary>
 internal static class ActiveModel
 {
     public static IKompasDocument3D Document(IApplication app) => app.ActiveDocument as IKompasDocument3D

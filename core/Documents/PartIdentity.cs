@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Documents;
 
-/// <summary>Наименование и обозначение детали (сборки), прочитанные после записи; пустое обозначение — "".</summary>
+/// <summary>Наименование и обозначение, прочитанные после записи.</summary>
 public sealed record PartIdentity(string Name, string Marking);

@@ -1,7 +1,7 @@
 namespace Kompas.Mcp.Core.Drawings;
 
 /// <summary>Объекты чертежа или фрагмента по типам и габарит геометрии.</summary>
-public sealed record DrawingObjectsReport
+public sealed record DrawingObjectsReport(string Text)
 {
-    public string Describe() => throw new NotImplementedException();
+    public string Describe() => Text;
 }

@@ -1,9 +1,4 @@
 namespace Kompas.Mcp.Core.Embodiments;
 
-/// <summary>Вид исполнения: обычное, зеркальное или вариант (без обозначения, только имя).</summary>
-public enum EmbodimentKind
-{
-    Embodiment,
-    Mirror,
-    Variant,
-}
+/// <summary>Вид исполнения; у варианта нет обозначения, только имя.</summary>
+public enum EmbodimentKind { Embodiment, Mirror, Variant }

@@ -1,9 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
 /// <summary>Базовая плоскость детали.</summary>
-public enum BasePlane
-{
-    XOY,
-    XOZ,
-    YOZ,
-}
+public enum BasePlane { XOY, XOZ, YOZ }

@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Итог удаления нескольких узлов дерева: сколько удалено и строка на каждый адрес.</summary>
+/// <summary>Итог удаления узлов: сколько удалено, строка на адрес.</summary>
 public sealed record BatchDeleteResult(int Deleted, IReadOnlyList<string> Lines);

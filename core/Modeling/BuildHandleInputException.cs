@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Аргумент не является живым хендлом построения («sk_…»/«op_…»).</summary>
+/// <summary>Аргумент — не живой хендл построения.</summary>
 public sealed class BuildHandleInputException(string message) : ArgumentException(message);

@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Итог чистки: оставшиеся примитивы, порог и сколько было до неё.</summary>
+/// <summary>Итог чистки контура.</summary>
 public sealed record ContourCleanupResult(IReadOnlyList<SketchEntity> Entities, double MinSegment, int Before)
 {
     public string Describe() => string.Create(CultureInfo.InvariantCulture,

@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Ось глобальной системы координат.</summary>
+/// <summary>Ось глобальной системы.</summary>
 public enum CoordinateAxis { X, Y, Z }

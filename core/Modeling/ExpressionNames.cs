@@ -5,16 +5,14 @@ namespace Kompas.Mcp.Core.Modeling;
 /// <summary>Имена в выражениях переменных.</summary>
 public static partial class ExpressionNames
 {
-    /// <summary>Имена функций — идентификаторы перед «(», без повторов.</summary>
-    public static IEnumerable<string> Functions(string expression) =>
-        Call().Matches(expression).Select(m => m.Groups[1].Value).Distinct(StringComparer.Ordinal);
+    /// <summary>Идентификаторы перед «(», без повторов.</summary>
+    public static IEnumerable<string> Functions(string expression) => Names(expression, true).Distinct();
 
-    /// <summary>Имена переменных в выражении — идентификаторы не перед «(».</summary>
-    internal static IEnumerable<string> Variables(string expression) => Name().Matches(expression).Select(m => m.Value);
+    internal static IEnumerable<string> Variables(string expression) => Names(expression, false);
 
-    [GeneratedRegex(@"(?<![\p{L}\d_.])([\p{L}_][\p{L}\d_]*)\s*\(")]
-    private static partial Regex Call();
+    private static IEnumerable<string> Names(string expression, bool calls) =>
+        Name().Matches(expression).Where(m => m.Groups[2].Success == calls).Select(m => m.Groups[1].Value);
 
-    [GeneratedRegex(@"(?<![\p{L}\d_.])[\p{L}_][\p{L}\d_]*(?![\p{L}\d_]|\s*\()")]
+    [GeneratedRegex(@"(?<![\p{L}\d_.])([\p{L}_][\p{L}\d_]*)(\s*\()?")]
     private static partial Regex Name();
 }

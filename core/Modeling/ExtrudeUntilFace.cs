@@ -1,13 +1,11 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Проверка способа задать длину выдавливания: глубина, насквозь или до грани.</summary>
+/// <summary>Длина выдавливания — ровно одним способом.</summary>
 public static class ExtrudeUntilFace
 {
-    /// <summary>Ровно один способ; индекс грани — неотрицательный.</summary>
     public static void Validate(bool depthGiven, bool throughAll, int? untilFace)
     {
-        if (untilFace < 0)
-            throw new ArgumentException($"untilFace={untilFace}: индекс грани из list_faces не бывает отрицательным.");
+        if (untilFace < 0) throw new ArgumentException($"untilFace={untilFace}: индекс грани из list_faces не бывает отрицательным.");
         int ways = (depthGiven ? 1 : 0) + (throughAll ? 1 : 0) + (untilFace is null ? 0 : 1);
         if (ways != 1)
             throw new ArgumentException(ways == 0

@@ -4,68 +4,55 @@ using KompasAPI7;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Параметры операций дерева построения: чтение и связь с переменными.</summary>
+/// <summary>Параметры операций дерева и их связь с переменными.</summary>
 public sealed class FeatureParameterService(KompasSession session)
 {
-    private readonly KompasSession _session = session;
-
-    /// <summary>Параметры узла (имя или индекс) или всего дерева (null), по порядку узлов.</summary>
-    public Task<IReadOnlyList<FeatureParameterInfo>> ListParametersAsync(string? feature) => _session.RunAsync(app =>
+    /// <summary>Узел по имени или индексу; null — всё дерево.</summary>
+    public Task<IReadOnlyList<FeatureParameterInfo>> ListParametersAsync(string? feature) => session.RunAsync(app =>
     {
         var nodes = ActiveModel.Part(app).Features;
         var picked = feature is null ? Enumerable.Range(0, nodes.Length) : [Node(nodes, feature)];
-        return (IReadOnlyList<FeatureParameterInfo>)picked.SelectMany(i => nodes[i].Variables.Select(v => new FeatureParameterInfo(
+        return (IReadOnlyList<FeatureParameterInfo>)[.. picked.SelectMany(i => nodes[i].Variables.Select(v => new FeatureParameterInfo(
             i, nodes[i].Name, v.ParameterNote, v.Name, v.Value,
-            double.TryParse(v.Expression, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? "" : v.Expression))).ToList();
+            double.TryParse(v.Expression, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? "" : v.Expression)))];
     });
 
-    /// <summary>
-    /// Связывает пакет одним перестроением (при отказе откатывает целиком); UnusedVariables —
-    /// переменные, которые после этого ничего не ведут.
-    /// </summary>
+    /// <summary>Пакет одним перестроением, при отказе откат целиком.</summary>
     public Task<(IReadOnlyList<ParameterLinkResult> Results, IReadOnlyList<string> UnusedVariables)> LinkParametersAsync(
-        IReadOnlyList<ParameterLinkSpec> specs) => _session.RunAsync(app =>
+        IReadOnlyList<ParameterLinkInput> specs) => session.RunAsync(app =>
     {
         var part = ActiveModel.Part(app);
         var nodes = part.Features;
         var links = specs.Select(s =>
         {
-            var i = Node(nodes, s.Feature);
-            var p = Parameter(nodes[i], s.Parameter);
+            var i = Node(nodes, s.Feature!);
+            var p = Parameter(nodes[i], s.Parameter!);
             return (Spec: s, Index: i, Parameter: p, Old: p.Expression);
         }).ToList();
-        links.ForEach(l => l.Parameter.Expression = l.Spec.Expression);
+        links.ForEach(l => l.Parameter.Expression = l.Spec.Expression!);
         if (!part.RebuildModel())
         {
             links.ForEach(l => l.Parameter.Expression = l.Old);
             part.RebuildModel();
             throw new InvalidOperationException("Модель не перестроилась с новыми выражениями: связи не применены, параметры возвращены как были.");
         }
-        var used = VariableService.Used(part);
-        return ((IReadOnlyList<ParameterLinkResult>)links.Select(l => new ParameterLinkResult(
-                l.Index, nodes[l.Index].Name, l.Spec.Parameter, l.Spec.Expression, l.Parameter.Expression, l.Parameter.Value,
-                l.Parameter.Expression == l.Spec.Expression)).ToList(),
-            (IReadOnlyList<string>)part.Variables.Where(v => VariableService.Unused(v, used)).Select(v => v.Name).ToList());
+        return ((IReadOnlyList<ParameterLinkResult>)[.. links.Select(l => new ParameterLinkResult(l.Index, nodes[l.Index].Name, l.Spec.Parameter!,
+                l.Spec.Expression!, l.Parameter.Expression, l.Parameter.Value, l.Parameter.Expression == l.Spec.Expression))],
+            (IReadOnlyList<string>)[.. VariableService.Unused(part).Select(v => v.Name)]);
     });
 
-    /// <summary>Индекс узла по номеру («2») или имени.</summary>
     private static int Node(IFeature7[] nodes, string feature)
     {
         feature = feature.Trim();
         if (int.TryParse(feature, NumberStyles.None, CultureInfo.InvariantCulture, out var index))
-            return index < nodes.Length
-                ? index
-                : throw new ArgumentException(nodes.Length == 0
-                    ? "Дерево построения пусто."
-                    : $"Узла [{index}] нет: в дереве {nodes.Length} узлов (0…{nodes.Length - 1}).", nameof(feature));
+            return index < nodes.Length ? index : throw new ArgumentException(nodes.Length == 0 ? "Дерево построения пусто."
+                : $"Узла [{index}] нет: в дереве {nodes.Length} узлов (0…{nodes.Length - 1}).", nameof(feature));
         var found = Array.FindIndex(nodes, n => n.Name == feature);
-        return found >= 0
-            ? found
-            : throw new ArgumentException($"Узла «{feature}» в дереве нет. Узлы: "
-                + (nodes.Length == 0 ? "нет." : string.Join(", ", nodes.Select((n, i) => $"[{i}] «{n.Name}»")) + "."), nameof(feature));
+        return found >= 0 ? found : throw new ArgumentException($"Узла «{feature}» в дереве нет. Узлы: "
+            + (nodes.Length == 0 ? "нет." : string.Join(", ", nodes.Select((n, i) => $"[{i}] «{n.Name}»")) + "."), nameof(feature));
     }
 
-    /// <summary>Параметр узла по подписи или, у тёзок, по внутреннему имени.</summary>
+    // По подписи или, у тёзок, по внутреннему имени.
     private static IVariable7 Parameter(IFeature7 node, string parameter)
     {
         var all = node.Variables;

@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Переименованный узел дерева: прежнее и новое имя.</summary>
+/// <summary>Прежнее и новое имя узла.</summary>
 public sealed record FeatureRenameResult(string OldName, string NewName);

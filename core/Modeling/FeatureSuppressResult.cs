@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Итог исключения из расчёта: сколько узлов изменено и строка на каждый адрес.</summary>
+/// <summary>Итог исключения: сколько изменено, строка на адрес.</summary>
 public sealed record FeatureSuppressResult(int Changed, IReadOnlyList<string> Lines);

@@ -1,14 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Как фрагмент вставляется в 2D-документ.</summary>
-public enum FragmentPlaceMode
-{
-    /// <summary>Ссылка на файл.</summary>
-    Reference,
-    /// <summary>Копия в документе.</summary>
-    Copy,
-    /// <summary>Локальная вставка документа.</summary>
-    Local,
-    /// <summary>Россыпь примитивов без связи с файлом.</summary>
-    Explode,
-}
+/// <summary>Режим вставки фрагмента.</summary>
+public enum FragmentPlaceMode { Reference, Copy, Local, Explode }

@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Сохранённый фрагмент: путь, число примитивов и фактический габарит содержимого, мм.</summary>
+/// <summary>Сохранённый фрагмент: путь, число примитивов, габарит, мм.</summary>
 public sealed record FragmentResult(string SavedPath, int Count, double MinX, double MinY, double MaxX, double MaxY)
 {
     public string DescribeGabarit() => string.Create(CultureInfo.InvariantCulture,

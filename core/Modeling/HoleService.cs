@@ -1,33 +1,33 @@
 using Kompas6Constants;
+using static Kompas6Constants.ksObj3dTypeEnum;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Отверстия без эскиза: по одному на центр, хендлы — в порядке центров.</summary>
+/// <summary>Отверстия без эскиза: по одному на центр.</summary>
 public sealed class HoleService(PartModeler modeler)
 {
     public Task<IReadOnlyList<string>> HoleAsync(
         IReadOnlyList<Point3d> centers, ParameterInput diameter, ParameterInput depth, bool throughAll, string? name,
         FeatureLinkReport report) =>
-        Series(ksObj3dTypeEnum.o3d_hole, centers, diameter, depth, throughAll, name, report);
+        Series(o3d_hole, centers, diameter, depth, throughAll, name, report);
 
     public Task<IReadOnlyList<string>> CounterboreHoleAsync(
         IReadOnlyList<Point3d> centers, ParameterInput diameter, ParameterInput depth, bool throughAll,
         ParameterInput spotfaceDiameter, ParameterInput spotfaceDepth, string? name, FeatureLinkReport report) =>
-        Series(ksObj3dTypeEnum.o3d_holeCounterbore, centers, diameter, depth, throughAll, name, report,
+        Series(o3d_holeCounterbore, centers, diameter, depth, throughAll, name, report,
             ("Диаметр цековки", spotfaceDiameter), ("Глубина цековки", spotfaceDepth));
 
     public Task<IReadOnlyList<string>> CountersinkHoleAsync(
         IReadOnlyList<Point3d> centers, ParameterInput diameter, ParameterInput depth, bool throughAll,
         ParameterInput sinkDiameter, ParameterInput sinkAngle, string? name, FeatureLinkReport report) =>
-        Series(ksObj3dTypeEnum.o3d_holeCountersink, centers, diameter, depth, throughAll, name, report,
+        Series(o3d_holeCountersink, centers, diameter, depth, throughAll, name, report,
             ("Диаметр зенковки", sinkDiameter), ("Угол зенковки", sinkAngle));
 
     public Task<IReadOnlyList<string>> ConicHoleAsync(
         IReadOnlyList<Point3d> centers, ParameterInput diameter, ParameterInput depth, bool throughAll,
         ParameterInput conicAngle, string? name, FeatureLinkReport report) =>
-        Series(ksObj3dTypeEnum.o3d_holeConic, centers, diameter, depth, throughAll, name, report, ("Угол конуса", conicAngle));
+        Series(o3d_holeConic, centers, diameter, depth, throughAll, name, report, ("Угол конуса", conicAngle));
 
-    /// <summary>Отверстие на каждый центр по порядку; серия не транзакционна — построенные при сбое остаются.</summary>
     private async Task<IReadOnlyList<string>> Series(
         ksObj3dTypeEnum type, IReadOnlyList<Point3d> centers, ParameterInput diameter, ParameterInput depth, bool throughAll,
         string? name, FeatureLinkReport report, params (string Note, ParameterInput Input)[] sizes)
@@ -41,13 +41,9 @@ public sealed class HoleService(PartModeler modeler)
             Point3d c = centers[i];
             try
             {
-                // Связи размеров одинаковы у всей серии: в отчёт — по первому отверстию.
                 ids.Add(await modeler.BuildAsync(type, centers.Count > 1 && name is { Length: > 0 } ? $"{name} ({i + 1})" : name,
-                    i == 0 ? report : null, (_, f) =>
-                    {
-                        f.BaseObjects = [new[] { c.X, c.Y, c.Z }];
-                        f.EndType = throughAll ? ksEndTypeEnum.etThroughAll : ksEndTypeEnum.etBlind;
-                    }, all));
+                    i == 0 ? report : null, (_, f) => (f.BaseObjects, f.EndType) =
+                        ([new[] { c.X, c.Y, c.Z }], throughAll ? ksEndTypeEnum.etThroughAll : ksEndTypeEnum.etBlind), all));
             }
             catch (InvalidOperationException e) when (ids.Count > 0)
             {

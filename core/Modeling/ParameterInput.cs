@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Размер операции: число или выражение от переменных.</summary>
+/// <summary>Размер: число или выражение от переменных.</summary>
 public readonly record struct ParameterInput(double Value, string? Expression = null)
 {
     public bool IsExpression => Expression is not null;

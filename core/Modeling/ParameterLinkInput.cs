@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Связь в пакете link_parameter, как её прислал клиент: узел дерева, параметр, выражение.</summary>
+/// <summary>Связь пакета link_parameter от клиента.</summary>
 public sealed record ParameterLinkInput(string? Feature, string? Parameter, string? Expression);

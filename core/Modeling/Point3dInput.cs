@@ -1,6 +1,6 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Точка из аргумента инструмента: {x, y, z}.</summary>
+/// <summary>Точка из аргумента {x, y, z}.</summary>
 public sealed class Point3dInput
 {
     public double? X { get; set; }

@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Что делать с телом примитива: отдельное тело, объединение, вычитание, пересечение.</summary>
-public enum PrimitiveResult { New, Boss, Cut, Intersect }
+/// <summary>Результат примитива; значения — как у ksBooleanTypeEnum.</summary>
+public enum PrimitiveResult { Boss, Cut, Intersect, New }

@@ -5,7 +5,6 @@ namespace Kompas.Mcp.Core.Modeling;
 /// <summary>Элементарные тела без эскиза.</summary>
 public sealed class PrimitiveService(PartModeler modeler)
 {
-    /// <summary>Строит примитив; размер, не нужный виду, — <c>null</c>. Возвращает хендл операции.</summary>
     public Task<string> PrimitiveAsync(
         PrimitiveKind kind, ParameterInput x, ParameterInput y, ParameterInput z, ParameterInput? length,
         ParameterInput? width, ParameterInput? height, ParameterInput? diameter, PrimitiveResult result, bool forward,
@@ -21,16 +20,8 @@ public sealed class PrimitiveService(PartModeler modeler)
         if (missing.Length > 0)
             throw new ArgumentException($"kind={kind.ToString().ToLowerInvariant()} требует {string.Join(", ", missing)}.");
         return modeler.BuildAsync(ksObj3dTypeEnum.o3d_block + (int)kind, name, report, (part, f) =>
-        {
-            f.BaseObjects = [part.DefaultObject(ksObj3dTypeEnum.o3d_axisOX + (int)axis)];
-            f.Direction = forward ? ksDirectionTypeEnum.dtNormal : ksDirectionTypeEnum.dtReverse;
-            f.BooleanType = result switch
-            {
-                PrimitiveResult.New => ksBooleanTypeEnum.bo_NewBody,
-                PrimitiveResult.Boss => ksBooleanTypeEnum.bo_Union,
-                PrimitiveResult.Cut => ksBooleanTypeEnum.bo_Subtraction,
-                _ => ksBooleanTypeEnum.bo_Intersection,
-            };
-        }, [("X", x), ("Y", y), ("Z", z), .. sizes.Select(s => (s.Note, s.Input!.Value))]);
+            (f.BaseObjects, f.Direction, f.BooleanType) = ([part.DefaultObject(ksObj3dTypeEnum.o3d_axisOX + (int)axis)],
+                PartModeler.Way(forward), (ksBooleanTypeEnum)result),
+            [("X", x), ("Y", y), ("Z", z), .. sizes.Select(s => (s.Note, s.Input!.Value))]);
     }
 }

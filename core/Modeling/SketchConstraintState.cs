@@ -1,9 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
 /// <summary>Определённость эскиза по решателю КОМПАС.</summary>
-public enum SketchConstraintState
-{
-    Underdefined,
-    FullyDefined,
-    Overdefined,
-}
+public enum SketchConstraintState { Underdefined, FullyDefined, Overdefined }

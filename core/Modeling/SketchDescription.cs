@@ -1,14 +1,8 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Содержимое эскиза: объекты по порядку, габарит (мм) и был ли эскиз закрыт.</summary>
+/// <summary>Содержимое эскиза: (тип, координаты текстом) по порядку, габарит, мм.</summary>
 public sealed record SketchDescription(
-    IReadOnlyList<SketchPrimitive> Primitives,
-    double? MinX,
-    double? MinY,
-    double? MaxX,
-    double? MaxY,
-    bool GabaritComplete,
-    bool WasClosed)
+    IReadOnlyList<(string Type, string Geometry)> Primitives, double? MinX, double? MinY, double? MaxX, double? MaxY, bool GabaritComplete, bool WasClosed)
 {
     public int Total => Primitives.Count;
 }

@@ -2,66 +2,64 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using Kompas6Constants;
 using KompasAPI7;
+using static Kompas6Constants.DrawingObjectTypeEnum;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Примитивы и размеры в двумерном содержимом КОМПАС (эскиз, фрагмент) и чтение его обратно. В потоке КОМПАС.</summary>
+/// <summary>Примитивы и размеры в 2D-содержимом КОМПАС и чтение обратно.</summary>
 internal static class SketchDrawing
 {
-    /// <summary>Построить примитивы; по каждому — объекты КОМПАС, из которых он вышел (пусто — не построен, причина в заметках).</summary>
-    public static List<IDrawingObject>[] Draw(IDrawingContainer content, IReadOnlyList<SketchEntity> entities, List<string> notes)
+    public static List<IDrawingObject>[] Draw(IDrawingContainer c, IReadOnlyList<SketchEntity> entities, List<string> notes)
     {
         var parts = SketchFillets.Resolve(entities);
-        var drawn = new List<IDrawingObject>[entities.Count];
-        for (int i = 0; i < entities.Count; i++)
+        return [.. entities.Select((e, i) =>
         {
-            SketchEntity e = entities[i];
+            if (e.Type == "text" && InstalledFonts.Warn(e.FontName) is { } warn) notes.Add($"[{i}] {warn}");
+            var (x, y) = e.Points[0];
             try
             {
-                drawn[i] = e.Type switch
+                return e.Type switch
                 {
-                    "point" => [content.AddPoint(e.Points[0].X, e.Points[0].Y)],
-                    "axis" => [content.AddLineSegment(e.Points[0].X, e.Points[0].Y, e.Points[1].X, e.Points[1].Y, 3)],
-                    "text" => [content.AddText(e.Points[0].X, e.Points[0].Y, e.Text!, e.Height, e.FontName, e.WidthFactor, e.Bold, e.Italic, e.Angle)],
-                    _ => [.. parts[i].Select(d => d.Arc is not { } a ? (IDrawingObject)content.AddLineSegment(d.A.X, d.A.Y, d.B.X, d.B.Y, 1)
-                        : d.Sweep >= 360 ? content.AddCircle(a.Center.X, a.Center.Y, a.Radius)
-                        : content.AddArc(a.Center.X, a.Center.Y, a.Radius, a.Start, a.End))],
+                    "point" => [c.AddPoint(x, y)],
+                    "axis" => [c.AddLineSegment(x, y, e.Points[1].X, e.Points[1].Y, 3)],
+                    "text" => [c.AddText(x, y, e.Text!, e.Height, e.FontName, e.WidthFactor, e.Bold, e.Italic, e.Angle)],
+                    _ => parts[i].Select(d => d.Arc is not { } a ? c.AddLineSegment(d.A.X, d.A.Y, d.B.X, d.B.Y, 1)
+                        : d.Sweep >= 360 ? c.AddCircle(a.C.X, a.C.Y, a.R) : (IDrawingObject)c.AddArc(a.C.X, a.C.Y, a.R, a.Start, a.End)).ToList(),
                 };
             }
             catch (COMException ex)
             {
-                drawn[i] = [];
                 notes.Add($"примитив [{i}] ({e.Type}) не построен: {ex.Message}");
+                return new List<IDrawingObject>();
             }
-            if (e.Type == "text" && InstalledFonts.Warn(e.FontName) is { } warn) notes.Add($"[{i}] {warn}");
-        }
-        return drawn;
+        })];
     }
 
-    /// <summary>Примитивы, фиксация групп без привязки и размеры; ответ — достигнутые значения размеров.</summary>
     public static IReadOnlyList<(string Name, double? Reached)> Dimension(
-        IDrawingContainer content, IReadOnlyList<SketchEntity> entities, IReadOnlyList<SketchDimension> dimensions, List<string> notes)
+        IDrawingContainer c, IReadOnlyList<SketchEntity> entities, IReadOnlyList<SketchDimension> dimensions, List<string> notes)
     {
-        var drawn = Draw(content, entities, notes);
-        if (dimensions.Count == 0) return [];
-        foreach (SketchFix fix in SketchDimensions.EntitiesToFix(entities, SketchDimensions.Groups(entities), dimensions))
-            drawn[fix.Entity].ForEach(content.Fix);
+        var drawn = Draw(c, entities, notes);
+        foreach (SketchFix fix in dimensions.Count == 0 ? [] : SketchDimensions.EntitiesToFix(entities, SketchDimensions.Groups(entities), dimensions))
+            drawn[fix.Entity].ForEach(c.Fix);
+        // Вершина p ломаной — начало стороны p.
+        (IDrawingObject, int) At(int i, int? point) => entities[i].Type is "polyline" or "rectangle"
+            ? point < drawn[i].Count || point is null ? (drawn[i][point ?? 0], 0) : (drawn[i][^1], 1)
+            : (drawn[i][0], point ?? 0);
         return [.. dimensions.Select(d =>
         {
             string name = $"{d.Kind.ToString().ToLowerInvariant()} [{d.Entity}]";
             try
             {
-                var (first, firstPoint) = Target(entities, drawn, d.Entity, d.Point);
-                (IDrawingObject? second, int secondPoint) = d.To switch
+                var (first, p1) = At(d.Entity, d.Point);
+                // Без to длина и проекции — между концами того же отрезка.
+                var (second, p2) = d.To switch
                 {
-                    { IsRef: true } to => (null, to.Ref!.Trim().ToLowerInvariant() switch { "origin" => 0, "xaxis" => 1, _ => 2 }),
-                    { Entity: { } other } to => Target(entities, drawn, other, to.Point),
-                    // Без to: длина и проекции — между концами того же отрезка.
+                    { IsRef: true } r => (null, r.Ref!.Trim().ToLowerInvariant() switch { "origin" => 0, "xaxis" => 1, _ => 2 }),
+                    { Entity: { } t } r => At(t, r.Point),
                     _ => d.Kind is SketchDimensionKind.Radius or SketchDimensionKind.Diameter ? (null, 0) : (first, 1),
                 };
-                if (d.To is null && first.DrawingObjectType == DrawingObjectTypeEnum.ksDrLineSeg) firstPoint = 0;
-                string value = d.Value.IsExpression ? d.Value.Expression! : d.Value.Value.ToString("R", CultureInfo.InvariantCulture);
-                return (name, (double?)content.AddDimension((ksSketchDimensionEnum)(int)d.Kind, first, firstPoint, second, secondPoint, value).Value);
+                if (d.To is null && first is ILineSegment) p1 = 0;
+                return (name, (double?)c.AddDimension((ksSketchDimensionEnum)d.Kind, first, p1, second, p2, d.Value.ToString()).Value);
             }
             catch (Exception ex) when (ex is COMException or ArgumentOutOfRangeException)
             {
@@ -71,63 +69,41 @@ internal static class SketchDrawing
         })];
     }
 
-    /// <summary>Объект КОМПАС и номер его точки для точки <paramref name="point"/> примитива (у ломаной — сторона/вершина).</summary>
-    private static (IDrawingObject, int) Target(IReadOnlyList<SketchEntity> entities, List<IDrawingObject>[] drawn, int entity, int? point)
-    {
-        var objects = drawn[entity];
-        int p = point ?? 0;
-        return entities[entity].Type switch
-        {
-            "polyline" or "rectangle" => p < objects.Count ? (objects[p], 0) : (objects[^1], 1),
-            _ => (objects[0], p),
-        };
-    }
-
-    /// <summary>Габарит объектов и все ли его отдали; нет ни одного — null.</summary>
     public static ((double X1, double Y1, double X2, double Y2)? Box, bool Complete) Gabarit(IEnumerable<IDrawingObject> objects)
     {
         (double X1, double Y1, double X2, double Y2)? box = null;
         bool complete = true;
         foreach (IDrawingObject o in objects)
-        {
-            if (!o.GetGabarit(out double x1, out double y1, out double x2, out double y2))
-            {
-                complete = false;
-                continue;
-            }
-            box = box is { } b ? (Math.Min(b.X1, x1), Math.Min(b.Y1, y1), Math.Max(b.X2, x2), Math.Max(b.Y2, y2)) : (x1, y1, x2, y2);
-        }
+            if (o.GetGabarit(out double x1, out double y1, out double x2, out double y2))
+                box = box is { } b ? (Math.Min(b.X1, x1), Math.Min(b.Y1, y1), Math.Max(b.X2, x2), Math.Max(b.Y2, y2)) : (x1, y1, x2, y2);
+            else complete = false;
         return (box, complete);
     }
 
-    /// <summary>Объект эскиза при чтении: тип словами sketch-entities и координаты.</summary>
-    public static SketchPrimitive Describe(IDrawingObject o) => o switch
+    public static (string, string) Describe(IDrawingObject o) => o switch
     {
-        ILineSegment l => new(l.Style == 3 ? "axis" : "line", F($"({l.X1:0.###}, {l.Y1:0.###}) – ({l.X2:0.###}, {l.Y2:0.###})")),
-        ICircle c => new("circle", F($"центр ({c.Xc:0.###}, {c.Yc:0.###}), R {c.Radius:0.###}")),
-        IArc a => new("arc", F($"центр ({a.Xc:0.###}, {a.Yc:0.###}), R {a.Radius:0.###}, {a.Angle1:0.###}° → {a.Angle2:0.###}° против часовой")),
-        IPoint p => new("point", F($"({p.X:0.###}, {p.Y:0.###})")),
-        IDrawingText => new("text", ""),
-        _ => new(o.DrawingObjectType == DrawingObjectTypeEnum.ksDrInsertFragment ? "fragment" : o.DrawingObjectType.ToString(), ""),
+        ILineSegment l => (l.Style == 3 ? "axis" : "line", F($"({l.X1}, {l.Y1}) – ({l.X2}, {l.Y2})")),
+        ICircle c => ("circle", F($"центр ({c.Xc}, {c.Yc}), R {c.Radius}")),
+        IArc a => ("arc", F($"центр ({a.Xc}, {a.Yc}), R {a.Radius}, {a.Angle1}° → {a.Angle2}° против часовой")),
+        IPoint p => ("point", F($"({p.X}, {p.Y})")),
+        _ => ("text", ""),
     };
 
-    /// <summary>Состав 2D-документа: число объектов по видам и габарит.</summary>
-    public static string Contents(IDrawingObject[] objects)
-    {
-        string counts = string.Join(", ", objects.GroupBy(o => o.DrawingObjectType).OrderBy(g => g.Key).Select(g => g.Key switch
-        {
-            DrawingObjectTypeEnum.ksDrLineSeg => "отрезков",
-            DrawingObjectTypeEnum.ksDrCircle => "окружностей",
-            DrawingObjectTypeEnum.ksDrArc => "дуг",
-            DrawingObjectTypeEnum.ksDrPoint => "точек",
-            DrawingObjectTypeEnum.ksDrText => "надписей",
-            DrawingObjectTypeEnum.ksDrDimension => "размеров",
-            _ => "вставок фрагментов",
-        } + " " + g.Count()));
-        var (box, _) = Gabarit(objects);
-        return (counts.Length == 0 ? "пусто" : counts) + (box is { } b
-            ? F($"; габарит {b.X2 - b.X1:0.###}×{b.Y2 - b.Y1:0.###} мм, X [{b.X1:0.###}; {b.X2:0.###}], Y [{b.Y1:0.###}; {b.Y2:0.###}]") : "");
-    }
+    public static string Contents(IDrawingObject[] objects) =>
+        (objects.Length == 0 ? "пусто" : string.Join(", ", objects.GroupBy(o => o.DrawingObjectType).OrderBy(g => g.Key)
+            .Select(g => $"{g.Key switch
+            {
+                ksDrLineSeg => "отрезков",
+                ksDrCircle => "окружностей",
+                ksDrArc => "дуг",
+                ksDrPoint => "точек",
+                ksDrText => "надписей",
+                ksDrDimension => "размеров",
+                _ => "вставок фрагментов",
+            }} {g.Count()}")))
+        + (Gabarit(objects).Box is { } b ? F($"; габарит {b.X2 - b.X1}×{b.Y2 - b.Y1} мм, X [{b.X1}; {b.X2}], Y [{b.Y1}; {b.Y2}]") : "");
 
-    private static string F(FormattableString text) => text.ToString(CultureInfo.InvariantCulture);
+    // Числа — до тысячных, без «-0».
+    private static string F(FormattableString text) => string.Format(CultureInfo.InvariantCulture, text.Format,
+        [.. text.GetArguments().Select(a => a is double d ? Math.Round(d, 3) + 0.0 : a)]);
 }

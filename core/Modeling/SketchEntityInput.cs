@@ -1,14 +1,9 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>
-/// Примитив эскиза из аргумента инструмента. Числа — число или выражение от переменных;
-/// какие поля нужны какому type — help(topic="sketch-entities").
-/// </summary>
-public sealed class SketchEntityInput
+/// <summary>Примитив эскиза из аргумента — help(topic="sketch-entities").</summary>
+public sealed record SketchEntityInput
 {
-    /// <summary>line | polyline | rectangle | circle | arc | point | axis | fillet | text.</summary>
     public string? Type { get; set; }
-    /// <summary>Точки [[x, y], …], мм.</summary>
     public object[][]? Points { get; set; }
     public object? Radius { get; set; }
     public object? StartAngle { get; set; }

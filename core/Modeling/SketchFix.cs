@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Примитив, который фиксируется, чтобы группа без привязки не уплыла при наложении размеров.</summary>
+/// <summary>Фиксируемый примитив: группа без привязки не уплывёт.</summary>
 public sealed record SketchFix(int Entity);

@@ -1,10 +1,7 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Плоскость эскиза, параллельная координатной: ось нормали и её направление.</summary>
-/// <param name="Axis">Ось, вдоль которой смотрит нормаль плоскости.</param>
-/// <param name="NormalPositive">Нормаль направлена в сторону роста координаты.</param>
+/// <summary>Плоскость эскиза, параллельная координатной: ось нормали и её знак.</summary>
 public sealed record SketchPlane(CoordinateAxis Axis, bool NormalPositive)
 {
-    /// <summary>Растёт ли выдавливание в сторону роста координаты оси.</summary>
     public bool GrowsTowardPositive(bool forward) => forward == NormalPositive;
 }

@@ -1,8 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
 /// <summary>Как sketch_update меняет геометрию эскиза.</summary>
-public enum SketchUpdateMode
-{
-    Replace,
-    Append,
-}
+public enum SketchUpdateMode { Replace, Append }

@@ -1,9 +1,5 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Итог правки эскиза: удалено объектов, построено примитивов, достигнутые размеры, определённость, заметки.</summary>
+/// <summary>Итог правки эскиза.</summary>
 public sealed record SketchUpdateResult(
-    int Removed,
-    int Added,
-    IReadOnlyList<(string Name, double? Reached)> Dimensions,
-    SketchConstraintState? ConstraintsState,
-    IReadOnlyList<string> Notes);
+    int Removed, int Added, IReadOnlyList<(string Name, double? Reached)> Dimensions, SketchConstraintState? ConstraintsState, IReadOnlyList<string> Notes);

@@ -1,25 +1,10 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Надпись для замера measure_text — примитив text с проверенными параметрами.</summary>
+/// <summary>Надпись для measure_text.</summary>
 public static class TextMeasureInput
 {
-    public static SketchEntity For(string text, double height, string? fontName, double widthFactor, bool bold, bool italic)
-    {
-        if (string.IsNullOrEmpty(text))
-            throw new ArgumentException("text пуст: замерять нечего.", nameof(text));
-        if (!(height > 0) || !double.IsFinite(height))
-            throw new ArgumentException("height — высота прописной буквы в мм, больше нуля.", nameof(height));
-        if (!(widthFactor > 0) || !double.IsFinite(widthFactor))
-            throw new ArgumentException("widthFactor — коэффициент ширины, больше нуля.", nameof(widthFactor));
-        return new SketchEntity("text")
-        {
-            Points = [(0, 0)],
-            Text = text,
-            Height = height,
-            FontName = string.IsNullOrWhiteSpace(fontName) ? null : fontName.Trim(),
-            WidthFactor = widthFactor,
-            Bold = bold,
-            Italic = italic,
-        };
-    }
+    public static SketchEntity For(string text, double height, string? fontName, double widthFactor, bool bold, bool italic) =>
+        string.IsNullOrEmpty(text) || !(height > 0 && height < 1e6) || !(widthFactor > 0 && widthFactor < 1e3)
+            ? throw new ArgumentException("Нужны непустой text, height > 0 (высота прописной, мм) и widthFactor > 0.")
+            : new("text", [(0, 0)], Text: text, Height: height, FontName: SketchEntityInputs.Font(fontName), WidthFactor: widthFactor, Bold: bold, Italic: italic);
 }

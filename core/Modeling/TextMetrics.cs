@@ -2,7 +2,7 @@ using System.Globalization;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Замер надписи от левого края базовой линии, мм: габарит глифов и ширина ячейки строки.</summary>
+/// <summary>Замер надписи от начала базовой линии, мм: габарит глифов и ширина ячейки.</summary>
 public sealed record TextMetrics(double MinX, double MinY, double MaxX, double MaxY, double CellWidth)
 {
     public string Describe(string text) => string.Create(CultureInfo.InvariantCulture,

@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Куда наращивается тонкая стенка от контура эскиза.</summary>
+/// <summary>Куда растёт тонкая стенка от контура.</summary>
 public enum ThinSide { Outward, Inward, Both }

@@ -4,10 +4,9 @@ using KompasAPI7;
 
 namespace Kompas.Mcp.Core.Modeling;
 
-/// <summary>Условная резьба на цилиндрической грани активной детали.</summary>
+/// <summary>Условная резьба на цилиндрической грани.</summary>
 public sealed class ThreadService(KompasSession session, PartModeler modeler)
 {
-    /// <summary>Резьба на грани по индексу либо по точке на ней.</summary>
     public Task<ThreadResult> ThreadAsync(int? faceIndex, Point3d? point, ThreadRequest request, string? name) =>
         session.RunAsync(app =>
         {
@@ -18,12 +17,10 @@ public sealed class ThreadService(KompasSession session, PartModeler modeler)
                     $"{(faceIndex is { } f ? $"Грань [{f}]" : $"Грань в точке {point}")} не найдена или не цилиндрическая: резьба ложится на вал или отверстие.");
             (double diameter, double pitch) = request.Resolve(thread.FaceDiameter, thread.Outer);
             double length = request.Length ?? thread.FaceLength;
-            thread.Direction = request.Left ? ksDirectionTypeEnum.dtReverse : ksDirectionTypeEnum.dtNormal;
+            thread.Direction = PartModeler.Way(!request.Left);
             PartModeler.Size(thread, null, ("Номинальный диаметр", new(diameter)), ("Шаг", new(pitch)), ("Длина", new(length)));
-            if (!string.IsNullOrWhiteSpace(name))
-                thread.Name = name.Trim();
-            if (!thread.Create())
-                throw new InvalidOperationException($"Резьба не построена: {thread.Error}");
+            if (!string.IsNullOrWhiteSpace(name)) thread.Name = name.Trim();
+            if (!thread.Create()) throw new InvalidOperationException($"Резьба не построена: {thread.Error}");
             double[] a = thread.Axis;
             return new ThreadResult(modeler.RegisterFeature(thread), thread.Outer, diameter, pitch, length, request.Left,
                 new(a[0], a[1], a[2]), new(a[3], a[4], a[5]));

@@ -1,6 +1,6 @@
 namespace Kompas.Mcp.Core.Query;
 
-/// <summary>Одно ребро подробно: смежные грани, у окружности и дуги — радиус и центр.</summary>
+/// <summary>Ребро подробно.</summary>
 public sealed record EdgeDetail : EdgeInfo
 {
     public string? AdjacentFace1 { get; init; }

@@ -1,6 +1,6 @@
 namespace Kompas.Mcp.Core.Query;
 
-/// <summary>Одна грань подробно: плюс число её рёбер.</summary>
+/// <summary>Грань подробно: с числом рёбер.</summary>
 public sealed record FaceDetail : FaceInfo
 {
     public int EdgeCount { get; init; }

@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Query;
 
-/// <summary>Сводка активной модели: объём, мм³.</summary>
+/// <summary>Сводка модели: объём, мм³.</summary>
 public sealed record PartInfo(double Volume);

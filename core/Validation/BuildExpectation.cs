@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Validation;
 
-/// <summary>Чего операция должна достичь — с этим сверяется результат построения.</summary>
+/// <summary>Чего операция должна достичь.</summary>
 public abstract record BuildExpectation;

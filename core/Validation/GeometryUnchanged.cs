@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Validation;
 
-/// <summary>Операция (<paramref name="What"/>) не должна менять ни число тел, ни объём.</summary>
+/// <summary>Операция What не меняет ни тел, ни объёма.</summary>
 public sealed record GeometryUnchanged(string What) : BuildExpectation;

@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Validation;
 
-/// <summary>Служба проверки построения; зарегистрирована, инструменты к ней не обращаются.</summary>
+/// <summary>Служба проверки построения (только регистрация).</summary>
 public sealed class ValidationService;

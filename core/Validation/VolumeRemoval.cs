@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Validation;
 
-/// <summary>Вырез должен убрать материал: объём уменьшается.</summary>
+/// <summary>Вырез уменьшает объём.</summary>
 public sealed record VolumeRemoval : BuildExpectation;

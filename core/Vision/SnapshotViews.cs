@@ -6,11 +6,8 @@ public static class SnapshotViews
     /// <summary>current | front | rear | top | bottom | left | right | iso; пусто — current.</summary>
     public static SnapshotView Parse(string? view)
     {
-        if (string.IsNullOrWhiteSpace(view)) return SnapshotView.Current;
-        string[] names = Enum.GetNames<SnapshotView>();
-        return names.Contains(view.Trim(), StringComparer.OrdinalIgnoreCase)
-            ? Enum.Parse<SnapshotView>(view.Trim(), true)
-            : throw new ArgumentException($"Неизвестный ракурс '{view}'. Допустимо: "
-                + string.Join(" | ", names.Select(n => n.ToLowerInvariant())) + ".");
+        string[] names = [.. Enum.GetNames<SnapshotView>().Select(n => n.ToLowerInvariant())];
+        int k = string.IsNullOrWhiteSpace(view) ? 0 : Array.IndexOf(names, view.Trim().ToLowerInvariant());
+        return k >= 0 ? (SnapshotView)k : throw new ArgumentException($"Неизвестный ракурс '{view}'. Допустимо: {string.Join(" | ", names)}.");
     }
 }

@@ -1,9 +1,4 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Как закрывать документ.</summary>
-public enum DocumentCloseOptions
-{
-    kdDoNotSaveChanges = 0,
-    kdSaveChanges = 1,
-}
+public enum DocumentCloseOptions { kdDoNotSaveChanges, kdSaveChanges }

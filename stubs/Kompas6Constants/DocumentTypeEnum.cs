@@ -1,14 +1,7 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Тип документа КОМПАС.</summary>
 public enum DocumentTypeEnum
 {
-    ksDocumentUnknown = 0,
-    ksDocumentDrawing = 1,
-    ksDocumentFragment = 2,
-    ksDocumentSpecification = 3,
-    ksDocumentPart = 4,
-    ksDocumentAssembly = 5,
-    ksDocumentTextual = 6,
+    ksDocumentDrawing = 1, ksDocumentFragment, ksDocumentSpecification, ksDocumentPart, ksDocumentAssembly, ksDocumentTextual,
 }

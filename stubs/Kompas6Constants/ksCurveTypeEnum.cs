@@ -1,5 +1,4 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Тип кривой ребра.</summary>
 public enum ksCurveTypeEnum { ksLine, ksCircle, ksArc, ksEllipse, ksEllipseArc, ksNurbs }

@@ -1,11 +1,4 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Направление операции: прямое, обратное, в обе стороны, симметрично плоскости.</summary>
-public enum ksDirectionTypeEnum
-{
-    dtNormal = 0,
-    dtReverse = 1,
-    dtBoth = 2,
-    dtMiddlePlane = 3,
-}
+public enum ksDirectionTypeEnum { dtNormal, dtReverse, dtMiddlePlane = 3 }

@@ -1,10 +1,4 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Как задан конец операции: на глубину, насквозь, до поверхности.</summary>
-public enum ksEndTypeEnum
-{
-    etBlind = 0,
-    etThroughAll = 1,
-    etUpToSurfaceTo = 4,
-}
+public enum ksEndTypeEnum { etBlind, etThroughAll, etUpToSurfaceTo = 4 }

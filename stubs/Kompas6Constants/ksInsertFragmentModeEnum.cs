@@ -1,15 +1,4 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Как вставляется фрагмент.</summary>
-public enum ksInsertFragmentModeEnum
-{
-    /// <summary>Ссылкой на файл.</summary>
-    ksFragmentReference,
-    /// <summary>Копией в документе.</summary>
-    ksFragmentCopy,
-    /// <summary>Локальным фрагментом документа.</summary>
-    ksFragmentLocal,
-    /// <summary>Россыпью объектов.</summary>
-    ksFragmentExplode,
-}
+public enum ksInsertFragmentModeEnum { ksFragmentReference, ksFragmentCopy, ksFragmentLocal, ksFragmentExplode }

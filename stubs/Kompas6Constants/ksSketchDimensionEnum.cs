@@ -1,14 +1,4 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Вид управляющего размера эскиза.</summary>
-public enum ksSketchDimensionEnum
-{
-    ksDimLength,
-    ksDimHorizontal,
-    ksDimVertical,
-    ksDimDistance,
-    ksDimRadius,
-    ksDimDiameter,
-    ksDimAngle,
-}
+public enum ksSketchDimensionEnum { ksDimLength, ksDimHorizontal, ksDimVertical, ksDimDistance, ksDimRadius, ksDimDiameter, ksDimAngle }

@@ -1,5 +1,4 @@
-// Заменитель interop-сборки КОМПАС (Kompas6Constants): только то, что вызывает Core.
+// Stand-in interop КОМПАС (Kompas6Constants).
 namespace Kompas6Constants;
 
-/// <summary>Тип поверхности грани.</summary>
 public enum ksSurfaceTypeEnum { ksPlane, ksCylinder, ksCone, ksSphere, ksTorus, ksNurbs }

@@ -1,11 +1,8 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
 public partial interface IApplication
 {
-    /// <summary>Открытые документы.</summary>
     IDocuments Documents { get; }
-
-    /// <summary>Активный документ; null — его нет.</summary>
     IKompasDocument? ActiveDocument { get; set; }
 }

@@ -1,7 +1,6 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
-/// <summary>Дуга против часовой стрелки от Angle1 до Angle2, градусы.</summary>
 public partial interface IArc : IDrawingObject
 {
     double Xc { get; }

@@ -1,7 +1,6 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
-/// <summary>Окружность.</summary>
 public partial interface ICircle : IDrawingObject
 {
     double Xc { get; }

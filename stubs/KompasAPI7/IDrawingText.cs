@@ -1,11 +1,8 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
-/// <summary>Надпись; габарит — габарит глифов.</summary>
 public partial interface IDrawingText : IDrawingObject
 {
     string Str { get; }
-
-    /// <summary>Ширина ячейки строки (с межбуквенными промежутками), мм.</summary>
     double TextLength { get; }
 }

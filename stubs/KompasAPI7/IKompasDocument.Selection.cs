@@ -1,7 +1,12 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
 public partial interface IKompasDocument
 {
     ISelectionManager SelectionManager { get; }
+}
+
+public partial interface ISelectionManager
+{
+    object[] SelectedObjects { get; }
 }

@@ -1,8 +1,15 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
 public partial interface IKompasDocument3D
 {
-    /// <summary>Измерить два объекта: грань, ребро, вершина, тело, точка {x, y, z} или базовый объект (IPart7.DefaultObject).</summary>
     IMeasureResult7 Measure(object first, object second);
+}
+
+public partial interface IMeasureResult7
+{
+    double Distance { get; }
+    double Angle { get; }
+    double[] Point1 { get; }
+    double[] Point2 { get; }
 }

@@ -1,13 +1,19 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
 public partial interface IPart7
 {
-    /// <summary>Характеристики всех тел при плотности детали.</summary>
     IMassInertiaParam7 MassInertiaParam { get; }
-
     IColorParam7 ColorParam { get; }
-
-    /// <summary>Модель ждёт пересборки: построенное не отвечает нынешним значениям переменных и параметров.</summary>
     bool NeedRebuild { get; }
+}
+
+public partial interface IMassInertiaParam7
+{
+    double Volume { get; }
+    double Mass { get; }
+    double Area { get; }
+    double Xc { get; }
+    double Yc { get; }
+    double Zc { get; }
 }

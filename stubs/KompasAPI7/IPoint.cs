@@ -1,7 +1,6 @@
-// Заменитель interop-сборки КОМПАС (KompasAPI7): только то, что вызывает Core.
+// Stand-in interop КОМПАС (KompasAPI7).
 namespace KompasAPI7;
 
-/// <summary>Точка.</summary>
 public partial interface IPoint : IDrawingObject
 {
     double X { get; }

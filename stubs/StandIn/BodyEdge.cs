@@ -1,14 +1,12 @@
-// Stand-in КОМПАС (не КОМПАС): ребро тела для KompasAPI7.
+// Stand-in КОМПАС: ребро тела по индексу.
 using Kompas6Constants;
 using KompasAPI7;
 
 namespace Kompas.StandIn;
 
-/// <summary>Ребро тела по индексу; равны рёбра одного тела с одним индексом.</summary>
 public sealed record BodyEdge(Body Body, int Index) : IEdge7
 {
     public Edge Edge => Body.Edges()[Index];
-
     public ksCurveTypeEnum CurveType => (ksCurveTypeEnum)Edge.Kind;
     public double Length => Edge.Length;
     public double[] Start => BodyFace.Xyz(Edge.Start);

@@ -1,14 +1,12 @@
-// Stand-in КОМПАС (не КОМПАС): грань тела для KompasAPI7.
+// Stand-in КОМПАС: грань тела по индексу.
 using Kompas6Constants;
 using KompasAPI7;
 
 namespace Kompas.StandIn;
 
-/// <summary>Грань тела по индексу; равны грани одного тела с одним индексом.</summary>
 public sealed record BodyFace(Body Body, int Index) : IFace7
 {
     public Face Face => Body.Faces()[Index];
-
     public ksSurfaceTypeEnum SurfaceType => (ksSurfaceTypeEnum)Face.Kind;
     public double Area => Face.Area;
     public double[] Centre => Xyz(Face.Centre);

@@ -1,13 +1,11 @@
-// Stand-in КОМПАС (не КОМПАС): выделение документа для KompasAPI7.
-using System.Text.Json.Serialization;
+// Stand-in КОМПАС: выделение в окне документа; человека здесь нет, оно пусто, пока его не задаст вызывающий.
 using KompasAPI7;
 
 namespace Kompas.StandIn;
 
-public abstract partial class Document
+public abstract partial class Document : ISelectionManager
 {
-    [JsonIgnore]
-    public SelectionManager Selection { get; } = new();
-
-    ISelectionManager IKompasDocument.SelectionManager => Selection;
+    public List<object> Selected { get; } = [];
+    ISelectionManager IKompasDocument.SelectionManager => this;
+    object[] ISelectionManager.SelectedObjects => [.. Selected];
 }

@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: документ в памяти и его файл в собственном простом формате (JSON), не сам КОМПАС.
+// Stand-in КОМПАС: документ и его файл (JSON).
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
@@ -7,19 +7,12 @@ using KompasAPI7;
 
 namespace Kompas.StandIn;
 
-/// <summary>
-/// Документ. Файл — JSON публичных свойств с сеттером всего, что достижимо от документа (и в частичных классах);
-/// общие ссылки остаются общими; [JsonIgnore] — не в файл.
-/// </summary>
 public abstract partial class Document : IKompasDocument
 {
     private static readonly JsonSerializerOptions Format = new()
     {
-        WriteIndented = true,
-        Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
         IgnoreReadOnlyProperties = true,
         ReferenceHandler = ReferenceHandler.Preserve,
-        AllowOutOfOrderMetadataProperties = true,
         NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
         TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { Polymorphic } },
     };
@@ -35,11 +28,10 @@ public abstract partial class Document : IKompasDocument
     public bool ReadOnly { get; set; }
 
     [JsonIgnore]
-    public Documents? Owner { get; set; }
+    public Application? Owner { get; set; }
 
     public string Name => Path.GetFileName(PathName);
 
-    /// <summary>Содержимое не то, что записано или прочитано последним.</summary>
     public bool Changed => _saved != Json();
 
     public bool Close(DocumentCloseOptions options)
@@ -60,13 +52,12 @@ public abstract partial class Document : IKompasDocument
         return true;
     }
 
-    /// <summary>Документ из файла; null — файл не этого формата.</summary>
     public static Document? Read(string path)
     {
         try
         {
             var doc = JsonSerializer.Deserialize<Document>(File.ReadAllText(path), Format)!;
-            doc.Loaded();
+            (doc as Document3D)?.TopPart.Rebuild();
             (doc.PathName, doc._saved) = (Path.GetFullPath(path), doc.Json());
             return doc;
         }
@@ -76,23 +67,17 @@ public abstract partial class Document : IKompasDocument
         }
     }
 
-    /// <summary>После чтения файла: восстановить то, что в файл не шло.</summary>
-    protected virtual void Loaded()
-    {
-    }
-
     private string Json() => JsonSerializer.Serialize(this, Format);
 
-    // Наследник пишется с именем своего типа, чтобы файл читался обратно в те же классы.
+    // Наследник пишется с именем типа, чтобы читался в тот же класс.
     private static void Polymorphic(JsonTypeInfo info)
     {
         var type = info.Type;
-        if (info.Kind != JsonTypeInfoKind.Object || type.IsSealed || type.Assembly != typeof(Document).Assembly)
-            return;
-        var kinds = type.Assembly.GetTypes().Where(t => t.IsSubclassOf(type) && !t.IsAbstract).ToList();
-        if (kinds.Count == 0)
-            return;
-        info.PolymorphismOptions = new();
-        kinds.ForEach(t => info.PolymorphismOptions.DerivedTypes.Add(new(t, t.Name)));
+        if (info.Kind == JsonTypeInfoKind.Object && !type.IsSealed && type.Assembly == typeof(Document).Assembly
+            && type.Assembly.GetTypes().Where(t => t.IsSubclassOf(type) && !t.IsAbstract).ToList() is [_, ..] kinds)
+        {
+            info.PolymorphismOptions = new();
+            kinds.ForEach(t => info.PolymorphismOptions.DerivedTypes.Add(new(t, t.Name)));
+        }
     }
 }

@@ -1,7 +1,4 @@
-// Stand-in КОМПАС: документ чертежа или фрагмента в памяти, не сам КОМПАС.
+// Stand-in КОМПАС: чертёж или фрагмент.
 namespace Kompas.StandIn;
 
-/// <summary>Чертёж или фрагмент; содержимое добавляют частичные классы помощников.</summary>
-public sealed partial class Document2D : Document
-{
-}
+public sealed partial class Document2D : Document;

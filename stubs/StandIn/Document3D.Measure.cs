@@ -1,4 +1,4 @@
-// Stand-in КОМПАС (не КОМПАС): измерение в модели для KompasAPI7.
+// Stand-in КОМПАС: измерение в модели.
 using Kompas6Constants;
 using KompasAPI7;
 
@@ -25,7 +25,9 @@ public sealed partial class Document3D
         Body body => new Proximity().Mesh(body.Triangles()),
         double[] { Length: 3 } p => Proximity.Point(new(p[0], p[1], p[2])),
         ksObj3dTypeEnum t when SketchKinds.Frame(t) is { } plane => Proximity.Plane(plane),
-        ksObj3dTypeEnum t and >= ksObj3dTypeEnum.o3d_axisOX and <= ksObj3dTypeEnum.o3d_axisOZ => Proximity.Axis(default, Vec3.Axis(t - ksObj3dTypeEnum.o3d_axisOX)),
+        ksObj3dTypeEnum t => Proximity.Axis(default, Vec3.Axis(t - ksObj3dTypeEnum.o3d_axisOX)),
         _ => throw new ArgumentException($"Этот объект не измеряется: {o}."),
     };
 }
+
+internal sealed record Measurement(double Distance, double Angle, double[] Point1, double[] Point2) : IMeasureResult7;

@@ -1,7 +1,4 @@
-// Stand-in КОМПАС: документ спецификации или текстовый в памяти, не сам КОМПАС.
+// Stand-in КОМПАС: спецификация или текст.
 namespace Kompas.StandIn;
 
-/// <summary>Спецификация или текстовый документ.</summary>
-public sealed partial class DocumentText : Document
-{
-}
+public sealed class DocumentText : Document;

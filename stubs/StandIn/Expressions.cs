@@ -1,81 +1,64 @@
-// Stand-in КОМПАС: простой вычислитель выражений переменных, не сам КОМПАС.
+// Stand-in КОМПАС: вычислитель выражений.
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace Kompas.StandIn;
 
-/// <summary>Выражения: числа через точку, имена, + − * / ^, скобки, функции с «;» между аргументами, углы в радианах.</summary>
 public static class Expressions
 {
-    private static readonly Dictionary<string, Func<double[], double>> Functions = new()
-    {
-        ["sin"] = a => Math.Sin(a[0]), ["cos"] = a => Math.Cos(a[0]), ["tan"] = a => Math.Tan(a[0]),
-        ["asin"] = a => Math.Asin(a[0]), ["acos"] = a => Math.Acos(a[0]), ["atan"] = a => Math.Atan(a[0]),
-        ["sqrt"] = a => Math.Sqrt(a[0]), ["abs"] = a => Math.Abs(a[0]), ["exp"] = a => Math.Exp(a[0]),
-        ["ln"] = a => Math.Log(a[0]), ["lg"] = a => Math.Log10(a[0]), ["pow"] = a => Math.Pow(a[0], a[1]),
-        ["min"] = a => a.Min(), ["max"] = a => a.Max(),
-    };
-
-    /// <summary>Значение выражения; name даёт значения имён. FormatException — не читается или не вычисляется.</summary>
-    public static double Evaluate(string expression, Func<string, double> name)
+    public static double Evaluate(string s, Func<string, double> name)
     {
         var at = 0;
         char Peek()
         {
-            while (at < expression.Length && char.IsWhiteSpace(expression[at])) at++;
-            return at < expression.Length ? expression[at] : '\0';
+            while (at < s.Length && char.IsWhiteSpace(s[at])) at++;
+            return at < s.Length ? s[at] : '\0';
         }
         bool Take(char c) => Peek() == c && ++at > 0;
-        FormatException Error(string what) => new($"Выражение «{expression}» не читается: {what}.");
+        FormatException Error(string what) => new($"Выражение «{s}» не читается: {what}.");
         double Sum()
         {
-            for (var v = Product(); ; )
-                if (Take('+')) v += Product();
-                else if (Take('-')) v -= Product();
-                else return v;
+            var v = Product();
+            while (Peek() is '+' or '-') v += s[at++] == '+' ? Product() : -Product();
+            return v;
         }
         double Product()
         {
-            for (var v = Unary(); ; )
-                if (Take('*')) v *= Unary();
-                else if (Take('/')) v /= Unary();
-                else return v;
+            var v = Unary();
+            while (Peek() is '*' or '/') v = s[at++] == '*' ? v * Unary() : v / Unary();
+            return v;
         }
         double Unary() => Take('-') ? -Unary() : Take('+') ? Unary() : Power();
-        double Power()
-        {
-            var v = Atom();
-            return Take('^') ? Math.Pow(v, Unary()) : v;
-        }
+        double Power() => Atom() is var v && Take('^') ? Math.Pow(v, Unary()) : v;
         double Atom()
         {
             var c = Peek();
-            var start = at;
             if (Take('('))
                 return Sum() is var v && Take(')') ? v : throw Error("нет «)»");
-            if (char.IsDigit(c) || c == '.')
-            {
-                while (at < expression.Length && (char.IsDigit(expression[at]) || expression[at] is '.' or 'e' or 'E'
-                    || expression[at] is '+' or '-' && expression[at - 1] is 'e' or 'E'))
-                    at++;
-                return double.TryParse(expression[start..at], NumberStyles.Float, CultureInfo.InvariantCulture, out var n)
-                    ? n : throw Error($"число «{expression[start..at]}»");
-            }
-            if (!char.IsLetter(c) && c != '_')
+            var id = Regex.Match(s[at..], @"^([\d.]+([eE][+-]?\d+)?|[\p{L}_][\p{L}\d_]*)").Value;
+            at += id.Length;
+            if (id.Length == 0)
                 throw Error(c == '\0' ? "выражение оборвано" : $"знак «{c}»");
-            while (at < expression.Length && (char.IsLetterOrDigit(expression[at]) || expression[at] == '_')) at++;
-            var id = expression[start..at];
+            if (!char.IsLetter(c) && c != '_')
+                return double.TryParse(id, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : throw Error($"число «{id}»");
             if (!Take('('))
                 return id == "pi" ? Math.PI : name(id);
-            var args = new List<double> { Sum() };
-            while (Take(';')) args.Add(Sum());
+            List<double> a = [Sum()];
+            while (Take(';')) a.Add(Sum());
             if (!Take(')'))
                 throw Error(Peek() == ',' ? "аргументы функции разделяются «;»" : $"нет «)» после аргументов {id}");
-            return Functions.TryGetValue(id.ToLowerInvariant(), out var f) && args.Count >= (id == "pow" ? 2 : 1)
-                ? f([.. args]) : throw Error($"неизвестная функция {id}");
+            var x = a[0];
+            return id.ToLowerInvariant() switch
+            {
+                "sin" => Math.Sin(x), "cos" => Math.Cos(x), "tan" => Math.Tan(x), "asin" => Math.Asin(x), "acos" => Math.Acos(x),
+                "atan" => Math.Atan(x), "sqrt" => Math.Sqrt(x), "abs" => Math.Abs(x), "exp" => Math.Exp(x), "ln" => Math.Log(x),
+                "lg" => Math.Log10(x), "pow" when a.Count > 1 => Math.Pow(x, a[1]), "min" => a.Min(), "max" => a.Max(),
+                _ => throw Error($"неизвестная функция {id}"),
+            };
         }
         var value = Sum();
         if (Peek() != '\0')
-            throw Error($"лишнее «{expression[at..]}»");
-        return double.IsFinite(value) ? value : throw new FormatException($"Выражение «{expression}» не вычисляется.");
+            throw Error($"лишнее «{s[at..]}»");
+        return double.IsFinite(value) ? value : throw new FormatException($"Выражение «{s}» не вычисляется.");
     }
 }

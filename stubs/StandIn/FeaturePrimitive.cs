@@ -1,13 +1,9 @@
-// Stand-in КОМПАС: элементарное тело без эскиза, не сам КОМПАС.
-using Kompas6Constants;
+// Stand-in КОМПАС: примитив.
+using static Kompas6Constants.ksBooleanTypeEnum;
 using static Kompas6Constants.ksObj3dTypeEnum;
 
 namespace Kompas.StandIn;
 
-/// <summary>
-/// Брусок от угла (X, Y, Z) на «Длина» × «Ширина» × «Высота» по осям; цилиндр и конус от центра основания вдоль базовой
-/// оси; шар с центром в точке. Результат — новое тело, объединение, вычитание или пересечение (по габаритам).
-/// </summary>
 public sealed partial class FeaturePrimitive : FeatureOperation
 {
     protected override void Make(Model3D model)
@@ -22,25 +18,16 @@ public sealed partial class FeaturePrimitive : FeatureOperation
             o3d_cone => Piece.Cone(along, Positive("Диаметр") / 2, 0, Positive("Высота")),
             _ => Piece.Sphere(Frame.World with { Origin = o }, Positive("Диаметр") / 2),
         };
-        switch (BooleanType)
+        bool cut = BooleanType == bo_Subtraction;
+        if (BooleanType == bo_Intersection) Intersect(model, piece);
+        else if (BooleanType != bo_NewBody) Add(model, piece with { Cut = cut }, cut);
+        else
         {
-            case ksBooleanTypeEnum.bo_NewBody:
-                model.Bodies.Add(new Body { Name = $"Тело:{model.Bodies.Count + 1}" });
-                Put(model.Bodies[^1], piece);
-                break;
-            case ksBooleanTypeEnum.bo_Subtraction:
-                Add(model, piece with { Cut = true }, true);
-                break;
-            case ksBooleanTypeEnum.bo_Intersection:
-                Intersect(model, piece);
-                break;
-            default:
-                Add(model, piece, false);
-                break;
+            model.Bodies.Add(new Body { Name = $"Тело:{model.Bodies.Count + 1}" });
+            Put(model.Bodies[^1], piece);
         }
     }
 
-    /// <summary>Пересечение по габаритам: остаётся то из двух, что внутри другого, иначе брусок общей части.</summary>
     private void Intersect(Model3D model, Piece piece)
     {
         Box3 p = piece.Box();
@@ -49,14 +36,12 @@ public sealed partial class FeaturePrimitive : FeatureOperation
             Box3 b = body.Box();
             Vec3 lo = new(Math.Max(b.Min.X, p.Min.X), Math.Max(b.Min.Y, p.Min.Y), Math.Max(b.Min.Z, p.Min.Z));
             Vec3 hi = new(Math.Min(b.Max.X, p.Max.X), Math.Min(b.Max.Y, p.Max.Y), Math.Min(b.Max.Z, p.Max.Z)), size = hi - lo;
-            if (size.X <= Tol || size.Y <= Tol || size.Z <= Tol)
-                continue;
-            if (size == b.Size)
-                return;
+            if (size.X <= Tol || size.Y <= Tol || size.Z <= Tol) continue;
+            if (size == b.Size) return;
             body.Pieces.Clear();
             Put(body, size == p.Size ? piece : Piece.Block(Frame.World with { Origin = lo }, size.X, size.Y, size.Z));
             return;
         }
-        throw new InvalidOperationException("Примитив не пересекается ни с одним телом.");
+        throw Fail($"Примитив не пересекается ни с одним телом.");
     }
 }

@@ -1,20 +1,22 @@
-// Stand-in КОМПАС: опора операции в сохраняемом виде, не сам КОМПАС.
+// Stand-in КОМПАС: опора операции.
 using Kompas6Constants;
 
 namespace Kompas.StandIn;
 
-/// <summary>Опора операции: узел дерева, номер грани или ребра, точка или направление, базовая плоскость или ось.</summary>
-public sealed record FeatureRef(Feature? Node = null, int? Index = null, double[]? Point = null, ksObj3dTypeEnum? Datum = null)
+public sealed record FeatureRef
 {
-    /// <summary>Объект, каким его передал вызывающий.</summary>
+    public Feature? Node { get; init; }
+    public int? Index { get; init; }
+    public double[]? Point { get; init; }
+    public ksObj3dTypeEnum? Datum { get; init; }
     public object Object => (object?)Node ?? (object?)Index ?? (object?)Point ?? Datum!;
 
     public static FeatureRef Of(object o) => o switch
     {
-        Feature f => new(f),
-        int i => new(Index: i),
-        double[] p => new(Point: p),
-        ksObj3dTypeEnum d => new(Datum: d),
+        Feature f => new() { Node = f },
+        int i => new() { Index = i },
+        double[] p => new() { Point = p },
+        ksObj3dTypeEnum d => new() { Datum = d },
         _ => throw new ArgumentException($"Опора операции не распознана: {o}."),
     };
 }

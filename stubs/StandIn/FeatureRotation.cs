@@ -1,34 +1,27 @@
-// Stand-in КОМПАС: вращение эскиза вокруг его осевой, не сам КОМПАС.
+// Stand-in КОМПАС: вращение.
 namespace Kompas.StandIn;
 
-/// <summary>Тело вращения замкнутых контуров эскиза вокруг его осевой линии на «Угол 1», градусы.</summary>
 public sealed partial class FeatureRotation : FeatureOperation
 {
     protected override void Make(Model3D model)
     {
         Sketch sketch = SketchAt(0);
-        if (sketch.AxisLine() is not { } axis)
-            throw new InvalidOperationException("В эскизе нет осевой линии (type=axis): вращать не вокруг чего.");
+        if (sketch.AxisLine() is not { } axis) throw Fail($"В эскизе нет осевой линии (type=axis): вращать не вокруг чего.");
         IReadOnlyList<Contour> contours = sketch.Contours();
-        if (contours.Count == 0)
-            throw new InvalidOperationException("В эскизе нет замкнутого контура.");
+        if (contours.Count == 0) throw Fail($"В эскизе нет замкнутого контура.");
         double angle = Positive("Угол 1");
-        if (angle > 360 + Tol)
-            throw new InvalidOperationException(FormattableString.Invariant($"Угол вращения больше 360°: {angle}."));
+        if (angle > 360 + Tol) throw Fail($"Угол вращения больше 360°: {angle}.");
         Frame f = sketch.Frame;
         Vec3 a = axis.A, u = (axis.B - axis.A).Unit(), v = new(-u.Y, u.X, 0);
         foreach (Contour c in contours)
         {
             double[] r = [.. c.Polygon.Select(p => (p - a).Dot(v))];
-            if (r.Min() < -Tol && r.Max() > Tol)
-                throw new InvalidOperationException("Контур пересекает ось вращения.");
-            // Контур по ту сторону оси отражается к положительному радиусу, система остаётся правой.
+            if (r.Min() < -Tol && r.Max() > Tol) throw Fail($"Контур пересекает ось вращения.");
             int side = r.Max() > Tol ? 1 : -1;
             Contour local = c.Mapped(p => new Vec3((p - a).Dot(u), (p - a).Dot(v) * side, 0), side < 0);
             Vec3 x = f.Dir(u), y = f.Dir(v * side);
             Frame turn = new(f.Point(a), x, y, x.Cross(y));
-            if (!Forward)
-                turn = turn.In(Frame.Rotation(turn.Origin, x, -angle * Math.PI / 180));
+            if (!Forward) turn = turn.In(Frame.Rotation(turn.Origin, x, -angle * Math.PI / 180));
             Add(model, new Revolution(turn, local, Math.Min(angle, 360) * Math.PI / 180, Cut), Cut);
         }
     }

@@ -1,44 +1,34 @@
-// Stand-in КОМПАС: оболочка, не сам КОМПАС.
+// Stand-in КОМПАС: оболочка.
 namespace Kompas.StandIn;
 
-/// <summary>
-/// Оболочка первого тела по его габариту (ближайший простой кусок): внутрь — вырез бруска, отступившего от граней на
-/// «Толщина», кроме открытых; наружу — брусок, выросший на толщину, без прежнего габарита.
-/// </summary>
 public sealed partial class FeatureShell : FeatureOperation
 {
     protected override void Make(Model3D model)
     {
         double t = Positive("Толщина");
-        Body body = model.Bodies.FirstOrDefault() ?? throw new InvalidOperationException("Нет тела для оболочки.");
+        Body body = model.Bodies.FirstOrDefault() ?? throw Fail($"Нет тела для оболочки.");
         Box3 box = body.Box();
         var faces = model.Faces;
-        double[] lo = new double[3], hi = new double[3];
-        for (int k = 0; k < 3; k++)
-            (lo[k], hi[k]) = (t, t);
+        double[] lo = [t, t, t], hi = [t, t, t];
         foreach (FeatureRef at in Refs)
         {
             Face f = at.Index is { } i && i >= 0 && i < faces.Count && faces[i].Body == body && faces[i].Face.Kind == FaceKind.Plane
-                ? faces[i].Face : throw new InvalidOperationException($"Грань [{at.Index}] не найдена или не плоская грань тела.");
+                ? faces[i].Face : throw Fail($"Грань [{at.Index}] не найдена или не плоская грань тела.");
             Vec3 n = f.Direction.Unit();
             int k = Enumerable.Range(0, 3).MaxBy(j => Math.Abs(n[j]));
-            bool top = n[k] > 0;
-            if (Math.Abs(Math.Abs(n[k]) - 1) > 1e-9 || Math.Abs(f.Point[k] - (top ? box.Max[k] : box.Min[k])) > Tol)
-                throw new InvalidOperationException($"Грань [{at.Index}] не лежит на габарите тела: stand-in открывает только такие.");
-            (top ? hi : lo)[k] = 0;
+            if (Math.Abs(Math.Abs(n[k]) - 1) > 1e-9 || Math.Abs(f.Point[k] - (n[k] > 0 ? box.Max[k] : box.Min[k])) > Tol)
+                throw Fail($"Грань [{at.Index}] не лежит на габарите тела: stand-in открывает только такие.");
+            (n[k] > 0 ? hi : lo)[k] = 0;
         }
         Vec3 min = box.Min, max = box.Max, dlo = new(lo[0], lo[1], lo[2]), dhi = new(hi[0], hi[1], hi[2]);
         (Vec3 a, Vec3 b) = Forward ? (min - dlo, max + dhi) : (min + dlo, max - dhi);
         Vec3 inner = Forward ? max - min : b - a;
-        if (inner.X <= Tol || inner.Y <= Tol || inner.Z <= Tol)
-            throw new InvalidOperationException(FormattableString.Invariant($"Толщина {t} не меньше половины габарита тела."));
+        if (inner.X <= Tol || inner.Y <= Tol || inner.Z <= Tol) throw Fail($"Толщина {t} не меньше половины габарита тела.");
         if (Forward)
         {
             body.Pieces.Clear();
             Put(body, Piece.Block(Frame.World with { Origin = a }, b.X - a.X, b.Y - a.Y, b.Z - a.Z));
-            Put(body, Piece.Block(Frame.World with { Origin = min }, inner.X, inner.Y, inner.Z, true));
         }
-        else
-            Put(body, Piece.Block(Frame.World with { Origin = a }, inner.X, inner.Y, inner.Z, true));
+        Put(body, Piece.Block(Frame.World with { Origin = Forward ? min : a }, inner.X, inner.Y, inner.Z, true));
     }
 }

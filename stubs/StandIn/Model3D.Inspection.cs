@@ -1,31 +1,19 @@
-// Stand-in КОМПАС (не КОМПАС): масса и цвет детали для KompasAPI7.
+// Stand-in КОМПАС: масса, цвет и пересборка детали.
 using KompasAPI7;
 
 namespace Kompas.StandIn;
 
 public sealed partial class Model3D
 {
-    /// <summary>Цвет детали 0xRRGGBB (у тел без своего — он же) и прозрачность 0…1.</summary>
-    public int Color { get; set; } = 0xA8B4C0;
+    public IColorParam7 ColorParam { get; } = new ColorParam(0xA8B4C0, 0);
 
-    public double Transparency { get; set; }
-
-    public IColorParam7 ColorParam => new ColorParam(Color, Transparency);
-
-    /// <summary>Какое-то выражение сейчас даёт не то значение, по которому строили (пересчёт не прошёл).</summary>
+    // an expression now gives another value than the one built on
     public bool NeedRebuild => Variables.Concat(Features.SelectMany(f => f.Parameters)).Any(v =>
     {
-        try
-        {
-            return Math.Abs(Evaluate(v.Expression) - v.Value) > 1e-9;
-        }
-        catch (FormatException)
-        {
-            return true;
-        }
+        try { return Math.Abs(Evaluate(v.Expression) - v.Value) > 1e-9; }
+        catch (FormatException) { return true; }
     });
 
-    /// <summary>Суммы по телам; масса — по плотности детали (г/см³ → г на мм³ / 1000).</summary>
     public IMassInertiaParam7 MassInertiaParam
     {
         get
@@ -36,3 +24,5 @@ public sealed partial class Model3D
         }
     }
 }
+
+internal sealed record MassProperties(double Volume, double Mass, double Area, double Xc, double Yc, double Zc) : IMassInertiaParam7;

@@ -1,29 +1,19 @@
-// Stand-in КОМПАС: деталь или сборка в памяти, не сам КОМПАС.
+// Stand-in КОМПАС: деталь или сборка.
 using System.Runtime.InteropServices;
 using KompasAPI7;
 
 namespace Kompas.StandIn;
 
-/// <summary>Деталь или сборка: свойства, переменные, дерево построения и его пересчёт.</summary>
 public sealed partial class Model3D : IPart7
 {
     public string Name { get; set; } = "";
-
     public string Marking { get; set; } = "";
-
     public string Material { get; set; } = "Сталь";
-
     public double Density { get; set; } = 7.86;
-
     public List<Variable> Variables { get; set; } = [];
-
     public List<Feature> Features { get; set; } = [];
-
-    /// <summary>Последний номер внутреннего имени параметра (v…).</summary>
     public int LastParameter { get; set; }
-
     IVariable7[] IPart7.Variables => [.. Variables];
-
     IFeature7[] IPart7.Features => [.. Features];
 
     public void SetMaterial(string material, double density) => (Material, Density) = (material, density);
@@ -38,7 +28,6 @@ public sealed partial class Model3D : IPart7
 
     public bool RebuildModel() => Rebuild();
 
-    /// <summary>Добавить узел в конец дерева: раздать параметрам имена v… и перестроить.</summary>
     public bool Add(Feature feature)
     {
         foreach (var p in feature.Parameters.Where(p => p.Name.Length == 0))
@@ -47,30 +36,19 @@ public sealed partial class Model3D : IPart7
         return Rebuild();
     }
 
-    /// <summary>Значение выражения по текущим значениям переменных и параметров.</summary>
     public double Evaluate(string expression) => Expressions.Evaluate(expression, n => (Find(n) ?? throw Missing(n)).Value);
 
-    /// <summary>
-    /// Пересчитать переменные и параметры (ведомые после ведущих), затем построить узлы по порядку;
-    /// false — выражение не вычисляется или зависимость по кругу: значения прежние, узлы не строятся.
-    /// </summary>
     public bool Rebuild()
     {
-        var all = Variables.Concat(Features.SelectMany(f => f.Parameters)).ToList();
-        var values = new Dictionary<Variable, double>();
-        var busy = new HashSet<Variable>();
+        var all = All.ToList();
+        Dictionary<Variable, double> values = [];
+        HashSet<Variable> busy = [];
         double Value(Variable v) => values.TryGetValue(v, out var known) ? known
             : busy.Add(v) ? values[v] = Expressions.Evaluate(v.Expression, n => Value(all.Find(x => x.Name == n) ?? throw Missing(n)))
             : throw new FormatException($"«{v.Name}» зависит сама от себя.");
         all.ForEach(v => v.Model = this);
-        try
-        {
-            all.ForEach(v => Value(v));
-        }
-        catch (FormatException)
-        {
-            return false;
-        }
+        try { all.ForEach(v => Value(v)); }
+        catch (FormatException) { return false; }
         all.ForEach(v => v.Value = values[v]);
         BeforeBuild();
         foreach (var f in Features.Where(f => !f.Excluded))
@@ -78,10 +56,11 @@ public sealed partial class Model3D : IPart7
         return true;
     }
 
-    /// <summary>Сбросить построенное перед построением узлов (заполняет помощник операций).</summary>
     partial void BeforeBuild();
 
-    private Variable? Find(string name) => Variables.Concat(Features.SelectMany(f => f.Parameters)).FirstOrDefault(v => v.Name == name);
+    private IEnumerable<Variable> All => Variables.Concat(Features.SelectMany(f => f.Parameters));
+
+    private Variable? Find(string name) => All.FirstOrDefault(v => v.Name == name);
 
     private static FormatException Missing(string name) => new($"Нет переменной «{name}».");
 }

@@ -1,26 +1,20 @@
-// Stand-in КОМПАС: эскиз детали в памяти, не сам КОМПАС.
+// Stand-in КОМПАС: эскиз детали.
 using System.Text.Json.Serialization;
 using KompasAPI7;
 
 namespace Kompas.StandIn;
 
-/// <summary>
-/// Эскиз: объекты в его координатах и система координат плоскости (мировые мм). Замкнутые контуры и осевая —
-/// для операций над эскизом.
-/// </summary>
 public sealed partial class Sketch : Feature, ISketch
 {
     public List<SketchObject> Objects { get; set; } = [];
 
-    /// <summary>Система координат эскиза после построения: XY — плоскость, Z — нормаль.</summary>
     [JsonIgnore]
     public Frame Frame { get; private set; } = Frame.World;
 
     [JsonIgnore]
     public bool IsEditing { get; private set; }
 
-    public double[] Placement => [Frame.Origin.X, Frame.Origin.Y, Frame.Origin.Z, Frame.X.X, Frame.X.Y, Frame.X.Z,
-        Frame.Y.X, Frame.Y.Y, Frame.Y.Z, Frame.Z.X, Frame.Z.Y, Frame.Z.Z];
+    public double[] Placement => [.. new[] { Frame.Origin, Frame.X, Frame.Y, Frame.Z }.SelectMany(v => new[] { v.X, v.Y, v.Z })];
 
     public IDrawingContainer BeginEdit()
     {
@@ -41,7 +35,6 @@ public sealed partial class Sketch : Feature, ISketch
         Error = error;
     }
 
-    /// <summary>Замкнутые контуры эскиза в его координатах: цепочки отрезков и дуг, окружности; осевые не входят.</summary>
     public IReadOnlyList<Contour> Contours()
     {
         List<Segment> free = [.. Objects.Select(o => o switch
@@ -56,19 +49,13 @@ public sealed partial class Sketch : Feature, ISketch
         {
             List<Segment> chain = [free[0]];
             free.RemoveAt(0);
-            while (!Near(chain[^1].B, chain[0].A))
-            {
-                int k = free.FindIndex(s => Near(s.A, chain[^1].B) || Near(s.B, chain[^1].B));
-                if (k < 0) break;
+            for (int k; !Near(chain[^1].B, chain[0].A) && (k = free.FindIndex(s => Near(s.A, chain[^1].B) || Near(s.B, chain[^1].B))) >= 0; free.RemoveAt(k))
                 chain.Add(Near(free[k].A, chain[^1].B) ? free[k] : free[k].Reverse());
-                free.RemoveAt(k);
-            }
             if (Near(chain[^1].B, chain[0].A)) loops.Add(new Contour(chain));
         }
         return loops;
     }
 
-    /// <summary>Первая осевая линия эскиза (ось вращения), в его координатах.</summary>
     public (Vec3 A, Vec3 B)? AxisLine() =>
         Objects.OfType<SketchLine>().FirstOrDefault(l => l.Style == 3) is { } l ? (new(l.X1, l.Y1, 0), new(l.X2, l.Y2, 0)) : null;
 

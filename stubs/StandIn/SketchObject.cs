@@ -1,40 +1,38 @@
-// Stand-in КОМПАС: объект двумерного содержимого (эскиза, фрагмента) в памяти, не сам КОМПАС.
+// Stand-in КОМПАС: объект эскиза или фрагмента.
 using Kompas6Constants;
 using KompasAPI7;
+using static Kompas6Constants.DrawingObjectTypeEnum;
 
 namespace Kompas.StandIn;
 
-/// <summary>Объект эскиза или фрагмента в координатах содержимого, мм и градусы.</summary>
 public abstract partial class SketchObject : IDrawingObject
 {
-    /// <summary>Зафиксирован: решатель его не двигает.</summary>
-    public bool Fixed { get; set; }
-
-    /// <summary>Содержимое, где объект лежит; ставит <see cref="SketchCanvas"/>.</summary>
     internal SketchCanvas? Owner { get; set; }
 
-    public abstract DrawingObjectTypeEnum DrawingObjectType { get; }
+    public virtual DrawingObjectTypeEnum DrawingObjectType => this switch
+    {
+        SketchLine => ksDrLineSeg,
+        SketchCircle => ksDrCircle,
+        SketchArc => ksDrArc,
+        SketchPoint => ksDrPoint,
+        SketchText => ksDrText,
+        SketchDimension => ksDrDimension,
+        _ => ksDrInsertFragment,
+    };
 
     public bool GetGabarit(out double x1, out double y1, out double x2, out double y2)
     {
-        var points = Outline().ToList();
-        (x1, y1, x2, y2) = points.Count == 0 ? (0, 0, 0, 0)
-            : (points.Min(p => p.X), points.Min(p => p.Y), points.Max(p => p.X), points.Max(p => p.Y));
-        return points.Count > 0;
+        var p = Outline().DefaultIfEmpty().ToList();
+        (x1, y1, x2, y2) = (p.Min(v => v.X), p.Min(v => v.Y), p.Max(v => v.X), p.Max(v => v.Y));
+        return Outline().Any();
     }
 
     public void Delete() => Owner?.Remove(this);
 
-    /// <summary>Точки очертания: по ним габарит (дуги — с шагом в 5°).</summary>
     internal abstract IEnumerable<Vec3> Outline();
 
-    /// <summary>Копия на месте вставки; null — объект не переносится (размер).</summary>
     internal abstract SketchObject? Moved(FragmentPlacement at);
 
-    internal static IEnumerable<Vec3> ArcPoints(double xc, double yc, double r, double a1, double sweep)
-    {
-        int n = Math.Max(2, (int)Math.Ceiling(sweep / 5));
-        return Enumerable.Range(0, n + 1).Select(i => new Vec3(
-            xc + r * Math.Cos((a1 + sweep * i / n) * Math.PI / 180), yc + r * Math.Sin((a1 + sweep * i / n) * Math.PI / 180), 0));
-    }
+    internal static IEnumerable<Vec3> Arc(double xc, double yc, double r, double a1, double sweep) => Enumerable.Range(0, 73)
+        .Select(i => (a1 + sweep * i / 72) * Math.PI / 180).Select(a => new Vec3(xc + r * Math.Cos(a), yc + r * Math.Sin(a), 0));
 }

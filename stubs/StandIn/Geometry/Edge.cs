@@ -1,14 +1,9 @@
-// Stand-in КОМПАС (не КОМПАС): геометрия заменителя — ребро тела.
+// Stand-in КОМПАС: геометрия — ребро.
 namespace Kompas.StandIn;
 
-/// <summary>
-/// Ребро в мировых координатах: концы (у окружности совпадают), середина; у окружности и дуги — центр, ось, радиус.
-/// Face1/Face2 — смежные грани; Turn — угол между их нормалями, рад: + выпуклое, − вогнутое, 0 — гладкое.
-/// </summary>
 public sealed record Edge(EdgeKind Kind, Vec3 Start, Vec3 End, Vec3 Middle, double Length, int Face1, int Face2, double Turn,
     Vec3 Centre = default, Vec3 Axis = default, double Radius = 0)
 {
-    /// <summary>Ломаная ребра от начала к концу; дуги — с шагом <see cref="Segment.Step"/>.</summary>
     public IReadOnlyList<Vec3> Points()
     {
         if (Kind == EdgeKind.Line) return [Start, End];

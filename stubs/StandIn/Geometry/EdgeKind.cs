@@ -1,5 +1,4 @@
-// Stand-in КОМПАС (не КОМПАС): геометрия заменителя — вид кривой ребра.
+// Stand-in КОМПАС: геометрия — вид ребра.
 namespace Kompas.StandIn;
 
-/// <summary>Вид кривой ребра.</summary>
 public enum EdgeKind { Line, Circle, Arc }

@@ -1,5 +1,4 @@
-// Stand-in КОМПАС (не КОМПАС): геометрия заменителя — вид поверхности грани.
+// Stand-in КОМПАС: геометрия — вид грани.
 namespace Kompas.StandIn;
 
-/// <summary>Вид поверхности грани.</summary>
 public enum FaceKind { Plane, Cylinder, Cone, Sphere, Torus }

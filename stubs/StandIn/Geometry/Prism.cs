@@ -1,12 +1,10 @@
-// Stand-in КОМПАС (не КОМПАС): геометрия заменителя — призма выдавленного контура.
+// Stand-in КОМПАС: геометрия — призма.
 namespace Kompas.StandIn;
 
-/// <summary>Контур в плоскости XY системы, выдавленный по её Z от 0 до Height.</summary>
 public sealed record Prism(Frame Frame, Contour Contour, double Height, bool Cut = false) : Piece(Frame, Cut)
 {
     public override double Volume() => Contour.Moments.Area * Height;
     public override Vec3 Centroid() => P(Contour.Moments.Centre, Height / 2);
-    public override Box3 Box() => BoxOf(a => Contour.Max(a.X, a.Y) + Math.Max(0, a.Z * Height));
 
     public override double Depth(Vec3 point)
     {
@@ -21,22 +19,17 @@ public sealed record Prism(Frame Frame, Contour Contour, double Height, bool Cut
         List<Face> faces = [new(FaceKind.Plane, a, P(c, 0), P(inner, 0), -Frame.Z), new(FaceKind.Plane, a, P(c, h), P(inner, h), Frame.Z)];
         List<Edge> edges = [];
         var segs = Contour.Segments;
-        for (int i = 0, n = segs.Count; i < n; i++)
+        for (int i = 0, n = segs.Count, prev = n - 1; i < n; prev = i++)
         {
             Segment s = segs[i];
             var g = s.Integrals();
             Vec3 centre = P(new(g.X / g.L, g.Y / g.L, 0), h / 2), point = P(s.At(0.5), h / 2), t = s.Tangent(0.5);
-            faces.Add(s.IsArc
-                ? new(FaceKind.Cylinder, g.L * h, centre, point, Frame.Z, P(s.Centre, 0), s.Radius)
+            faces.Add(s.IsArc ? new(FaceKind.Cylinder, g.L * h, centre, point, Frame.Z, P(s.Centre, 0), s.Radius)
                 : new(FaceKind.Plane, g.L * h, centre, point, Frame.Dir(new(t.Y, -t.X, 0))));
             edges.Add(CurveEdge(s, v => P(v, 0), Frame.Z, 0, 2 + i, Math.PI / 2));
             edges.Add(CurveEdge(s, v => P(v, h), Frame.Z, 1, 2 + i, Math.PI / 2));
             if (n > 1)
-            {
-                int prev = (i + n - 1) % n;
-                edges.Add(CurveEdge(new(s.A with { Z = 0 }, s.A with { Z = h }), Frame.Point, default, 2 + prev, 2 + i,
-                    Turn(segs[prev].Tangent(1), s.Tangent(0))));
-            }
+                edges.Add(CurveEdge(new(s.A with { Z = 0 }, s.A with { Z = h }), Frame.Point, default, 2 + prev, 2 + i, Turn(segs[prev].Tangent(1), s.Tangent(0))));
         }
         return (faces, edges);
     }
@@ -60,18 +53,6 @@ public sealed record Prism(Frame Frame, Contour Contour, double Height, bool Cut
             }
             face++;
         }
-    }
-
-    /// <summary>Сечение плоскостью, параллельной основанию, — сам контур; прочие — по треугольникам.</summary>
-    public override (Moments Moments, Box3 Box) Section(Frame plane)
-    {
-        if (Math.Abs(plane.Z.Dot(Frame.Z)) < 1 - Eps) return base.Section(plane);
-        double z = Frame.Local(plane.Origin).Z;
-        if (z < -Eps || z >= Height - Eps) return (default, Box3.Empty);
-        Vec3 u = plane.LocalDir(Frame.X), w = plane.LocalDir(Frame.Y);
-        Contour c = Contour.Mapped(v => Flat(plane.Local(P(v, z))), u.X * w.Y - u.Y * w.X < 0);
-        Box3 box = Box3.Empty.Add(plane.Point(-c.Max(-1, 0), -c.Max(0, -1))).Add(plane.Point(c.Max(1, 0), c.Max(0, 1)));
-        return (c.Moments, box);
     }
 
     private Vec3 P(Vec3 v, double z) => Frame.Point(v.X, v.Y, z);

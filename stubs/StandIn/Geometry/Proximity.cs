@@ -1,14 +1,9 @@
-// Stand-in КОМПАС (не КОМПАС): геометрия заменителя — измерение расстояний и углов.
+// Stand-in КОМПАС: геометрия — расстояния и углы.
 namespace Kompas.StandIn;
 
-/// <summary>
-/// Объект измерения: точки, отрезки и треугольники; плоскость и ось — очень большие треугольники и отрезок.
-/// Line — направление прямой, Normal — нормаль плоскости (для угла).
-/// </summary>
 public sealed class Proximity
 {
     private const double Far = 1e6;
-
     public List<Vec3> Points { get; } = [];
     public List<(Vec3 A, Vec3 B)> Segments { get; } = [];
     public List<Triangle> Triangles { get; } = [];
@@ -16,16 +11,13 @@ public sealed class Proximity
     public Vec3? Normal { get; init; }
 
     public static Proximity Point(Vec3 p) => new() { Points = { p } };
-
     public static Proximity Axis(Vec3 origin, Vec3 direction) => new Proximity { Line = direction }.Polyline([origin - direction * Far, origin + direction * Far]);
-
     public static Proximity Plane(Frame frame)
     {
         Vec3 a = frame.Point(-Far, -Far), b = frame.Point(Far, -Far), c = frame.Point(Far, Far), d = frame.Point(-Far, Far);
         return new Proximity { Normal = frame.Z }.Mesh([new(a, b, c), new(a, c, d)]);
     }
 
-    /// <summary>Добавить треугольники вместе с их сторонами и вершинами.</summary>
     public Proximity Mesh(IEnumerable<Triangle> triangles)
     {
         foreach (Triangle t in triangles)
@@ -43,7 +35,6 @@ public sealed class Proximity
         return this;
     }
 
-    /// <summary>Наименьшее расстояние и две ближайшие точки.</summary>
     public (double Distance, Vec3 P, Vec3 Q) Nearest(Proximity other)
     {
         (double D, Vec3 P, Vec3 Q) best = (double.MaxValue, default, default);
@@ -69,7 +60,6 @@ public sealed class Proximity
         return best;
     }
 
-    /// <summary>Угол, градусы: между прямыми, между плоскостями или прямой и плоскостью; null — не определён.</summary>
     public double? Angle(Proximity other)
     {
         double Deg(double c) => Math.Acos(Math.Clamp(Math.Abs(c), 0, 1)) * 180 / Math.PI;
@@ -96,7 +86,6 @@ public sealed class Proximity
 
     private static bool Inside(Vec3 q, Triangle t, Vec3 n) =>
         (t.B - t.A).Cross(q - t.A).Dot(n) >= 0 && (t.C - t.B).Cross(q - t.B).Dot(n) >= 0 && (t.A - t.C).Cross(q - t.C).Dot(n) >= 0;
-
     private static Vec3 OnSegment(Vec3 p, Vec3 a, Vec3 b)
     {
         Vec3 e = b - a;
@@ -104,7 +93,6 @@ public sealed class Proximity
         return l == 0 ? a : a + e * Math.Clamp((p - a).Dot(e) / l, 0, 1);
     }
 
-    /// <summary>Ближайшие точки двух отрезков.</summary>
     private static (Vec3, Vec3) SegmentSegment(Vec3 p1, Vec3 q1, Vec3 p2, Vec3 q2)
     {
         Vec3 d1 = q1 - p1, d2 = q2 - p2, r = p1 - p2;
@@ -116,7 +104,6 @@ public sealed class Proximity
         return (p1 + d1 * s, p2 + d2 * t);
     }
 
-    /// <summary>Точка, где отрезок протыкает треугольник; null — не протыкает.</summary>
     private static Vec3? Pierce(Vec3 p, Vec3 q, Triangle t)
     {
         Vec3 n = (t.B - t.A).Cross(t.C - t.A);

@@ -1,0 +1,16 @@
+// Stand-in КОМПАС (не КОМПАС): узел дерева с телами из файла другого формата.
+namespace Kompas.StandIn;
+
+/// <summary>Импортированные тела: каждое построение кладёт в модель их копии (другие узлы меняют куски тел).</summary>
+public sealed partial class ExchangeFeature : Feature
+{
+    public List<Body> Bodies { get; set; } = [];
+
+    public override void Build(Model3D model) => model.Bodies.AddRange(Bodies.Select(b => Copy(b)));
+
+    /// <summary>Копия тела; без colour — с цветом по умолчанию.</summary>
+    public static Body Copy(Body b, bool colour = true) => new()
+    {
+        Name = b.Name, Pieces = [.. b.Pieces], Color = colour ? b.Color : 0xA8B4C0, Transparency = colour ? b.Transparency : 0,
+    };
+}
