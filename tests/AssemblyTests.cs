@@ -47,6 +47,8 @@ public sealed class AssemblyTests
             await Call(server, "assembly_transform_point", ("componentIndex", 3), ("x", 0), ("y", 0), ("z", 10)));
         Assert.Contains("→ (0.000, 0.000, 10.000), компонент [3]",
             await Call(server, "assembly_transform_point", ("componentIndex", 3), ("x", 100), ("y", -10), ("z", 0), ("to", "local")));
+        // the top of [2], placed at (20, 10, 10), in its own system
+        Assert.Contains("0.00, 30.00)", await Call(server, "list_faces", ("component", 2), ("normal", "Z")));
         Assert.StartsWith("Компонент 'Плита' [0] зафиксирован.", await Call(server, "assembly_fix_component", ("componentIndex", 0)));
         Assert.Contains("[0] Плита (зафиксирован)", await Call(server, "describe_model", ("sections", "components")));
     }

@@ -95,7 +95,7 @@ public sealed class AssemblyService(KompasSession session)
             throw new ArgumentException($"Компонент [{componentIndex1}] указан дважды: нужны два разных.");
         IKompasDocument3D doc = ActiveModel.Document(app);
         IPart7 a = Part(app, componentIndex1), b = Part(app, componentIndex2);
-        var pairs = a.ResultBodies.SelectMany(x => b.ResultBodies.Select(y => (x, y))).ToList();
+        var pairs = a.PlacedBodies.SelectMany(x => b.PlacedBodies.Select(y => (x, y))).ToList();
         double volume = pairs.Sum(p => p.x.IntersectionVolume(p.y));
         var near = pairs.Select(p => doc.Measure(p.x, p.y)).MinBy(m => m.Distance);
         bool into = volume > 1e-6, touches = !into && near?.Distance < 1e-6, clear = !into && !touches && near?.Distance < gap;
@@ -127,7 +127,9 @@ public sealed class AssemblyService(KompasSession session)
             return (Part(app, side.Component), At(Faces(Part(app, side.Component)), f, $"Грани компонента [{side.Component}] (сторона {n})"));
         var (x, y, z) = side.Point!.Value;
         IKompasDocument3D doc = ActiveModel.Document(app);
-        var near = doc.TopPart.Parts.SelectMany(p => Faces(p).Select(face => (p, face, doc.Measure(face, new[] { x, y, z }).Distance))).MinBy(h => h.Distance);
+        // measured on the placed faces, answered with the component's own (the mate keeps its index)
+        var near = doc.TopPart.Parts.SelectMany(p => p.PlacedBodies.SelectMany(b => b.Faces)
+            .Zip(Faces(p), (w, face) => (p, face, doc.Measure(w, new[] { x, y, z }).Distance))).MinBy(h => h.Distance);
         return near.p is not null && near.Distance <= 0.01 ? (near.p, near.face) : throw new ArgumentException(Invariant(
             $"Точка {n} ({x}, {y}, {z}) не на грани компонента (ближайшая в {near.Distance:F3} мм): передайте faceIndex{n} + componentIndex{n}."));
     }

@@ -4,10 +4,7 @@ using KompasAPI7;
 
 namespace Kompas.Mcp.Core.Conversion;
 
-/// <summary>
-/// Импорт и экспорт 3D-моделей и сетки открытых документов для превью.
-/// prepare выполняется на потоке КОМПАС перед сменой активного документа.
-/// </summary>
+/// <summary>Импорт и экспорт 3D-моделей, сетки открытых документов для превью; prepare — на потоке КОМПАС перед сменой активного документа.</summary>
 public sealed class ConversionService(KompasSession session)
 {
     /// <summary>Импортирует модель в новый активный документ; true — результат можно закрыть без потерь.</summary>
@@ -74,5 +71,5 @@ public sealed class ConversionService(KompasSession session)
     }
 
     internal static string Existing(string path) =>
-        File.Exists(Path.GetFullPath(path)) ? Path.GetFullPath(path) : throw new ArgumentException($"Файл не найден: {Path.GetFullPath(path)}");
+        Path.GetFullPath(path) is var full && File.Exists(full) ? full : throw new ArgumentException($"Файл не найден: {full}");
 }

@@ -8,12 +8,8 @@ public static class DrawingExchangeFormats
     {
         var word = (format ?? "").Trim().ToLowerInvariant();
         if (word is "" or "auto") word = Path.GetExtension(path ?? "").TrimStart('.').ToLowerInvariant();
-        return word switch
-        {
-            "dxf" => DrawingExchangeFormat.Dxf,
-            "dwg" => DrawingExchangeFormat.Dwg,
-            _ => throw new ArgumentException($"Неизвестный формат чертежа '{word}'. Допустимо: auto | dxf | dwg."),
-        };
+        return word == "dxf" ? DrawingExchangeFormat.Dxf : word == "dwg" ? DrawingExchangeFormat.Dwg
+            : throw new ArgumentException($"Неизвестный формат чертежа '{word}'. Допустимо: auto | dxf | dwg.");
     }
 
     /// <summary>Название формата для ответа.</summary>

@@ -7,7 +7,7 @@ namespace Kompas.Mcp.Core.Conversion;
 /// <summary>Импорт плоских чертежей AutoCAD во фрагмент или чертёж КОМПАС.</summary>
 public sealed class DrawingImportService(KompasSession session)
 {
-    private static readonly string[] Words = ["отрезки", "окружности", "дуги", "точки", "тексты", "размеры", "вставки фрагментов"];
+    private static readonly string[] Words = ["отрезки", "окружности", "дуги", "точки", "тексты"];
 
     /// <summary>
     /// Импортирует и сохраняет результат (outputPath или рядом с исходником); пустой результат — отказ.
@@ -35,17 +35,15 @@ public sealed class DrawingImportService(KompasSession session)
             if (objects.Length == 0)
             {
                 doc.Close(DocumentCloseOptions.kdDoNotSaveChanges);
-                throw new InvalidOperationException($"Импорт {full} дал пустой результат: КОМПАС не прочитал {DrawingExchangeFormats.Describe(format)} — файл повреждён или записан не по формату.");
+                throw new InvalidOperationException($"Импорт {full} дал пустой результат: КОМПАС не прочитал этот {DrawingExchangeFormats.Describe(format)}.");
             }
             Directory.CreateDirectory(Path.GetDirectoryName(saved)!);
             if (!doc.SaveAs(saved))
                 throw new InvalidOperationException($"КОМПАС не сохранил {saved}.");
-            double[] box = [double.MaxValue, double.MaxValue, double.MinValue, double.MinValue];
-            foreach (var o in objects)
-                if (o.GetGabarit(out var x1, out var y1, out var x2, out var y2))
-                    box = [Math.Min(box[0], x1), Math.Min(box[1], y1), Math.Max(box[2], x2), Math.Max(box[3], y2)];
-            var content = new DrawingContent(objects.GroupBy(o => Words.ElementAtOrDefault((int)o.DrawingObjectType - 1) ?? o.DrawingObjectType.ToString()).ToDictionary(g => g.Key, g => g.Count()),
-                Math.Max(box[2] - box[0], 0), Math.Max(box[3] - box[1], 0));
+            var boxes = objects.Select(o => o.GetGabarit(out var x1, out var y1, out var x2, out var y2) ? new[] { x1, y1, x2, y2 } : null).OfType<double[]>().ToList();
+            double Extent(int k) => boxes.Count == 0 ? 0 : boxes.Max(b => b[k + 2]) - boxes.Min(b => b[k]);
+            var content = new DrawingContent(objects.GroupBy(o => Words.ElementAtOrDefault((int)o.DrawingObjectType - 1) ?? o.DrawingObjectType.ToString())
+                .ToDictionary(g => g.Key, g => g.Count()), Extent(0), Extent(1));
             return new ImportedDrawing(doc.PathName, format, open || !doc.Close(DocumentCloseOptions.kdDoNotSaveChanges), content);
         });
     }

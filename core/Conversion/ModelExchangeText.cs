@@ -11,15 +11,15 @@ public static class ModelExchangeText
     public static string AppearanceLoss(ModelAppearance a, ModelExportFormat format)
     {
         bool stl = format == ModelExportFormat.Stl, plain = stl || format == ModelExportFormat.Ap203;
-        string[] lost = [.. new[]
+        var lost = string.Join(", ", new[]
         {
             plain ? "цвет модели " + a.Color : "",
             plain && a.Objects.Count > 0 ? $"свои цвета тел ({a.Objects.Count})" : "",
             stl && (a.Transparency > 0 || a.Objects.Any(o => o.Transparency > 0)) ? "прозрачность" : "",
             a.HasTextures ? "текстуры" : "",
             a.HasCutouts ? "вырезы" : "",
-        }.Where(s => s.Length > 0)];
-        return lost.Length == 0 ? "" : $"⚠ {ModelExportFormats.Describe(format)} не несёт: {string.Join(", ", lost)} — в файл это не попало.";
+        }.Where(s => s.Length > 0));
+        return lost.Length == 0 ? "" : $"⚠ {ModelExportFormats.Describe(format)} не несёт: {lost} — в файл это не попало.";
     }
 
     /// <summary>Что легло в свежезаписанный файл, по диску: у STL — треугольники, у STEP — цвета.</summary>
@@ -29,10 +29,10 @@ public static class ModelExchangeText
         {
             if (format != ModelExportFormat.Stl)
             {
-                var colours = Regex.Matches(File.ReadAllText(path), @"COLOUR_RGB\('[^']*',([\d.eE+-]+),([\d.eE+-]+),([\d.eE+-]+)\)")
-                    .Select(m => "#" + string.Concat(m.Groups.Values.Skip(1).Select(g =>
-                        ((int)Math.Round(double.Parse(g.Value, CultureInfo.InvariantCulture) * 255)).ToString("X2")))).Distinct();
-                return colours.Any() ? ", цвета в файле: " + string.Join(", ", colours) : ", цветов в файле нет";
+                var colours = string.Join(", ", Regex.Matches(File.ReadAllText(path), @"COLOUR_RGB\('[^']*',([\d.eE+-]+),([\d.eE+-]+),([\d.eE+-]+)\)")
+                    .Select(m => "#" + string.Concat(m.Groups.Values.Skip(1).Select(g => ((int)Math.Round(double.Parse(g.Value, CultureInfo.InvariantCulture) * 255)).ToString("X2"))))
+                    .Distinct());
+                return colours.Length > 0 ? ", цвета в файле: " + colours : ", цветов в файле нет";
             }
             var data = File.ReadAllBytes(path);
             // a binary STL is an 80-byte header, the count and 50 bytes per triangle

@@ -3,6 +3,8 @@ namespace Kompas.Mcp.Core.Conversion;
 /// <summary>Разбор и названия форматов экспорта 3D-моделей.</summary>
 public static class ModelExportFormats
 {
+    private const string Words = "step | ap203 | ap214 | ap242 | stl";
+
     /// <summary>Формат по слову инструмента; <c>auto</c> — по расширению <paramref name="path"/>. Просто step — AP214.</summary>
     public static ModelExportFormat Parse(string format, string path) => (format ?? "").Trim().ToLowerInvariant() switch
     {
@@ -10,13 +12,13 @@ public static class ModelExportFormats
         {
             ".step" or ".stp" => ModelExportFormat.Ap214,
             ".stl" => ModelExportFormat.Stl,
-            var ext => throw new ArgumentException($"Формат по расширению '{ext}' не определить — задайте format: step | ap203 | ap214 | ap242 | stl."),
+            var ext => throw new ArgumentException($"Формат по расширению '{ext}' не определить — задайте format: {Words}."),
         },
         "step" or "ap214" => ModelExportFormat.Ap214,
         "ap203" => ModelExportFormat.Ap203,
         "ap242" => ModelExportFormat.Ap242,
         "stl" => ModelExportFormat.Stl,
-        _ => throw new ArgumentException($"Неизвестный формат '{format}'. Допустимо: auto | step | ap203 | ap214 | ap242 | stl."),
+        _ => throw new ArgumentException($"Неизвестный формат '{format}'. Допустимо: auto | {Words}."),
     };
 
     /// <summary>Название формата для ответа.</summary>

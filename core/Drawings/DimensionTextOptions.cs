@@ -12,21 +12,15 @@ public sealed record DimensionTextOptions(DimensionTolerance Tolerance, string P
 
     private static DimensionTolerance ParseTolerance(string t)
     {
+        double D(Match m, int g) => double.Parse(m.Groups[g].Value, CultureInfo.InvariantCulture);
         if (t.Length == 0)
             return new(ToleranceKind.None);
         if (Regex.IsMatch(t, @"^[A-Za-z]{1,2}\d{1,2}(/[A-Za-z]{1,2}\d{1,2})?$"))
             return new(ToleranceKind.Fit, t);
-        var sym = Regex.Match(t, @"^(±|\+-|\+/-)(\d+(\.\d+)?)$");
-        if (sym.Success)
-        {
-            var v = double.Parse(sym.Groups[2].Value, CultureInfo.InvariantCulture);
-            return new(ToleranceKind.Symmetric, Upper: v, Lower: -v);
-        }
-        var dev = Regex.Match(t, @"^([+-]?\d+(\.\d+)?)/([+-]?\d+(\.\d+)?)$");
-        if (dev.Success)
-            return new(ToleranceKind.Deviations,
-                Upper: double.Parse(dev.Groups[1].Value, CultureInfo.InvariantCulture),
-                Lower: double.Parse(dev.Groups[3].Value, CultureInfo.InvariantCulture));
+        if (Regex.Match(t, @"^(±|\+-|\+/-)(\d+(\.\d+)?)$") is { Success: true } s)
+            return new(ToleranceKind.Symmetric, Upper: D(s, 2), Lower: -D(s, 2));
+        if (Regex.Match(t, @"^([+-]?\d+(\.\d+)?)/([+-]?\d+(\.\d+)?)$") is { Success: true } d)
+            return new(ToleranceKind.Deviations, Upper: D(d, 1), Lower: D(d, 3));
         throw new ArgumentException($"Не разобран допуск '{t}'. Допустимо: \"H9\" | \"H7/g6\" | \"±0.1\" | \"+0.2/-0.1\".");
     }
 }

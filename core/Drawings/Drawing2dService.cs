@@ -9,7 +9,7 @@ public sealed class Drawing2dService(KompasSession session)
 {
     private readonly KompasSession _session = session;
 
-    /// <summary>Объекты типа kind (all — все, dimension — все размеры) на виде viewNumber (null — на всех), подробно не больше limit.</summary>
+    /// <summary>Объекты по типам на виде viewNumber (null — на всех); kind (не all, dimension — все размеры) — подробно, не больше limit.</summary>
     public Task<DrawingObjectsReport> DescribeActiveAsync(string kind, int? viewNumber, int limit, CancellationToken ct) => _session.RunAsync(app =>
     {
         var doc = app.ActiveDocument as IKompasDocument2D

@@ -11,7 +11,7 @@ internal static class DrawingApi
         app.ActiveDocument is IKompasDocument2D { DocumentType: DocumentTypeEnum.ksDocumentDrawing } d ? d
             : throw new InvalidOperationException("Активный документ — не чертёж: создайте чертёж (document_create) или откройте .cdw (document_open).");
 
-    /// <summary>Вид по номеру; отрицательный — главный (первый вид модели, без них — системный).</summary>
+    // negative: the main view — the first model view, else the sheet
     public static IView View(IKompasDocument2D doc, int number)
     {
         var views = doc.Views;
@@ -19,7 +19,6 @@ internal static class DrawingApi
             ?? throw new ArgumentException($"На чертеже нет вида {number}; есть: {string.Join(", ", views.Select(v => v.Number))}.");
     }
 
-    /// <summary>Тип объекта словом describe_drawing: line, circle, linearDimension, rough…</summary>
     public static string Kind(IDrawingObject o) => o switch
     {
         ISymbol2D s => s.SymbolType.ToString() is var n ? char.ToLowerInvariant(n[2]) + n[3..] : "",
@@ -33,7 +32,6 @@ internal static class DrawingApi
         _ => "insertion",
     };
 
-    /// <summary>Объект kind[index] вида; группа dimension не адрес.</summary>
     public static IDrawingObject Find(IView view, string kind, int index)
     {
         if (kind.Equals("dimension", StringComparison.OrdinalIgnoreCase))
@@ -43,7 +41,6 @@ internal static class DrawingApi
             : throw new ArgumentException($"На виде {view.Number} нет {kind}[{index}]: объектов {kind} {all.Count} — describe_drawing(sections=objects, kind={kind}).");
     }
 
-    /// <summary>Габарит линий, окружностей и дуг; null — их нет.</summary>
     public static (double X1, double Y1, double X2, double Y2)? Box(IEnumerable<IDrawingObject> objects)
     {
         (double X1, double Y1, double X2, double Y2)? box = null;
@@ -53,7 +50,7 @@ internal static class DrawingApi
         return box;
     }
 
-    /// <summary>Паспорт вида; СК вида — замером проекций точек модели.</summary>
+    // the view's frame is measured by projecting the model's unit points
     public static DrawingViewInfo Info(IView v)
     {
         string? axes = null;

@@ -67,10 +67,7 @@ public sealed partial class PartModeler
     {
         double[] toward = EnumInput.Key(side, "side") switch
         {
-            "up" => [0, 1],
-            "down" => [0, -1],
-            "left" => [-1, 0],
-            "right" => [1, 0],
+            "up" => [0, 1], "down" => [0, -1], "left" => [-1, 0], "right" => [1, 0],
             _ => throw new ArgumentException($"Неизвестная сторона side '{side}'. Допустимо: left | right | up | down."),
         };
         return BuildAsync(o3d_ribOperation, name, report, (_, f) => (f.BaseObjects, f.Direction) =

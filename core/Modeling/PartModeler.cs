@@ -12,11 +12,11 @@ public sealed partial class PartModeler(KompasSession session)
 {
     private readonly KompasSession _session = session;
 
-    // Счётчик не сбрасывается: хендл прежнего документа окажется неживым, а не чужим.
+    // Счётчик не сбрасывается: старый хендл — неживой, а не чужой.
     private readonly Dictionary<string, object> _handles = [];
     private int _counter;
 
-    /// <summary>Забыть хендлы перед сменой активного документа.</summary>
+    /// <summary>Сброс хендлов при смене документа.</summary>
     public void ResetOnSta() => _handles.Clear();
 
     public string DescribeLiveHandles() => _handles.Count == 0
@@ -35,7 +35,7 @@ public sealed partial class PartModeler(KompasSession session)
         return prefix + _counter;
     }
 
-    /// <summary>Выражения вычисляет сам КОМПАС — в пробной переменной модели, которая тут же удаляется.</summary>
+    /// <summary>Выражения вычисляет КОМПАС — в пробной переменной модели.</summary>
     public Task<IReadOnlyList<double>> EvaluateAsync(IReadOnlyList<(string Name, ParameterInput Input)> expressions) =>
         !expressions.Any(e => e.Input.IsExpression) ? Task.FromResult<IReadOnlyList<double>>([.. expressions.Select(e => e.Input.Value)])
         : OnPart<IReadOnlyList<double>>(part =>
@@ -93,7 +93,7 @@ public sealed partial class PartModeler(KompasSession session)
         if (Resolve<ISketch>(sketchId) is { IsEditing: true } s) s.EndEdit();
     });
 
-    /// <summary>Эскиз закрывается всегда: примитивы без размеров строит тот же проход, что и правка.</summary>
+    /// <summary>Эскиз закрывается всегда.</summary>
     public async Task<IReadOnlyList<string>> AddEntitiesAsync(string sketchId, IReadOnlyList<SketchEntity> entities, bool close) =>
         (await UpdateSketchAsync(sketchId, entities, SketchUpdateMode.Append, [])).Notes;
 
@@ -101,9 +101,9 @@ public sealed partial class PartModeler(KompasSession session)
         AddDimensionedEntitiesAsync(string sketchId, IReadOnlyList<SketchEntity> entities, IReadOnlyList<SketchDimension> dimensions) =>
         await UpdateSketchAsync(sketchId, entities, SketchUpdateMode.Append, dimensions) is var r ? (r.Notes, r.Dimensions, r.ConstraintsState) : default;
 
-    /// <summary>Определённость эскиза (решатель) заменитель не сообщает — null.</summary>
-    public Task<SketchUpdateResult> UpdateSketchAsync(
-        string sketchId, IReadOnlyList<SketchEntity> entities, SketchUpdateMode mode, IReadOnlyList<SketchDimension> dimensions) =>
+    /// <summary>Определённость эскиза не читается — null.</summary>
+    public Task<(int Removed, int Added, IReadOnlyList<(string Name, double? Reached)> Dimensions, SketchConstraintState? ConstraintsState,
+        IReadOnlyList<string> Notes)> UpdateSketchAsync(string sketchId, IReadOnlyList<SketchEntity> entities, SketchUpdateMode mode, IReadOnlyList<SketchDimension> dimensions) =>
         OnPart(_ =>
         {
             ISketch sketch = Resolve<ISketch>(sketchId);
@@ -113,7 +113,7 @@ public sealed partial class PartModeler(KompasSession session)
             List<string> notes = [];
             var reached = SketchDrawing.Dimension(content, entities, dimensions, notes);
             sketch.EndEdit();
-            return new SketchUpdateResult(old.Length, entities.Count, reached, null, notes);
+            return (old.Length, entities.Count, reached, (SketchConstraintState?)null, (IReadOnlyList<string>)notes);
         });
 
     public Task<SketchDescription> DescribeSketchAsync(string sketchId) => OnPart(_ =>
@@ -126,7 +126,6 @@ public sealed partial class PartModeler(KompasSession session)
         return new SketchDescription([.. shapes.Select(SketchDrawing.Describe)], box?.X1, box?.Y1, box?.X2, box?.Y2, complete, closed);
     });
 
-    /// <summary>Замер во временном невидимом фрагменте.</summary>
     public Task<TextMetrics> MeasureTextAsync(SketchEntity text) => InFragment((content, _) =>
     {
         IDrawingText t = content.AddText(0, 0, text.Text!, text.Height, text.FontName, text.WidthFactor, text.Bold, text.Italic, 0);

@@ -17,13 +17,13 @@ public static class SilhouetteMeasure
         var all = edges.SelectMany(e => e.Polyline(1e9)).ToList();
         double x0 = all.Min(p => p.X), y0 = all.Min(p => p.Y), w = all.Max(p => p.X) - x0, h = all.Max(p => p.Y) - y0;
         double res = resolution > 0 ? resolution : Math.Clamp(Math.Max(w, h) / 400, 0.002, 1.0), ox = x0 - res, oy = y0 - res;
-        // Поле с каймой в пиксель: крайние пиксели всегда снаружи.
+        // Кайма в пиксель: крайние пиксели снаружи, соседи не переходят через край строки.
         int nx = (int)Math.Ceiling(w / res) + 2, ny = (int)Math.Ceiling(h / res) + 2, n = nx * ny;
         if ((double)nx * ny > 2e6)
             throw new ArgumentException($"resolution={res}: растр слишком мелкий для габарита {w:0.###}×{h:0.###} мм.", nameof(resolution));
         var seg = edges.SelectMany(e => e.Polyline(res).Zip(e.Polyline(res).Skip(1))).Where(s => s.First != s.Second).ToArray();
 
-        // Ближайшая точка границы: затравка — пиксели на отрезках, затем два прохода с отрезками соседей.
+        // Ближайшая точка границы: затравка на отрезках, затем два прохода по соседям.
         var owner = new int[n];
         var near = new (double X, double Y)[n];
         var depth = new double[n];
@@ -57,7 +57,7 @@ public static class SilhouetteMeasure
             for (int i = 0; i < nx; i++)
                 depth[i + j * nx] = cross.Count(c => c < ox + (i + 0.5) * res) % 2 == 1 ? Math.Sqrt(depth[i + j * nx]) : 0;
         }
-        // Ось штриха — между соседями со встречными (больше 120°) направлениями к границе; биссектрисы углов не в счёт.
+        // Ось штриха — между соседями со встречными (>120°) направлениями к границе.
         List<(double Width, double X, double Y)> ridge = [];
         for (int q = 0; q < n; q++)
             foreach (int r in new[] { q + 1, q + nx })
@@ -73,7 +73,6 @@ public static class SilhouetteMeasure
             Pieces(depth, nx, 0), [.. table.Select(c => (c, Pieces(depth, nx, c)))]);
     }
 
-    // Кайма снаружи, поэтому соседи по строке не переходят через край.
     private static int Pieces(double[] depth, int nx, double offset)
     {
         var seen = new bool[depth.Length];

@@ -70,7 +70,7 @@ public static class SketchDimensions
         + (fixes.Count == 0 ? anchored ? "" : " Решатель может сдвинуть контур целиком" + Help
             : $" Зафиксированы примитивы {string.Join(", ", fixes.Select(f => $"[{f.Entity}]"))}, чтобы их группы не уплыли{Help}");
 
-    /// <summary>Значения вычислены лишь для проверки выражений до правки эскиза: размер получает само выражение.</summary>
+    /// <summary>Значения нужны лишь для проверки выражений: размер получает само выражение.</summary>
     public static IReadOnlyList<SketchDimension> WithValues(IReadOnlyList<SketchDimension> dimensions, IReadOnlyList<double> values) => dimensions;
 
     public static string Describe(IReadOnlyList<SketchDimension> dimensions, IReadOnlyList<(string Name, double? Reached)> reached, SketchConstraintState? state) =>

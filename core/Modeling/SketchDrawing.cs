@@ -2,7 +2,6 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using Kompas6Constants;
 using KompasAPI7;
-using static Kompas6Constants.DrawingObjectTypeEnum;
 
 namespace Kompas.Mcp.Core.Modeling;
 
@@ -51,7 +50,7 @@ internal static class SketchDrawing
             try
             {
                 var (first, p1) = At(d.Entity, d.Point);
-                // Без to длина и проекции — между концами того же отрезка.
+                // Без to — между концами того же отрезка.
                 var (second, p2) = d.To switch
                 {
                     { IsRef: true } r => (null, r.Ref!.Trim().ToLowerInvariant() switch { "origin" => 0, "xaxis" => 1, _ => 2 }),
@@ -91,16 +90,7 @@ internal static class SketchDrawing
 
     public static string Contents(IDrawingObject[] objects) =>
         (objects.Length == 0 ? "пусто" : string.Join(", ", objects.GroupBy(o => o.DrawingObjectType).OrderBy(g => g.Key)
-            .Select(g => $"{g.Key switch
-            {
-                ksDrLineSeg => "отрезков",
-                ksDrCircle => "окружностей",
-                ksDrArc => "дуг",
-                ksDrPoint => "точек",
-                ksDrText => "надписей",
-                ksDrDimension => "размеров",
-                _ => "вставок фрагментов",
-            }} {g.Count()}")))
+            .Select(g => $"{((int)g.Key - 1 is >= 0 and < 6 and var k ? "отрезков окружностей дуг точек надписей размеров".Split()[k] : "вставок фрагментов")} {g.Count()}")))
         + (Gabarit(objects).Box is { } b ? F($"; габарит {b.X2 - b.X1}×{b.Y2 - b.Y1} мм, X [{b.X1}; {b.X2}], Y [{b.Y1}; {b.Y2}]") : "");
 
     // Числа — до тысячных, без «-0».

@@ -7,14 +7,14 @@ public static class SketchFillets
 {
     public static bool Any(IReadOnlyList<SketchEntity> entities) => entities.Any(e => e.Type == "fillet");
 
-    /// <summary>Размеры вместе с радиусами скруглений; скругление не по углу отвергается до правки эскиза.</summary>
+    /// <summary>Размеры и радиусы скруглений; скругление не по углу — отказ до правки эскиза.</summary>
     public static IReadOnlyList<SketchDimensionInput>? WithDimensions(IReadOnlyList<SketchEntity> entities, IReadOnlyList<SketchDimensionInput>? dimensions) =>
         Any(entities) && Resolve(entities) is not null
             ? [.. dimensions ?? [], .. entities.Select((e, i) => (e, i)).Where(f => f.e.Type == "fillet" && dimensions?.Any(d => d.Entity == f.i) != true)
                 .Select(f => new SketchDimensionInput { Kind = "radius", Entity = f.i, Value = f.e.Radius })]
             : dimensions;
 
-    /// <summary>Рёбра примитивов; fillet — дуга на своём месте, отрезки его угла укорочены до касания.</summary>
+    /// <summary>Рёбра примитивов; fillet — дуга, отрезки угла укорочены до касания.</summary>
     internal static List<SketchEdge>[] Resolve(IReadOnlyList<SketchEntity> entities)
     {
         var parts = entities.Select(e => e.Edges().ToList()).ToArray();

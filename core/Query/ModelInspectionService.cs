@@ -67,12 +67,14 @@ public sealed class ModelInspectionService(KompasSession session)
     private static object Resolve(IApplication app, IKompasDocument3D doc, MeasureTarget t)
     {
         IPart7 part = Part(app, t.Component);
+        // a component is measured where it stands, against the assembly's origin, axes and planes
+        IBody7[] bodies = part.PlacedBodies;
         return t.Kind switch
         {
-            "face" => Pick(doc, Faces(part), t, "Грани"),
-            "body" => Pick(doc, part.ResultBodies, t, "Тела"),
-            "edge" => At(Edges(part), t.Index!.Value, "Ребра"),
-            "vertex" => At(Vertices(part), t.Index!.Value, "Вершины"),
+            "face" => Pick(doc, bodies.SelectMany(b => b.Faces).ToArray(), t, "Грани"),
+            "body" => Pick(doc, bodies, t, "Тела"),
+            "edge" => At(bodies.SelectMany(b => b.Edges).ToArray(), t.Index!.Value, "Ребра"),
+            "vertex" => At(bodies.SelectMany(b => b.Vertices).ToArray(), t.Index!.Value, "Вершины"),
             "origin" => new double[3],
             _ => part.DefaultObject(t.Kind switch
             {

@@ -3,6 +3,6 @@ namespace KompasAPI7;
 
 public partial interface IKompasDocument2D
 {
-    /// <summary>Прочитать чертёж AutoCAD (DXF, DWG) в этот новый документ; false — не прочитан.</summary>
+    /// <summary>Прочитать DXF/DWG в этот новый документ.</summary>
     bool LoadFromAdditionFormat(string fileName);
 }

@@ -11,6 +11,9 @@ public partial interface IPart7
     /// <summary>null — файл не читается.</summary>
     IPart7? AddFromFile(string fileName);
 
+    /// <summary>Тела компонента на месте в сборке (ResultBodies — в его СК); у модели документа — её тела.</summary>
+    IBody7[] PlacedBodies { get; }
+
     /// <summary>Положение компонента: {начало, ось X, ось Y} в сборке.</summary>
     double[] Placement { get; set; }
     bool Fixed { get; set; }

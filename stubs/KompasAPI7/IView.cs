@@ -18,7 +18,6 @@ public partial interface IView
 
     IDrawingContainer DrawingContainer { get; }
 
-    /// <summary>Точка модели в СК вида: x, y.</summary>
     double[] ProjectPoint(double x, double y, double z);
 
     ISymbol2D AddSymbol(ksSymbol2DTypeEnum type, double[] points, string text, int style, double angle, IDrawingObject? baseObject);

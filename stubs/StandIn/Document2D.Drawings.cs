@@ -12,7 +12,8 @@ public sealed partial class Document2D
     public string TechnicalDemand { get; set; } = "";
     public DrawingMark SpecRough { get; set; } = new() { SymbolType = ksSymbol2DTypeEnum.ksRough };
 
-    IView[] IKompasDocument2D.Views => [.. Views.Select(v => { v.Doc = this; return v; })];
+    // the sheet's view holds what ActiveContainer puts on the drawing
+    IView[] IKompasDocument2D.Views => [.. Views.Select(v => { (v.Doc, Views[0].Objects) = (this, Objects); return v; })];
     ILayoutSheet[] IKompasDocument2D.LayoutSheets => [.. Sheets.Select(s => { s.Doc = this; return s; })];
     ISymbol2D IKompasDocument2D.SpecRough => SpecRough;
 
@@ -36,10 +37,11 @@ public sealed partial class Document2D
         return view;
     }
 
-    /// <summary>Первый лист: рамка, основная надпись, объекты видов; обозначения синим, 96 dpi при resolution 0.</summary>
+    // sheet 1: frame, title block, the views' objects; hidden lines grey, symbols blue; resolution 0 is 96 dpi
     public bool SaveAsToRasterFormat(string path, int resolution, bool greyScale)
     {
         var (w, h) = (Sheets[0].Width, Sheets[0].Height);
+        Views[0].Objects = Objects;
         double k = Math.Min((resolution > 0 ? resolution : 96) / 25.4, 6000 / Math.Max(w, h));
         var png = new PngCanvas((int)(w * k) + 1, (int)(h * k) + 1);
         void Poly(IEnumerable<(double X, double Y)> points, int color) => points.Zip(points.Skip(1))
@@ -48,7 +50,7 @@ public sealed partial class Document2D
         Poly([(w - 190, 5), (w - 190, 60), (w - 5, 60)], 0);
         foreach (var v in Views)
             foreach (var o in v.Objects)
-                Poly(o.Outline().Select(p => (v.X + p.X * v.Scale, v.Y + p.Y * v.Scale)), greyScale || o is not DrawingMark ? 0 : 0x0000C0);
+                Poly(o.Outline().Select(p => (v.X + p.X * v.Scale, v.Y + p.Y * v.Scale)), o switch { SketchLine { Style: 4 } => 0x909090, DrawingMark when !greyScale => 0x0000C0, _ => 0 });
         File.WriteAllBytes(path, png.Encode());
         return true;
     }

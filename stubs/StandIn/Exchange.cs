@@ -28,7 +28,7 @@ public sealed partial class Document3D
             bool colour = format != format_STEP_AP203;
             File.WriteAllText(fileName, $"ISO-10303-21;\nHEADER;\nFILE_SCHEMA(('{(colour ? "AUTOMOTIVE_DESIGN" : "CONFIG_CONTROL_DESIGN")}'));\nENDSEC;\nDATA;\n"
                 + string.Concat(bodies.Select((b, i) => $"#{2 * i + 1}=STAND_IN_BODY('{JsonSerializer.Serialize(ExchangeFeature.Copy(b, colour), Pieces)}');\n"
-                    + (colour ? Invariant($"#{2 * i + 2}=COLOUR_RGB('',{(b.Color >> 16 & 255) / 255.0:0.###},{(b.Color >> 8 & 255) / 255.0:0.###},{(b.Color & 255) / 255.0:0.###});\n") : "")))
+                    + (colour ? $"#{2 * i + 2}=COLOUR_RGB('',{string.Join(",", new[] { 16, 8, 0 }.Select(k => Invariant($"{(b.Color >> k & 255) / 255.0:0.###}")))});\n" : "")))
                 + "ENDSEC;\nEND-ISO-10303-21;\n");
         }
         else return false;

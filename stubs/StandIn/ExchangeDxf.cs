@@ -20,8 +20,11 @@ public sealed partial class Document2D
             {
                 // an entity ends where the next one starts
                 if (entities && kind is "LINE" or "CIRCLE" or "ARC")
-                    added += (kind == "LINE" ? canvas.AddLineSegment(G(10), G(20), G(11), G(21), 1)
-                        : kind == "ARC" ? canvas.AddArc(G(10), G(20), G(40), G(50), G(51)) : (object)canvas.AddCircle(G(10), G(20), G(40))) is null ? 0 : 1;
+                {
+                    _ = kind == "LINE" ? canvas.AddLineSegment(G(10), G(20), G(11), G(21), 1)
+                        : kind == "ARC" ? canvas.AddArc(G(10), G(20), G(40), G(50), G(51)) : (object)canvas.AddCircle(G(10), G(20), G(40));
+                    added++;
+                }
                 (kind, v) = (value, []);
                 entities &= value != "ENDSEC";
             }

@@ -14,7 +14,7 @@ public sealed partial class FeatureBlend : FeatureOperation
         {
             (Body body, Edge e) = at.Index is { } i
                 ? i >= 0 && i < edges.Count ? edges[i] : throw Fail($"Нет ребра [{i}] (рёбер: {edges.Count}).")
-                : EdgeAt(edges, new Vec3(at.Point![0], at.Point[1], at.Point[2]));
+                : EdgeAt(edges, V(at.Point!));
             Face[] faces = [body.Faces()[e.Face1], body.Faces()[e.Face2]];
             if (e.Turn <= Tol) throw Fail($"Ребро от {At(e.Start)} не выпуклое: уголка для {(Kind == o3d_fillet ? "скругления" : "фаски")} нет.");
             if (e.Kind == EdgeKind.Line && faces.All(f => f.Kind == FaceKind.Plane))
@@ -24,7 +24,7 @@ public sealed partial class FeatureBlend : FeatureOperation
                 continue;
             }
             if (e.Kind != EdgeKind.Circle || faces.FirstOrDefault(f => f.Kind == FaceKind.Plane) is not { } cap || faces.All(f => f.Kind == FaceKind.Plane))
-                throw Fail($"Ребро от {At(e.Start)}: stand-in скругляет и снимает фаску только у прямых рёбер между плоскими гранями и окружностей на торце тела вращения.");
+                throw Fail($"Ребро от {At(e.Start)}: stand-in обрабатывает лишь прямые рёбра плоских граней и окружности торцов.");
             Vec3 u = -cap.Direction.Unit(), rho = (e.Start - e.Centre).Unit();
             int s = Inside(body, e.Start + u * 1e-3 - rho * 1e-3) ? -1 : 1;
             if (s < 0 && r > e.Radius - Tol) throw Fail($"Размер {r} не меньше радиуса ребра {e.Radius}.");

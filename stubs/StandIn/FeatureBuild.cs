@@ -18,7 +18,6 @@ public abstract partial class Feature
     public ksBooleanTypeEnum BooleanType { get; set; }
     public bool Closed { get; set; }
     public bool Geometric { get; set; }
-    public virtual IEnumerable<Feature> Uses => Refs.Select(r => r.Node).OfType<Feature>();
 
     public bool Create()
     {
@@ -33,7 +32,7 @@ public abstract partial class Feature
     public bool Delete()
     {
         HashSet<Feature> gone = [this];
-        foreach (Feature f in Model!.Features.Where(f => f.Uses.Any(gone.Contains))) gone.Add(f);
+        foreach (Feature f in Model!.Features.Where(f => f.Refs.Any(r => r.Node is { } n && gone.Contains(n)))) gone.Add(f);
         Model.Features.RemoveAll(gone.Contains);
         return Model.Rebuild() || true;
     }

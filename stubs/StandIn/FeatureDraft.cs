@@ -16,7 +16,7 @@ public sealed partial class FeatureDraft : FeatureOperation
                 throw Fail($"Грань [{i}] не найдена, не плоская или не поперёк нейтральной плоскости.");
             Body body = faces[i].Body;
             Vec3 n = face.Direction.Unit(), w = n.Cross(m);
-            Edge[] all = [.. body.Edges()];
+            var all = body.Edges();
             Vec3[] points = [.. face.Edges.SelectMany(j => new[] { all[j].Start, all[j].End, all[j].Middle })];
             double lo = points.Min(p => p.Dot(m)), hi = points.Max(p => p.Dot(m)), wlo = points.Min(p => p.Dot(w)), whi = points.Max(p => p.Dot(w));
             if (lo > Tol || hi < -Tol) throw Fail($"Грань [{i}] не пересекает нейтральную плоскость.");

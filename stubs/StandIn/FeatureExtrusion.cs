@@ -8,8 +8,7 @@ public sealed partial class FeatureExtrusion : FeatureOperation
     protected override void Make(Model3D model)
     {
         Sketch sketch = SketchAt(0);
-        IReadOnlyList<Contour> contours = sketch.Contours();
-        if (contours.Count == 0) throw Fail($"В эскизе нет замкнутого контура.");
+        IReadOnlyList<Contour> contours = Loops(sketch);
         Frame f = sketch.Frame;
         int sign = Forward != Cut ? 1 : -1;
         double depth = EndType == ksEndTypeEnum.etThroughAll ? double.MaxValue : 0;

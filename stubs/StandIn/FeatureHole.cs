@@ -8,8 +8,7 @@ public sealed partial class FeatureHole : FeatureOperation
 {
     protected override void Make(Model3D model)
     {
-        double[] at = Refs.FirstOrDefault()?.Point ?? throw Fail($"Не задан центр отверстия.");
-        Vec3 c = new(at[0], at[1], at[2]);
+        Vec3 c = V(Refs.FirstOrDefault()?.Point ?? throw Fail($"Не задан центр отверстия."));
         (Body body, Face face) = FaceAt(model, c, FaceKind.Plane) ?? throw Fail($"Центр {At(c)} не лежит на плоской грани тела.");
         Frame f = Along(c, -face.Direction);
         double r = Positive("Диаметр") / 2, head = 0, top;

@@ -5,8 +5,7 @@ public sealed partial class FeatureLoft : FeatureOperation
 {
     protected override void Make(Model3D model)
     {
-        List<(Sketch Sketch, Contour Contour)> sections = [.. Refs.Select((_, i) => SketchAt(i)).Select(s =>
-            (s, s.Contours().FirstOrDefault() ?? throw Fail($"В эскизе «{s.Name}» нет замкнутого контура.")))];
+        List<(Sketch Sketch, Contour Contour)> sections = [.. Refs.Select((_, i) => SketchAt(i)).Select(s => (s, Loops(s)[0]))];
         if (sections.Count < 2) throw Fail($"Нужно минимум два сечения.");
         for (int i = 0; i < (Closed ? sections.Count : sections.Count - 1); i++)
         {

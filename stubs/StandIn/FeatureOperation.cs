@@ -83,6 +83,10 @@ public abstract partial class FeatureOperation : Feature
     protected Sketch SketchAt(int n) => Refs.ElementAtOrDefault(n)?.Node is Sketch { Excluded: false, Error: "" } s
         ? s : throw Fail($"Эскиз опоры удалён, исключён из расчёта или с ошибкой.");
 
+    protected IReadOnlyList<Contour> Loops(Sketch s) => s.Contours() is { Count: > 0 } c ? c : throw Fail($"В эскизе «{s.Name}» нет замкнутого контура.");
+
+    protected static Vec3 V(double[] p) => new(p[0], p[1], p[2]);
+
     protected double Positive(string note) => Value(note) is var v && v > 0 ? v : throw Fail($"«{note}» должен быть больше нуля, задано {v}.");
 
     protected static Prism Extruded(Frame frame, Contour contour, int sign, double from, double height, bool cut) => sign > 0

@@ -7,13 +7,11 @@ public sealed partial class FeatureRotation : FeatureOperation
     {
         Sketch sketch = SketchAt(0);
         if (sketch.AxisLine() is not { } axis) throw Fail($"В эскизе нет осевой линии (type=axis): вращать не вокруг чего.");
-        IReadOnlyList<Contour> contours = sketch.Contours();
-        if (contours.Count == 0) throw Fail($"В эскизе нет замкнутого контура.");
         double angle = Positive("Угол 1");
         if (angle > 360 + Tol) throw Fail($"Угол вращения больше 360°: {angle}.");
         Frame f = sketch.Frame;
         Vec3 a = axis.A, u = (axis.B - axis.A).Unit(), v = new(-u.Y, u.X, 0);
-        foreach (Contour c in contours)
+        foreach (Contour c in Loops(sketch))
         {
             double[] r = [.. c.Polygon.Select(p => (p - a).Dot(v))];
             if (r.Min() < -Tol && r.Max() > Tol) throw Fail($"Контур пересекает ось вращения.");

@@ -20,7 +20,7 @@ public sealed partial class FeatureShell : FeatureOperation
                 throw Fail($"Грань [{at.Index}] не лежит на габарите тела: stand-in открывает только такие.");
             (n[k] > 0 ? hi : lo)[k] = 0;
         }
-        Vec3 min = box.Min, max = box.Max, dlo = new(lo[0], lo[1], lo[2]), dhi = new(hi[0], hi[1], hi[2]);
+        Vec3 min = box.Min, max = box.Max, dlo = V(lo), dhi = V(hi);
         (Vec3 a, Vec3 b) = Forward ? (min - dlo, max + dhi) : (min + dlo, max - dhi);
         Vec3 inner = Forward ? max - min : b - a;
         if (inner.X <= Tol || inner.Y <= Tol || inner.Z <= Tol) throw Fail($"Толщина {t} не меньше половины габарита тела.");

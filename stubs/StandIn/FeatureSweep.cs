@@ -6,7 +6,7 @@ public sealed partial class FeatureSweep : FeatureOperation
     protected override void Make(Model3D model)
     {
         Sketch profile = SketchAt(0), path = SketchAt(1);
-        Contour c = profile.Contours().FirstOrDefault() ?? throw Fail($"В эскизе профиля нет замкнутого контура.");
+        Contour c = Loops(profile)[0];
         List<Segment> curves = Curves(path);
         if (curves.Count == 0) throw Fail($"В эскизе траектории нет отрезков и дуг.");
         Frame f = profile.Frame;

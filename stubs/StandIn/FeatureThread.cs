@@ -29,7 +29,7 @@ public sealed partial class FeatureThread : FeatureOperation, IThread
         return Refs.FirstOrDefault() switch
         {
             { Index: { } i } => i >= 0 && i < faces.Count && faces[i].Face.Kind == FaceKind.Cylinder ? faces[i] : null,
-            { Point: { } p } => FaceAt(Model!, new Vec3(p[0], p[1], p[2]), FaceKind.Cylinder),
+            { Point: { } p } => FaceAt(Model!, V(p), FaceKind.Cylinder),
             _ => null,
         };
     }

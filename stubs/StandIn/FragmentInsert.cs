@@ -6,7 +6,6 @@ namespace Kompas.StandIn;
 public sealed partial class FragmentInsert : SketchObject
 {
     public string Path { get; set; } = "";
-    public string Name { get; set; } = "";
     public ksInsertFragmentModeEnum Mode { get; set; }
     public FragmentPlacement At { get; set; }
     public List<SketchObject> Content { get; set; } = [];

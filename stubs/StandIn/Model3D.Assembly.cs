@@ -15,6 +15,8 @@ public sealed partial class Model3D
     [JsonIgnore]
     public Component? Owner { get; set; }
 
+    IBody7[] IPart7.PlacedBodies => Owner is { } c ? [.. c.Placed.Where(b => b.Pieces.Any(p => !p.Cut))] : ((IPart7)this).ResultBodies;
+
     IPart7[] IPart7.Parts => [.. Features.OfType<Component>().Select(c => c.Part)];
 
     IMateConstraint3D[] IPart7.MateConstraints

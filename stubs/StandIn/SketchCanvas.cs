@@ -20,7 +20,7 @@ internal sealed class SketchCanvas(List<SketchObject> objects, Sketch? sketch) :
     public IPoint AddPoint(double x, double y) => Put(new SketchPoint { X = x, Y = y });
 
     public IDrawingText AddText(double x, double y, string text, double height, string? fontName, double widthFactor, bool bold, bool italic, double angle) =>
-        Put(new SketchText { X = x, Y = y, Str = text, Height = height, FontName = fontName, WidthFactor = widthFactor, Bold = bold, Italic = italic, Angle = angle });
+        Put(new SketchText { X = x, Y = y, Str = text, Height = height, WidthFactor = widthFactor, Bold = bold, Italic = italic, Angle = angle });
 
     public IDimension AddDimension(ksSketchDimensionEnum type, IDrawingObject first, int firstPoint, IDrawingObject? second, int secondPoint, string expression)
     {
@@ -47,7 +47,7 @@ internal sealed class SketchCanvas(List<SketchObject> objects, Sketch? sketch) :
             throw new COMException($"«{path}» — не фрагмент КОМПАС.");
         var at = new FragmentPlacement(x, y, angle, scale, mirror);
         if (mode != ksInsertFragmentModeEnum.ksFragmentExplode)
-            return Put(new FragmentInsert { Path = Path.GetFullPath(path), Mode = mode, At = at, Content = fragment.Objects, Name = name ?? fragment.Name });
+            return Put(new FragmentInsert { Path = Path.GetFullPath(path), Mode = mode, At = at, Content = fragment.Objects });
         fragment.Objects.Select(o => o.Moved(at)).OfType<SketchObject>().ToList().ForEach(o => Put(o));
         return null;
     }

@@ -29,16 +29,16 @@ public static class SketchKinds
         Face? face = at switch
         {
             int i when i >= 0 && i < model.Faces.Count => model.Faces[i].Face,
-            double[] { Length: 3 } p => model.Faces.Select(f => f.Face).Where(f => f.Kind == FaceKind.Plane
-                && Math.Abs(f.Direction.Unit().Dot(new Vec3(p[0], p[1], p[2]) - f.Point)) < 1e-4).MinBy(f => (f.Centre - new Vec3(p[0], p[1], p[2])).Length()),
+            double[] { Length: 3 } p when new Vec3(p[0], p[1], p[2]) is var v => model.Faces.Select(f => f.Face)
+                .Where(f => f.Kind == FaceKind.Plane && Math.Abs(f.Direction.Unit().Dot(v - f.Point)) < 1e-4).MinBy(f => (f.Centre - v).Length()),
             _ => null,
         };
-        Vec3 n = face?.Direction.Unit() ?? default, x = Math.Abs(n.X) > 0.9 ? Vec3.Axis(2) : Vec3.Axis(0);
+        Vec3 n = face?.Direction.Unit() ?? default, x = Math.Abs(n.X) > 0.9 ? Vec3.Axis(2) : Vec3.Axis(0), u = x - n * n.Dot(x);
         Frame? frame = at switch
         {
             ksObj3dTypeEnum plane => Frame(plane),
             SketchAuxPlane aux => aux.Frame,
-            _ when face is { Kind: FaceKind.Plane } => StandIn.Frame.Of(n * n.Dot(face.Point), x - n * n.Dot(x), n.Cross(x - n * n.Dot(x))),
+            _ when face is { Kind: FaceKind.Plane } => StandIn.Frame.Of(n * n.Dot(face.Point), u, n.Cross(u)),
             _ => null,
         };
         error = frame is not null ? "" : at is int or double[] ? "Плоская грань не найдена — грани даёт list_faces." : "Основание — не плоскость.";

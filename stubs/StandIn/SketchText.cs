@@ -10,7 +10,6 @@ public sealed partial class SketchText : SketchObject, IDrawingText
     public double Y { get; set; }
     public string Str { get; set; } = "";
     public double Height { get; set; }
-    public string? FontName { get; set; }
     public double WidthFactor { get; set; } = 1;
     public bool Bold { get; set; }
     public bool Italic { get; set; }
@@ -27,7 +26,7 @@ public sealed partial class SketchText : SketchObject, IDrawingText
 
     internal override SketchObject Moved(FragmentPlacement at) => at.Map(X, Y) is var p ? new SketchText
     {
-        X = p.X, Y = p.Y, Str = Str, Height = Height * at.Scale, FontName = FontName, WidthFactor = WidthFactor,
+        X = p.X, Y = p.Y, Str = Str, Height = Height * at.Scale, WidthFactor = WidthFactor,
         Bold = Bold, Italic = Italic, Angle = Angle + at.Angle,
     } : this;
 }

@@ -70,13 +70,17 @@ public sealed partial class View : IView
 
     internal Model3D? Model() => Document.Read(SourceFileName) is Document3D d ? d.TopPart : null;
 
-    /// <summary>Рёбра модели (с той стороны, что keep) в СК вида; невидимые — штриховой линией (стиль 4) или никак.</summary>
+    // model edges (on keep's side) in view coordinates; hidden ones dashed (style 4) or left out
     internal void Project(Model3D model, Func<Vec3, bool>? keep = null)
     {
         var tris = model.Bodies.SelectMany(b => b.Triangles()).Where(t => keep?.Invoke((t.A + t.B + t.C) / 3) != false).ToList();
         HashSet<string> seen = [];
-        foreach (var (e, hidden) in model.Bodies.SelectMany(b => b.Edges()).Where(e => keep?.Invoke(e.Middle) != false)
-            .Select(e => (e, tris.Any(t => Hit(e.Middle, Axes.Z, t)))).OrderBy(h => h.Item2))
+        // a cylinder's outline: the two generators seen edge-on (a full cylinder is area / 2πR long)
+        var outlines = model.Bodies.SelectMany(b => b.Faces()).Where(f => f.Kind == FaceKind.Cylinder && f.Direction.Unit().Cross(Axes.Z).Length() > 1e-9)
+            .SelectMany(f => (f.Direction.Unit() * (f.Area / (4 * Math.PI * f.Radius)), f.Direction.Cross(Axes.Z).Unit() * f.Radius) is var (h, o)
+                ? new[] { o, -o }.Select(o => new Edge(EdgeKind.Line, f.Centre - h + o, f.Centre + h + o, f.Centre + o, 2 * h.Length(), -1, -1, 0)) : []);
+        foreach (var (e, hidden) in model.Bodies.SelectMany(b => b.Edges()).Concat(outlines).Where(e => keep?.Invoke(e.Middle) != false)
+            .Select(e => (e, tris.Any(t => Hit(e.Middle, Axes.Z, t)))).OrderBy(h => h.Item2).ThenByDescending(h => h.e.Length))
         {
             if (hidden && !HiddenLinesVisible) continue;
             Vec3 n = Axes.LocalDir(e.Axis), c = Axes.Local(e.Centre);
@@ -100,12 +104,16 @@ public sealed partial class View : IView
                 Add(new SketchLine { X1 = q[i].X, Y1 = q[i].Y, X2 = q[i + 1].X, Y2 = q[i + 1].Y, Style = hidden ? 4 : 1 });
         }
 
+        // a line lying on one already drawn (a rim seen edge-on, a hidden line under a visible one) is not drawn again
         void Add(SketchObject o)
         {
-            if (seen.Add(o.GetType().Name + string.Join(",", o.Outline().Select(v => FormattableString.Invariant($"{Math.Round(v.X, 4) + 0.0};{Math.Round(v.Y, 4) + 0.0}")).Order())))
+            if (!(o is SketchLine n && Objects.OfType<SketchLine>().Any(l => On(l, n.X1, n.Y1) && On(l, n.X2, n.Y2))) && seen.Add(o.GetType().Name + string.Join(",", o.Outline().Select(v => FormattableString.Invariant($"{Math.Round(v.X, 4) + 0.0};{Math.Round(v.Y, 4) + 0.0}")).Order())))
                 Objects.Add(o);
         }
     }
+
+    private static bool On(SketchLine l, double x, double y) =>
+        double.Hypot(x - l.X1, y - l.Y1) + double.Hypot(x - l.X2, y - l.Y2) - double.Hypot(l.X2 - l.X1, l.Y2 - l.Y1) < 1e-6;
 
     private static double Deg(Vec3 v) => Math.Atan2(v.Y, v.X) * 180 / Math.PI;
 

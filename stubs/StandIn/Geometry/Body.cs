@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — тело из кусков.
+// Stand-in КОМПАС: геометрия — тело из кусков; плоская грань, на которую лёг другой кусок, теряет его площадь.
 namespace Kompas.StandIn;
 
 public sealed partial class Body

@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — замкнутый контур.
+// Stand-in КОМПАС: геометрия — один замкнутый контур в XY, обход приводится к обходу против часовой.
 namespace Kompas.StandIn;
 
 public sealed class Contour

@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — ребро.
+// Stand-in КОМПАС: геометрия — ребро в мире (у окружности Start = End); Turn — угол между нормалями граней: + выпуклое, − вогнутое.
 namespace Kompas.StandIn;
 
 public sealed record Edge(EdgeKind Kind, Vec3 Start, Vec3 End, Vec3 Middle, double Length, int Face1, int Face2, double Turn,

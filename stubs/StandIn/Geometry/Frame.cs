@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — система координат.
+// Stand-in КОМПАС: геометрия — система координат (после зеркала левая); f.In(outer) — f, заданная в координатах outer.
 namespace Kompas.StandIn;
 
 public sealed record Frame(Vec3 Origin, Vec3 X, Vec3 Y, Vec3 Z)

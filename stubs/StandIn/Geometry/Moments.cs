@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — интегралы области.
+// Stand-in КОМПАС: геометрия — интегралы области: площадь, ∫x, ∫y, ∫x², ∫y², ∫xy.
 namespace Kompas.StandIn;
 
 public readonly record struct Moments(double Area, double X, double Y, double Xx, double Yy, double Xy)

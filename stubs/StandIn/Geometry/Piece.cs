@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — кусок тела.
+// Stand-in КОМПАС: геометрия — простой кусок тела в своей системе; Cut — вычитается, пересечения не разрешаются.
 using System.Text.Json.Serialization;
 
 namespace Kompas.StandIn;

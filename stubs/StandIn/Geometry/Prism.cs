@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — призма.
+// Stand-in КОМПАС: геометрия — контур в XY системы, выдавленный по Z от 0 до Height; грани: 0 низ, 1 верх, 2+i бок элемента i.
 namespace Kompas.StandIn;
 
 public sealed record Prism(Frame Frame, Contour Contour, double Height, bool Cut = false) : Piece(Frame, Cut)

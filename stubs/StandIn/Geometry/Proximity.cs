@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — расстояния и углы.
+// Stand-in КОМПАС: геометрия — расстояния и углы между точками, отрезками и треугольниками; плоскость и ось — очень большие.
 namespace Kompas.StandIn;
 
 public sealed class Proximity
@@ -11,12 +11,11 @@ public sealed class Proximity
     public Vec3? Normal { get; init; }
 
     public static Proximity Point(Vec3 p) => new() { Points = { p } };
+
     public static Proximity Axis(Vec3 origin, Vec3 direction) => new Proximity { Line = direction }.Polyline([origin - direction * Far, origin + direction * Far]);
-    public static Proximity Plane(Frame frame)
-    {
-        Vec3 a = frame.Point(-Far, -Far), b = frame.Point(Far, -Far), c = frame.Point(Far, Far), d = frame.Point(-Far, Far);
-        return new Proximity { Normal = frame.Z }.Mesh([new(a, b, c), new(a, c, d)]);
-    }
+
+    public static Proximity Plane(Frame f) =>
+        new Proximity { Normal = f.Z }.Mesh([new(f.Point(-Far, -Far), f.Point(Far, -Far), f.Point(Far, Far)), new(f.Point(-Far, -Far), f.Point(Far, Far), f.Point(-Far, Far))]);
 
     public Proximity Mesh(IEnumerable<Triangle> triangles)
     {
@@ -37,60 +36,47 @@ public sealed class Proximity
 
     public (double Distance, Vec3 P, Vec3 Q) Nearest(Proximity other)
     {
-        (double D, Vec3 P, Vec3 Q) best = (double.MaxValue, default, default);
-        void Try(Vec3 p, Vec3 q)
-        {
-            double d = (p - q).Length();
-            if (d < best.D) best = (d, p, q);
-        }
-        foreach (Vec3 p in Points.Distinct()) other.Closest(p, q => Try(p, q));
-        foreach (Vec3 q in other.Points.Distinct()) Closest(q, p => Try(p, q));
-        var mine = Segments.Distinct().ToList();
         var theirs = other.Segments.Distinct().ToList();
-        foreach (var s in mine)
-        {
-            foreach (var t in theirs)
-            {
-                var (p, q) = SegmentSegment(s.A, s.B, t.A, t.B);
-                Try(p, q);
-            }
-            foreach (Triangle t in other.Triangles) if (Pierce(s.A, s.B, t) is { } x) Try(x, x);
-        }
-        foreach (var s in theirs) foreach (Triangle t in Triangles) if (Pierce(s.A, s.B, t) is { } x) Try(x, x);
-        return best;
+        return Points.Distinct().SelectMany(p => other.Closest(p).Select(q => (p, q)))
+            .Concat(other.Points.Distinct().SelectMany(q => Closest(q).Select(p => (p, q))))
+            .Concat(Segments.Distinct().SelectMany(s => theirs.Select(t => SegmentSegment(s.A, s.B, t.A, t.B))))
+            .Concat(Pierce(other)).Concat(other.Pierce(this))
+            .Select(x => ((x.Item1 - x.Item2).Length(), x.Item1, x.Item2)).MinBy(x => x.Item1);
     }
 
     public double? Angle(Proximity other)
     {
-        double Deg(double c) => Math.Acos(Math.Clamp(Math.Abs(c), 0, 1)) * 180 / Math.PI;
+        double Deg(Vec3 a, Vec3 b) => Math.Acos(Math.Clamp(Math.Abs(a.Unit().Dot(b.Unit())), 0, 1)) * 180 / Math.PI;
         return (Line, Normal, other.Line, other.Normal) switch
         {
-            ({ } u, _, { } v, _) => Deg(u.Unit().Dot(v.Unit())),
-            (_, { } n, _, { } m) => Deg(n.Unit().Dot(m.Unit())),
-            ({ } u, _, _, { } m) => 90 - Deg(u.Unit().Dot(m.Unit())),
-            (_, { } n, { } v, _) => 90 - Deg(n.Unit().Dot(v.Unit())),
+            ({ } u, _, { } v, _) => Deg(u, v),
+            (_, { } n, _, { } m) => Deg(n, m),
+            ({ } u, _, _, { } m) => 90 - Deg(u, m),
+            (_, { } n, { } v, _) => 90 - Deg(n, v),
             _ => null,
         };
     }
 
-    private void Closest(Vec3 p, Action<Vec3> found)
+    private IEnumerable<Vec3> Closest(Vec3 p) => Points.Concat(Segments.Select(s => OnSegment(p, s.A, s.B))).Concat(Triangles
+        .Select(t => (t, n: (t.B - t.A).Cross(t.C - t.A))).Select(x => (x.t, x.n, q: p - x.n * ((p - x.t.A).Dot(x.n) / x.n.Dot(x.n))))
+        .Where(x => Inside(x.q, x.t, x.n)).Select(x => x.q));
+
+    // Точки, где мои отрезки протыкают треугольники other.
+    private IEnumerable<(Vec3, Vec3)> Pierce(Proximity other) => Segments.Distinct().SelectMany(s => other.Triangles.Select(t =>
     {
-        foreach (Vec3 q in Points) found(q);
-        foreach (var s in Segments) found(OnSegment(p, s.A, s.B));
-        foreach (Triangle t in Triangles)
-        {
-            Vec3 n = (t.B - t.A).Cross(t.C - t.A), q = p - n * ((p - t.A).Dot(n) / n.Dot(n));
-            if (Inside(q, t, n)) found(q);
-        }
-    }
+        Vec3 n = (t.B - t.A).Cross(t.C - t.A);
+        double d0 = (s.A - t.A).Dot(n), d1 = (s.B - t.A).Dot(n);
+        Vec3 x = s.A + (s.B - s.A) * (d0 / (d0 - d1));
+        return d0 * d1 > 0 || d0 == d1 || !Inside(x, t, n) ? ((Vec3, Vec3)?)null : (x, x);
+    })).OfType<(Vec3, Vec3)>();
 
     private static bool Inside(Vec3 q, Triangle t, Vec3 n) =>
         (t.B - t.A).Cross(q - t.A).Dot(n) >= 0 && (t.C - t.B).Cross(q - t.B).Dot(n) >= 0 && (t.A - t.C).Cross(q - t.C).Dot(n) >= 0;
+
     private static Vec3 OnSegment(Vec3 p, Vec3 a, Vec3 b)
     {
         Vec3 e = b - a;
-        double l = e.Dot(e);
-        return l == 0 ? a : a + e * Math.Clamp((p - a).Dot(e) / l, 0, 1);
+        return e.Dot(e) == 0 ? a : a + e * Math.Clamp((p - a).Dot(e) / e.Dot(e), 0, 1);
     }
 
     private static (Vec3, Vec3) SegmentSegment(Vec3 p1, Vec3 q1, Vec3 p2, Vec3 q2)
@@ -102,14 +88,5 @@ public sealed class Proximity
         if (t < 0) (t, s) = (0, Math.Clamp(-c / a, 0, 1));
         else if (t > 1) (t, s) = (1, Math.Clamp((b - c) / a, 0, 1));
         return (p1 + d1 * s, p2 + d2 * t);
-    }
-
-    private static Vec3? Pierce(Vec3 p, Vec3 q, Triangle t)
-    {
-        Vec3 n = (t.B - t.A).Cross(t.C - t.A);
-        double d0 = (p - t.A).Dot(n), d1 = (q - t.A).Dot(n);
-        if (d0 * d1 > 0 || d0 == d1) return null;
-        Vec3 x = p + (q - p) * (d0 / (d0 - d1));
-        return Inside(x, t, n) ? x : null;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — тело вращения.
+// Stand-in КОМПАС: геометрия — контур в XY (y — радиус), повёрнутый вокруг X от Y к Z на Angle, рад.
 namespace Kompas.StandIn;
 
 public sealed record Revolution(Frame Frame, Contour Contour, double Angle = 2 * Math.PI, bool Cut = false) : Piece(Frame, Cut)

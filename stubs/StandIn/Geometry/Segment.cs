@@ -1,4 +1,4 @@
-// Stand-in КОМПАС: геометрия — отрезок или дуга.
+// Stand-in КОМПАС: геометрия — отрезок A→B или дуга вокруг Centre на Sweep (рад, + против часовой) в XY.
 namespace Kompas.StandIn;
 
 public sealed record Segment(Vec3 A, Vec3 B, Vec3 Centre = default, double Sweep = 0)
