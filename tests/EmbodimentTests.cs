@@ -35,7 +35,8 @@ public sealed class EmbodimentTests
         Assert.Contains("[2] вариант «С ребром»", await server.TextAsync("embodiment", Args("add", ("kind", "variant"), ("number", "С ребром"), ("parent", "0"))));
         Assert.Contains("(зеркальное)", await server.TextAsync("embodiment", Args("add", ("kind", "mirror"), ("number", "02"), ("depended", false))));
         var table = await server.TextAsync("describe_model", new() { ["sections"] = "embodiments" });
-        Assert.Contains("[1] ПРОБА.001-01", table);
+        Assert.Contains("[1] ПРОБА.001-01, габарит 600.00 × 50.00 × 10.00 мм", table);
+        Assert.Contains("[0] ПРОБА.001, габарит 200.00 × 50.00 × 10.00 мм", table);
         Assert.Contains("[3] ПРОБА.001-02 (текущее), габарит", table);
     }
 

@@ -62,13 +62,24 @@ public sealed class EmbodimentService(KompasSession session)
         return [.. Enumerable.Range(0, m.EmbodimentCount).Select(i => m.GetEmbodiment(i) is var e ? new EmbodimentInfo(i, e.Number, e.FullMarking, (EmbodimentKind)e.Kind) : null!)];
     }
 
-    // box and mass of the current one only: reading does not switch and rebuild the others
+    // box and mass of each: switch to it, read, and come back to the current one
     internal static ModelDescription.EmbodimentEntry[] Entries(IPart7 part)
     {
-        var c = Change(part);
-        return [.. c.Embodiments.Select(e => new ModelDescription.EmbodimentEntry(e.Index, e.FullMarking.Length > 0 ? e.FullMarking : Label(e),
-            e.Box, e == c.Current ? part.MassInertiaParam.Mass : null, e == c.Current))];
+        var m = (IEmbodimentsManager)part;
+        int current = m.CurrentEmbodimentIndex;
+        try
+        {
+            return [.. List(part).Select(e => m.SetCurrentEmbodiment(e.Index) && part.ResultBodies is { Length: > 0 } bodies
+                ? new ModelDescription.EmbodimentEntry(e.Index, Marking(e), ModelGeometry.Box(bodies), part.MassInertiaParam.Mass, e.Index == current)
+                : new ModelDescription.EmbodimentEntry(e.Index, Marking(e), null, null, e.Index == current))];
+        }
+        finally
+        {
+            m.SetCurrentEmbodiment(current);
+        }
     }
+
+    private static string Marking(EmbodimentInfo e) => e.FullMarking.Length > 0 ? e.FullMarking : Label(e);
 
     internal static string Marking(IPart7 part) => Change(part).Current?.FullMarking ?? part.Marking;
 
