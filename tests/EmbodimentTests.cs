@@ -76,7 +76,7 @@ public sealed class EmbodimentTests
         await using var server = await PartAsync();
         Assert.Contains("Неизвестная операция 'swap'", await server.TextAsync("embodiment", Args("swap")));
         Assert.Contains("component применим только к action=set", await server.TextAsync("embodiment", Args("add", ("number", "01"), ("component", 0))));
-        Assert.Contains("Исполнений нет", await server.TextAsync("embodiment", Args("set", ("target", "1"))));
+        Assert.Contains("не найдено или неоднозначно. Исполнения: [0] «ПРОБА.001».", await server.TextAsync("embodiment", Args("set", ("target", "1"))));
         Assert.Contains("component — только у сборки", await server.TextAsync("embodiment", Args("set", ("target", "1"), ("component", 0))));
         Assert.Contains("Не указан number", await server.TextAsync("embodiment", Args("add")));
         Assert.Contains("Неизвестный вид 'copy'", await server.TextAsync("embodiment", Args("add", ("kind", "copy"), ("number", "1"))));

@@ -6,7 +6,7 @@ namespace Kompas.StandIn;
 
 public sealed partial class Model3D : IEmbodimentsManager
 {
-    public List<Embodiment> Embodiments { get; set; } = [];
+    public List<Embodiment> Embodiments { get; set; } = [new()];
     public int CurrentEmbodimentIndex { get; set; }
     public int EmbodimentCount => Embodiments.Count;
 
@@ -20,8 +20,6 @@ public sealed partial class Model3D : IEmbodimentsManager
 
     public bool AddEmbodiment(int parent, ksEmbodimentTypeEnum kind, bool depended, string number, string additionalNumber)
     {
-        if (Embodiments.Count == 0)
-            Embodiments.Add(new());
         Keep();
         Embodiments.Add(new() { Number = number, AdditionalNumber = additionalNumber, Kind = kind, Parent = parent, Depended = depended, Values = new(Embodiments[parent].Values) });
         return Load(Embodiments.Count - 1);
