@@ -7,7 +7,7 @@ public sealed class FeatureLinkReport
 
     public double? ResolvedDepth { get; set; }
 
-    public string Text => _notes.Count == 0 ? "" : " " + string.Join(" ", _notes);
+    public string Text => string.Concat(_notes.Select(n => " " + n));
 
     public void Add(string note) => _notes.Add(note);
 

@@ -41,27 +41,16 @@ public sealed partial class PartModeler(KompasSession session)
         : OnPart<IReadOnlyList<double>>(part =>
         {
             IVariable7 probe = part.AddVariable("mcp_probe_", 0, "");
-            try
-            {
-                return [.. expressions.Select(e =>
-                {
-                    if (!e.Input.IsExpression) return e.Input.Value;
-                    try
-                    {
-                        probe.Expression = e.Input.Expression!;
-                        return probe.Value;
-                    }
-                    catch (COMException ex)
-                    {
-                        throw new ArgumentException($"{e.Name}: выражение «{e.Input}» не вычисляется: {ex.Message} — help(topic=\"parameter-expressions\").");
-                    }
-                })];
-            }
-            finally
-            {
-                probe.Delete();
-            }
+            try { return [.. expressions.Select(e => e.Input.IsExpression ? Probe(probe, e.Name, e.Input.Expression!) : e.Input.Value)]; }
+            finally { probe.Delete(); }
         });
+
+    private static double Probe(IVariable7 probe, string name, string expression)
+    {
+        try { probe.Expression = expression; }
+        catch (COMException ex) { throw new ArgumentException($"{name}: выражение «{expression}» не вычисляется: {ex.Message} — help(topic=\"parameter-expressions\")."); }
+        return probe.Value;
+    }
 
     public Task<IReadOnlyList<double>> ResolveDimensionValuesAsync(IReadOnlyList<SketchDimension> dimensions) =>
         EvaluateAsync([.. dimensions.Select((d, i) => ($"dimensions[{i}].value", d.Value))]);
@@ -88,10 +77,7 @@ public sealed partial class PartModeler(KompasSession session)
     public Task<string> OpenSketchOnFaceAsync(double x, double y, double z, string? name) =>
         OnPart(part => NewSketch(part, new[] { x, y, z }, name).Handle);
 
-    public Task CloseSketchAsync(string sketchId) => _session.RunAsync(_ =>
-    {
-        if (Resolve<ISketch>(sketchId) is { IsEditing: true } s) s.EndEdit();
-    });
+    public Task CloseSketchAsync(string sketchId) => _session.RunAsync(_ => { if (Resolve<ISketch>(sketchId) is { IsEditing: true } s) s.EndEdit(); });
 
     /// <summary>Эскиз закрывается всегда.</summary>
     public async Task<IReadOnlyList<string>> AddEntitiesAsync(string sketchId, IReadOnlyList<SketchEntity> entities, bool close) =>
@@ -168,14 +154,8 @@ public sealed partial class PartModeler(KompasSession session)
     private Task<T> InFragment<T>(Func<IDrawingContainer, IKompasDocument, T> work) => _session.RunAsync(app =>
     {
         var doc = (IKompasDocument2D)app.Documents.Add(DocumentTypeEnum.ksDocumentFragment, false);
-        try
-        {
-            return work(doc.ActiveContainer, doc);
-        }
-        finally
-        {
-            doc.Close(DocumentCloseOptions.kdDoNotSaveChanges);
-        }
+        try { return work(doc.ActiveContainer, doc); }
+        finally { doc.Close(DocumentCloseOptions.kdDoNotSaveChanges); }
     });
 
     private AuxPlaneSketch NewSketch(IPart7 part, object basis, string? name)

@@ -24,11 +24,9 @@ public static class SilhouetteMeasure
         var seg = edges.SelectMany(e => e.Polyline(res).Zip(e.Polyline(res).Skip(1))).Where(s => s.First != s.Second).ToArray();
 
         // Ближайшая точка границы: затравка на отрезках, затем два прохода по соседям.
-        var owner = new int[n];
+        int[] owner = [.. Enumerable.Repeat(-1, n)];
         var near = new (double X, double Y)[n];
-        var depth = new double[n];
-        Array.Fill(owner, -1);
-        Array.Fill(depth, double.MaxValue);
+        double[] depth = [.. Enumerable.Repeat(double.MaxValue, n)];
         (double X, double Y) Centre(int q) => (ox + (q % nx + 0.5) * res, oy + (q / nx + 0.5) * res);
         void Try(int q, int s)
         {

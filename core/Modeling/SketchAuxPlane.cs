@@ -38,7 +38,7 @@ public static class SketchAuxPlane
     public static string DescribeAngle(BasePlane plane, ParameterInput angle, AuxPlaneAxis? axis) =>
         $"плоскости под углом {angle}° к {plane}" + (axis is null ? "" : $" вокруг {axis}");
 
-    public static string DescribeNormal(Point3d n) => string.Create(CultureInfo.InvariantCulture, $" Нормаль плоскости: ({n.X:0.####}, {n.Y:0.####}, {n.Z:0.####}).");
+    public static string DescribeNormal(Point3d n) => FormattableString.Invariant($" Нормаль плоскости: ({n.X:0.####}, {n.Y:0.####}, {n.Z:0.####}).");
 
     private static void Check(bool wrong, string message, string parameter)
     {

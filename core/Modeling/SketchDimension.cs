@@ -1,4 +1,4 @@
 namespace Kompas.Mcp.Core.Modeling;
 
 /// <summary>Разобранный управляющий размер.</summary>
-public sealed record SketchDimension(SketchDimensionKind Kind, int Entity, int? Point, SketchDimensionTarget? To, ParameterInput Value);
+public sealed record SketchDimension(SketchDimensionKind Kind, int Entity, int? Point, SketchDimensionInput.Target? To, ParameterInput Value);

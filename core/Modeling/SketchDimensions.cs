@@ -1,4 +1,3 @@
-using System.Globalization;
 using static Kompas.Mcp.Core.Modeling.SketchDimensionKind;
 
 namespace Kompas.Mcp.Core.Modeling;
@@ -75,7 +74,7 @@ public static class SketchDimensions
 
     public static string Describe(IReadOnlyList<SketchDimension> dimensions, IReadOnlyList<(string Name, double? Reached)> reached, SketchConstraintState? state) =>
         dimensions.Count == 0 ? "" : " Размеры: " + string.Join("; ", reached.Select(r => r.Reached is { } v
-            ? string.Create(CultureInfo.InvariantCulture, $"{r.Name} = {v:0.###}") : $"{r.Name} — не наложен")) + "." + state switch
+            ? FormattableString.Invariant($"{r.Name} = {v:0.###}") : $"{r.Name} — не наложен")) + "." + state switch
         {
             SketchConstraintState.FullyDefined => " Эскиз полностью определён.",
             SketchConstraintState.Underdefined => " Эскиз определён не полностью.",

@@ -91,9 +91,11 @@ internal static class SketchDrawing
     public static string Contents(IDrawingObject[] objects) =>
         (objects.Length == 0 ? "пусто" : string.Join(", ", objects.GroupBy(o => o.DrawingObjectType).OrderBy(g => g.Key)
             .Select(g => $"{((int)g.Key - 1 is >= 0 and < 6 and var k ? "отрезков окружностей дуг точек надписей размеров".Split()[k] : "вставок фрагментов")} {g.Count()}")))
-        + (Gabarit(objects).Box is { } b ? F($"; габарит {b.X2 - b.X1}×{b.Y2 - b.Y1} мм, X [{b.X1}; {b.X2}], Y [{b.Y1}; {b.Y2}]") : "");
+        + (Gabarit(objects).Box is { } b ? "; габарит " + Box(b.X1, b.Y1, b.X2, b.Y2) : "");
+
+    internal static string Box(double x1, double y1, double x2, double y2) => F($"{x2 - x1}×{y2 - y1} мм, X [{x1}; {x2}], Y [{y1}; {y2}]");
 
     // Числа — до тысячных, без «-0».
-    private static string F(FormattableString text) => string.Format(CultureInfo.InvariantCulture, text.Format,
+    internal static string F(FormattableString text) => string.Format(CultureInfo.InvariantCulture, text.Format,
         [.. text.GetArguments().Select(a => a is double d ? Math.Round(d, 3) + 0.0 : a)]);
 }

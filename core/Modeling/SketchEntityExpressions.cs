@@ -6,7 +6,7 @@ public static class SketchEntityExpressions
     public static IReadOnlyList<(string Name, ParameterInput Input)> Collect(IReadOnlyList<SketchEntityInput>? entities, string source)
     {
         List<(string, ParameterInput)> found = [];
-        foreach (var (e, i) in (entities ?? []).Select((e, i) => (e, i)))
+        foreach (var (i, e) in (entities ?? []).Index())
             Map(e, $"{source}[{i}]", (raw, at) =>
             {
                 if (ParameterInputs.ParseOptional(raw, at) is { IsExpression: true } x) found.Add((at, x));

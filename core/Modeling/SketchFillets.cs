@@ -14,7 +14,7 @@ public static class SketchFillets
                 .Select(f => new SketchDimensionInput { Kind = "radius", Entity = f.i, Value = f.e.Radius })]
             : dimensions;
 
-    /// <summary>Рёбра примитивов; fillet — дуга, отрезки угла укорочены до касания.</summary>
+    // fillet — дуга, отрезки угла укорочены до касания.
     internal static List<SketchEdge>[] Resolve(IReadOnlyList<SketchEntity> entities)
     {
         var parts = entities.Select(e => e.Edges().ToList()).ToArray();

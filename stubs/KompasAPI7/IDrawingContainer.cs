@@ -3,7 +3,7 @@ using Kompas6Constants;
 
 namespace KompasAPI7;
 
-// Мм, углы в градусах, дуги против часовой; у размера second null — до начала координат (secondPoint 0), оси X (1), оси Y (2).
+// Мм, градусы, дуги против часовой; размер без second — к началу координат (secondPoint 0), оси X (1), оси Y (2).
 public partial interface IDrawingContainer
 {
     IDrawingObject[] Objects { get; }

@@ -1,12 +1,8 @@
 // Stand-in КОМПАС: вставка фрагмента; Content — его объекты в его координатах.
-using Kompas6Constants;
-
 namespace Kompas.StandIn;
 
 public sealed partial class FragmentInsert : SketchObject
 {
-    public string Path { get; set; } = "";
-    public ksInsertFragmentModeEnum Mode { get; set; }
     public FragmentPlacement At { get; set; }
     public List<SketchObject> Content { get; set; } = [];
 

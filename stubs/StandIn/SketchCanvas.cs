@@ -26,14 +26,8 @@ internal sealed class SketchCanvas(List<SketchObject> objects, Sketch? sketch) :
     {
         Model3D model = sketch?.Model ?? throw new COMException("Управляющие размеры — только в эскизе детали.");
         Variable v = new() { Name = $"v{model.LastParameter + 1}", Model = model, ParameterNote = $"Размер {objects.Count(o => o is SketchDimension) + 1}" };
-        try
-        {
-            (v.Expression, v.Value) = (expression.Trim(), model.Evaluate(expression));
-        }
-        catch (FormatException ex)
-        {
-            throw new COMException(ex.Message);
-        }
+        try { (v.Expression, v.Value) = (expression.Trim(), model.Evaluate(expression)); }
+        catch (FormatException ex) { throw new COMException(ex.Message); }
         model.LastParameter++;
         sketch.Parameters.Add(v);
         return Put(new SketchDimension { Parameter = v });
@@ -46,8 +40,7 @@ internal sealed class SketchCanvas(List<SketchObject> objects, Sketch? sketch) :
         if (Document.Read(path) is not Document2D { DocumentType: DocumentTypeEnum.ksDocumentFragment } fragment)
             throw new COMException($"«{path}» — не фрагмент КОМПАС.");
         var at = new FragmentPlacement(x, y, angle, scale, mirror);
-        if (mode != ksInsertFragmentModeEnum.ksFragmentExplode)
-            return Put(new FragmentInsert { Path = Path.GetFullPath(path), Mode = mode, At = at, Content = fragment.Objects });
+        if (mode != ksInsertFragmentModeEnum.ksFragmentExplode) return Put(new FragmentInsert { At = at, Content = fragment.Objects });
         fragment.Objects.Select(o => o.Moved(at)).OfType<SketchObject>().ToList().ForEach(o => Put(o));
         return null;
     }
