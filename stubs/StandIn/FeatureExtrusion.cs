@@ -25,7 +25,7 @@ public sealed partial class FeatureExtrusion : FeatureOperation
         if (depth == double.MaxValue && !Cut || depth <= Tol) throw Fail($"Глубина выдавливания не определена.");
         double outer = Value("Толщина стенки 1"), inner = Value("Толщина стенки 2");
         bool thin = outer + inner > 0;
-        foreach (Body? body in Cut ? model.Bodies : [null])
+        foreach (Body? body in Cut ? model.Bodies : [null!])
         {
             (double from, double length) = (0, depth);
             if (body is not null)
