@@ -1,7 +1,9 @@
+using Kompas.Mcp.Core.Modeling;
+
 namespace Kompas.Mcp.Core.Drawings;
 
 /// <summary>Разбор направления полки выноски: auto | right | left | up | down.</summary>
 public static class ShelfDirections
 {
-    public static ShelfDirection Parse(string value) => EnumWords.Parse<ShelfDirection>(value, "shelfDirection");
+    public static ShelfDirection Parse(string value) => EnumInput.Parse<ShelfDirection>(value, "shelfDirection");
 }

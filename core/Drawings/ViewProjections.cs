@@ -1,3 +1,5 @@
+using Kompas.Mcp.Core.Modeling;
+
 namespace Kompas.Mcp.Core.Drawings;
 
 /// <summary>Разбор списка проекций для набора стандартных видов.</summary>
@@ -7,5 +9,5 @@ public static class ViewProjections
     public static IReadOnlyList<ViewProjection> ParseList(string[]? views) =>
         views is null
             ? [ViewProjection.Front, ViewProjection.Top, ViewProjection.Left]
-            : views.Select(v => EnumWords.Parse<ViewProjection>(v, "вид")).ToList();
+            : views.Select(v => EnumInput.Parse<ViewProjection>(v, "вид")).ToList();
 }

@@ -8,7 +8,8 @@ public static class EnumInput
         string.IsNullOrWhiteSpace(value) ? throw new ArgumentException($"Параметр {parameter} пуст.") : value.Trim().ToLowerInvariant();
 
     // Не Enum.TryParse: он принимает и числа, и списки через запятую.
-    internal static T Parse<T>(string? value, string parameter, string accepted) where T : struct, Enum =>
+    internal static T Parse<T>(string? value, string parameter, string? accepted = null) where T : struct, Enum =>
         Enum.GetValues<T>().Cast<T?>().FirstOrDefault(t => string.Equals(t.ToString(), value?.Trim(), StringComparison.OrdinalIgnoreCase))
-            ?? throw new ArgumentException($"Неизвестное значение {parameter} '{value}'. Допустимо: {accepted}.");
+            ?? throw new ArgumentException($"Неизвестное значение {parameter} '{value}'. Допустимо: "
+                + $"{accepted ?? string.Join(" | ", Enum.GetNames<T>().Select(n => n.ToLowerInvariant()))}.");
 }
