@@ -1,5 +1,6 @@
 using System.Globalization;
 using Kompas.Mcp.Core.Modeling;
+using Kompas.Mcp.Core.Query;
 using KompasAPI7;
 
 namespace Kompas.Mcp.Core.Validation;
@@ -27,11 +28,7 @@ public sealed class AutoValidation(KompasSession session)
     {
         if (app.ActiveDocument is not IKompasDocument3D doc) return null;
         IBody7[] bodies = doc.TopPart.ResultBodies;
-        return new(bodies.Sum(b => b.Volume), bodies.Length, BoundingBox.Of(bodies.SelectMany(b =>
-        {
-            b.GetGabarit(out double x1, out double y1, out double z1, out double x2, out double y2, out double z2);
-            return new[] { new[] { x1, y1, z1 }, [x2, y2, z2] };
-        })), [.. doc.TopPart.Features.Where(f => f.Error.Length > 0).Select(f => $"«{f.Name}» — {f.Error.TrimEnd('.')}")]);
+        return new(bodies.Sum(b => b.Volume), bodies.Length, bodies.Length == 0 ? null : ModelGeometry.Box(bodies), [.. doc.TopPart.Features.Where(f => f.Error.Length > 0).Select(f => $"«{f.Name}» — {f.Error.TrimEnd('.')}")]);
     }
 
     private static string? Verdict(BuildExpectation expectation, PartBuildState was, PartBuildState now) => expectation switch
