@@ -43,8 +43,9 @@ public sealed class KompasSession : IDisposable
         await _gate.WaitAsync(cancellationToken);
         try
         {
-            if (IsConnected && LastInfo is { } current) return current;
+            // Сборки грузятся прежде, чем компилируется код с типами КОМПАС (IsConnected читает IApplication).
             KompasInteropLoader.EnsureLoaded();
+            if (IsConnected && LastInfo is { } current) return current;
             var mode = _mode ?? instance ?? KompasInstanceSettings.FromEnvironment();
             LastInfo = await _dispatcher.InvokeAsync(() =>
             {
@@ -90,11 +91,14 @@ public sealed class KompasSession : IDisposable
     public Task RunAsync(Action<IApplication> work, CancellationToken ct = default) =>
         RunAsync(app => { work(app); return true; }, ct);
 
-    /// <summary>Закрывает свой (private) экземпляр вместе с сервером.</summary>
+    /// <summary>
+    /// Закрывает свой (private) экземпляр вместе с сервером. Режим есть лишь после подключения: без него типов КОМПАС
+    /// не касаемся — их сборки могли так и не загрузиться.
+    /// </summary>
     public void Dispose()
     {
-        if (_application is { } application && _mode == KompasInstanceMode.Private && !_lost)
-            _dispatcher.InvokeAsync(() => { application.Quit(); return true; }).Wait(TimeSpan.FromSeconds(10));
+        if (_mode == KompasInstanceMode.Private && !_lost)
+            _dispatcher.InvokeAsync(() => { _application?.Quit(); return true; }).Wait(TimeSpan.FromSeconds(10));
     }
 
     private static IApplication Launch(KompasInstanceMode mode)

@@ -44,7 +44,7 @@ public class SystemTests
     }
 
     [Fact]
-    public async Task StatusWithoutInteropNamesTheSetting()
+    public async Task StatusAndConnectWithoutInteropNameTheSetting()
     {
         await using var server = await TestServer.StartAsync();
         Environment.SetEnvironmentVariable(KompasInteropLoader.DirectoryVariable, Path.GetTempPath());
@@ -53,6 +53,8 @@ public class SystemTests
             var text = await server.TextAsync("kompas_status");
             Assert.Contains("Сервер не может обратиться к КОМПАС", text);
             Assert.Contains(KompasInteropLoader.DirectoryVariable, text);
+            var connect = await server.TextAsync("kompas_connect");
+            Assert.Contains($"kompas_connect: В каталоге {KompasInteropLoader.DirectoryVariable}=", connect);
         }
         finally
         {

@@ -43,14 +43,17 @@ public static class KompasInteropLoader
             $"Interop-сборки КОМПАС не найдены: КОМПАС-3D не установлен. Укажите каталог с ними в {DirectoryVariable}.");
     }
 
-    /// <summary>Подгружает interop-сборки из найденного каталога (один раз на процесс); возвращает загруженные.</summary>
+    /// <summary>
+    /// Подгружает interop-сборки из найденного каталога (один раз на процесс); возвращает загруженные. Каталог
+    /// проверяется при каждом вызове, чтобы подключение отвечало о нём то же, что состояние.
+    /// </summary>
     public static IReadOnlyList<Assembly> EnsureLoaded()
     {
         lock (Gate)
         {
+            var directory = ResolveDirectory();
             if (_loadedFrom is null)
             {
-                var directory = ResolveDirectory();
                 AssemblyLoadContext.Default.Resolving += (context, name) =>
                     AssemblyNames.Contains(name.Name) && File.Exists(Path.Combine(directory, name.Name + ".dll"))
                         ? context.LoadFromAssemblyPath(Path.Combine(directory, name.Name + ".dll"))
