@@ -72,14 +72,17 @@ public sealed class DrawingTests
     {
         await using var s = await DrawingAsync();
         Assert.Contains("в (5, 20): Ra 1.6", await s.TextAsync("drawing_add_rough", new() { ["x"] = 5, ["y"] = 20, ["value"] = "Ra 1.6" }));
+        await s.TextAsync("drawing_add_rough", new() { ["x"] = 35, ["y"] = 20, ["value"] = "Ra 3.2" });
         Assert.Contains("Ra 6.3 (√)", await s.TextAsync("drawing_add_rough", new() { ["target"] = "unspecified", ["value"] = "Ra 6.3" }));
         Assert.Contains("в (0, -20)", await s.TextAsync("drawing_add_text", new() { ["x"] = 0, ["y"] = -20, ["text"] = "Надпись" }));
         Assert.Contains("полка в (50, 30): «2 отв.»", await s.TextAsync("drawing_add_leader", new() { ["x"] = 20, ["y"] = 14, ["textX"] = 50, ["textY"] = 30, ["text"] = "2 отв." }));
         Assert.Contains("осевая линия (-5, 10)–(45, 10)", await s.TextAsync("drawing_add_axis", new() { ["x1"] = -5, ["y1"] = 10, ["x2"] = 45, ["y2"] = 10 }));
         Assert.Contains("крестовина в (20, 10)", await s.TextAsync("drawing_add_axis", new() { ["x1"] = 20, ["y1"] = 10, ["kind"] = "center" }));
         Assert.Contains("2 пункта", await s.TextAsync("drawing_set_technical_requirements", new() { ["text"] = "1. Кромки притупить.\n2. Покрытие Хим.Окс." }));
-        Assert.Contains("rough 1, text 1, leader 1, axis 1, centreMarker 1", await s.TextAsync("describe_drawing", new() { ["viewNumber"] = 1 }));
-        Assert.Contains("rough на нём осталось 0", await s.TextAsync("drawing_delete", new() { ["target"] = "object", ["kind"] = "rough", ["index"] = 0 }));
+        var objects = await s.TextAsync("describe_drawing", new() { ["viewNumber"] = 1, ["kind"] = "centreMarker" });
+        Assert.Contains("rough 2, text 1, leader 1, axis 1, centreMarker 1; габарит геометрии (0, 0)–(40, 20)", objects);
+        Assert.Contains("centreMarker[0]: в (20, 10)", objects);
+        Assert.Contains("Rough на нём осталось 1", await s.TextAsync("drawing_delete", new() { ["target"] = "object", ["kind"] = "Rough", ["index"] = 0 }));
     }
 
     [Fact]

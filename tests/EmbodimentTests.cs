@@ -83,12 +83,12 @@ public sealed class EmbodimentTests
     }
 
     [Fact]
-    public void ResolveChecksMarkingBeforeIndex()
+    public void ResolveChecksMarkingAndNumberBeforeIndex()
     {
         EmbodimentInfo[] all = [new(0, "", "А.1", EmbodimentKind.Embodiment), new(1, "2", "А.1-2", EmbodimentKind.Embodiment), new(2, "Лёгкий", "Лёгкий", EmbodimentKind.Variant)];
         Assert.Equal(0, EmbodimentTarget.Resolve(all, " а.1 ").Index);
         Assert.Equal(1, EmbodimentTarget.Resolve(all, "А.1-2").Index);
-        Assert.Equal(2, EmbodimentTarget.Resolve(all, "2").Index);
+        Assert.Equal(1, EmbodimentTarget.Resolve(all, "2").Index);
         Assert.Equal(2, EmbodimentTarget.Resolve(all, "лёгкий").Index);
         Assert.Contains("Исполнения: [0] «А.1», [1] «2», [2] вариант «Лёгкий».", Assert.Throws<ArgumentException>(() => EmbodimentTarget.Resolve(all, "9")).Message);
         Assert.Equal("«базовое»", EmbodimentTarget.Label(new(0, "", "", EmbodimentKind.Embodiment)));

@@ -61,12 +61,13 @@ public class FeatureTests : IAsyncLifetime
         Assert.Contains("Сторону выбрал сервер", await T("объём 3937.168 мм³", $"extrude sketchId={await Sk(Circle(10, 10, 2))} mode=cut depth=5"));
         await T("⚠ Сверка с запросом: вырез", $"extrude sketchId={await Sk(Circle(10, 10, 2))} mode=cut depth=5 forward=true");
         string square = await Sk(Rect(0, 0, 5, 5));
-        await T("по +Z не вырос", $"extrude sketchId={square} depth=3");
+        Assert.DoesNotContain("Сверка", await T("объём 4012.168 мм³", $"extrude sketchId={square} depth=3"));
         await T("только у cut", $"extrude sketchId={square} throughAll=true");
         var v = _s.Services.GetRequiredService<AutoValidation>();
         BoundingBox box = new() { MaxX = 40, MaxY = 20, MaxZ = 5 };
         PartBuildState was = new(4000, 1, box, []), smaller = was with { Volume = 3000, Box = box with { MaxZ = 4 } };
         Assert.Contains("не должна менять геометрию", await v.AnnotateAsync("x", new GeometryUnchanged("резьба"), smaller));
+        Assert.Contains("по +Z не вырос", await v.AnnotateAsync("x", new AxialExtrusion(CoordinateAxis.Z, true, 3), was with { Volume = 5000 }));
         Assert.Contains("в обратную сторону на 1 мм", await v.AnnotateAsync("x", new AxialExtrusion(CoordinateAxis.Z, false, 1), smaller));
         Assert.Contains("за огибающую сечений", await v.AnnotateAsync("x", new SectionCoverage(box with { MaxX = 30 }, CoordinateAxis.Z, false), was with { Box = null }));
         Assert.DoesNotContain("Сверка", await v.AnnotateAsync("x", new VolumeRemoval(), was with { Volume = 5000 }));

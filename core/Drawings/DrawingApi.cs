@@ -44,7 +44,8 @@ internal static class DrawingApi
     public static (double X1, double Y1, double X2, double Y2)? Box(IEnumerable<IDrawingObject> objects)
     {
         (double X1, double Y1, double X2, double Y2)? box = null;
-        foreach (var o in objects.Where(o => o is ILineSegment or ICircle or IArc))
+        // осевые (стиль 3) чертит пользователь — это не геометрия вида
+        foreach (var o in objects.Where(o => o is ILineSegment { Style: not 3 } or ICircle or IArc))
             if (o.GetGabarit(out var x1, out var y1, out var x2, out var y2))
                 box = box is { } b ? (Math.Min(b.X1, x1), Math.Min(b.Y1, y1), Math.Max(b.X2, x2), Math.Max(b.Y2, y2)) : (x1, y1, x2, y2);
         return box;

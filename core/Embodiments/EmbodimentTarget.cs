@@ -3,13 +3,13 @@ namespace Kompas.Mcp.Core.Embodiments;
 /// <summary>Поиск исполнения по слову инструмента и его подпись в ответах.</summary>
 public static class EmbodimentTarget
 {
-    /// <summary>По обозначению, индексу или номеру: обозначение первым, чтобы «02» не стало индексом 2.</summary>
+    /// <summary>По обозначению, номеру или индексу: номер прежде индекса, чтобы «02» не стало индексом 2.</summary>
     public static EmbodimentInfo Resolve(IReadOnlyList<EmbodimentInfo> all, string target)
     {
         var text = (target ?? "").Trim();
         var found = Single(all, e => e.FullMarking.Equals(text, StringComparison.OrdinalIgnoreCase))
-            ?? (int.TryParse(text, out var index) ? all.FirstOrDefault(e => e.Index == index) : null)
-            ?? Single(all, e => e.Number.Equals(text, StringComparison.OrdinalIgnoreCase));
+            ?? Single(all, e => e.Number.Equals(text, StringComparison.OrdinalIgnoreCase))
+            ?? (int.TryParse(text, out var index) ? all.FirstOrDefault(e => e.Index == index) : null);
         return found ?? throw new ArgumentException($"Исполнение «{text}» не найдено или неоднозначно. {Available(all)}");
     }
 

@@ -37,12 +37,13 @@ public sealed class AutoValidation(KompasSession session)
             $"вырез не убрал материала (объём {F(was.Volume)} → {F(now.Volume)} мм³): эскиз вне тела или сторона не та.",
         GeometryUnchanged g when now.Bodies != was.Bodies || Math.Abs(now.Volume - was.Volume) > Tol =>
             $"{g.What} не должна менять геометрию, а изменила: тел {was.Bodies} → {now.Bodies}, объём {F(was.Volume)} → {F(now.Volume)} мм³.",
-        AxialExtrusion a => Axial(a, was.Box, now.Box),
+        AxialExtrusion a => Axial(a, was.Box, now.Box, now.Volume > was.Volume + Tol),
         SectionCoverage s => Coverage(s, was.Box, now.Box),
         _ => null,
     };
 
-    private static string? Axial(AxialExtrusion a, BoundingBox? was, BoundingBox? now)
+    // Бобышка внутри габарита (на грани, новым телом) его не растит, но объём прибавляет: это рост как просили.
+    private static string? Axial(AxialExtrusion a, BoundingBox? was, BoundingBox? now, bool added)
     {
         string dir = (a.TowardPositive ? "+" : "−") + a.Axis, depth = a.Depth is { } d ? $" на {F(d)} мм" : "";
         if (now is null) return $"тела нет, а ожидался рост в {dir}{depth}.";
@@ -53,7 +54,7 @@ public sealed class AutoValidation(KompasSession session)
         double grow = a.TowardPositive ? hi - wasHi : wasLo - lo, back = a.TowardPositive ? wasLo - lo : hi - wasHi;
         return grow > Tol ? null : back > Tol
             ? $"тело выросло в обратную сторону на {F(back)} мм, а ожидался рост в {dir}{depth}: проверьте forward."
-            : $"габарит по {dir} не вырос (ожидался рост{depth}): выдавливание ушло в материал тела.";
+            : added ? null : $"габарит по {dir} не вырос (ожидался рост{depth}): выдавливание ушло в материал тела.";
     }
 
     private static string? Coverage(SectionCoverage s, BoundingBox? was, BoundingBox? now)
