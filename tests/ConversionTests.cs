@@ -35,6 +35,9 @@ public class ConversionTests
         var imported = await server.TextAsync("import_model", new() { ["path"] = step, ["type"] = "part" });
         Assert.StartsWith("STEP импортирован в документ типа Part", imported);
         Assert.Contains("объём 6000.0 мм³", imported);
+        string saved = Path.Combine(Dir, "imported.m3d");
+        await server.TextAsync("document_save", new() { ["path"] = saved });
+        Assert.Contains("Открыт документ", await server.TextAsync("document_open", new() { ["path"] = saved }));
         var mesh = await server.TextAsync("import_model", new() { ["path"] = stl });
         Assert.Contains("пришёл сеткой треугольников", mesh);
         Assert.Contains("габарит 10.0×20.0×30.0 мм, объём 6000.0 мм³", mesh);
@@ -42,6 +45,7 @@ public class ConversionTests
         Assert.Contains("Конвертер записал рядом с исходником файлов: 2 — ", side);
         Assert.Contains("b_1.m3d", side);
         Assert.Contains("можно закрыть без потерь", side);
+        Assert.Contains("Состав: компонентов 1, тел 1", side);
         Assert.Contains("не прочитал", await server.TextAsync("import_model", new() { ["path"] = step, ["format"] = "iges" }));
     }
 
@@ -51,11 +55,13 @@ public class ConversionTests
         await using var server = await TestServer.StartAsync();
         string dxf = Path.Combine(Dir, "p.dxf"), dwg = Path.Combine(Dir, "p.dwg");
         File.WriteAllText(dxf, string.Join("\n", "0", "SECTION", "2", "ENTITIES", "0", "LINE", "10", "0", "20", "0", "11", "100", "21", "0",
-            "0", "CIRCLE", "10", "50", "20", "25", "40", "10", "0", "ARC", "10", "0", "20", "0", "40", "40", "50", "0", "51", "90", "0", "ENDSEC", "0", "EOF"));
+            "0", "CIRCLE", "10", "50", "20", "25", "40", "10", "0", "ARC", "10", "0", "20", "0", "40", "40", "50", "0", "51", "90",
+            "0", "LWPOLYLINE", "70", "1", "10", "0", "20", "0", "10", "10", "20", "0", "10", "0", "20", "10", "0", "POINT", "10", "5", "20", "5",
+            "0", "TEXT", "10", "1", "20", "1", "40", "3.5", "1", "Плита", "0", "ENDSEC", "0", "EOF"));
         File.WriteAllText(dwg, "AC1027");
         var text = await server.TextAsync("import_drawing", new() { ["path"] = dxf, ["open"] = false });
         Assert.StartsWith($"DXF импортирован: {Path.ChangeExtension(dxf, ".frw")}. Документ закрыт", text);
-        Assert.Contains("Состав: отрезки 1, окружности 1, дуги 1; габарит 100.0×40.0 мм.", text);
+        Assert.Contains("Состав: отрезки 4, окружности 1, дуги 1, точки 1, тексты 1; габарит 100.0×40.0 мм.", text);
         Assert.Contains("документ открыт и активен", (await server.TextAsync("import_drawing", new() { ["path"] = dxf, ["outputPath"] = Path.Combine(Dir, "p.cdw") })).ToLowerInvariant());
         Assert.Contains("пустой результат", await server.TextAsync("import_drawing", new() { ["path"] = dwg }));
     }

@@ -92,8 +92,10 @@ public sealed class DrawingTests
         Assert.Contains("A3, 420×297 мм, альбомная", await s.TextAsync("drawing_set_sheet_format", new() { ["format"] = "A3", ["landscape"] = true }));
         Assert.Contains("Добавлен лист 2", await s.TextAsync("drawing_set_sheet_format", new() { ["format"] = "user", ["width"] = 500, ["height"] = 300, ["add"] = true }));
         Assert.Contains("(120, 160)", await s.TextAsync("drawing_move_view", new() { ["x"] = 120, ["y"] = 160, ["viewNumber"] = 1 }));
-        Dictionary<string, object?> cut = new() { ["x1"] = -10, ["y1"] = 10, ["x2"] = 50, ["y2"] = 10, ["x"] = 300, ["y"] = 150 };
-        Assert.Contains("штриховок 1", await s.TextAsync("drawing_add_section_view", cut));
+        Dictionary<string, object?> cut = new() { ["x1"] = -10, ["y1"] = 10, ["x2"] = 50, ["y2"] = 10, ["x"] = 300, ["y"] = 150, ["arrowSide"] = "right" };
+        var section = await s.TextAsync("drawing_add_section_view", cut);
+        Assert.Contains("штриховок 1", section);
+        Assert.Contains("X вида = +X модели, Y вида = -Z модели", section);
         (cut["y1"], cut["y2"]) = (50, 50);
         Assert.Contains("не пересекает", await s.TextAsync("drawing_add_section_view", cut));
         Assert.Contains("удалён", await s.TextAsync("drawing_delete", new() { ["target"] = "view", ["viewNumber"] = 4 }));

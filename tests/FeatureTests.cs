@@ -47,6 +47,10 @@ public class FeatureTests : IAsyncLifetime
         await T("требует diameter, height", "primitive kind=cone");
         await T("объём 424 мм³", "shell faceIndices=[1] thickness=1");
         await Doc();
+        await T("", "primitive kind=cylinder diameter=10 height=10");
+        await T("", "primitive kind=block x=50 length=20 width=20 height=20");
+        await T("объём 4177.398 мм³", "shell faceIndices=[4] thickness=2");
+        await Doc();
         await T("", "primitive kind=block length=40 width=10 height=5");
         await T("", "primitive kind=block length=5 width=10 height=30 result=union");
         string rib = await Sk(Rect(5, -25, 30, -5, "line"), "XOZ", 5);
@@ -73,6 +77,15 @@ public class FeatureTests : IAsyncLifetime
         Assert.DoesNotContain("Сверка", await v.AnnotateAsync("x", new VolumeRemoval(), was with { Volume = 5000 }));
         v.Enabled = false;
         Assert.Equal("x", await v.AnnotateAsync("x", new VolumeRemoval(), was));
+    }
+
+    [Fact]
+    public async Task ProfileWithHoleIsCut()
+    {
+        await Doc();
+        await T("объём 7214.602 мм³", $"extrude sketchId={await Sk(Circle(20, 10, 5) + "," + Rect(0, 0, 40, 20))} depth=10");
+        await Doc();
+        await T("объём 80791.756 мм³", $"revolve sketchId={await Sk(Rect(30, 0, 50, 20) + "," + Circle(40, 10, 5) + "," + Rect(0, 0, 0, 10, "axis"), "XOZ")} angle=360");
     }
 
     [Fact]
@@ -104,6 +117,8 @@ public class FeatureTests : IAsyncLifetime
         string through = await T("объём 3607.301 мм³", "hole diameter=10 x=20 y=10 z=5 throughAll=true");
         Assert.DoesNotContain("Сверка", await T("Внутренняя резьба M12×1.75 длиной 5 мм по оси от (20, 10, 5) до (20, 10, 0)", "thread faceIndex=6"));
         await T("не цилиндрическая", "thread faceIndex=0");
+        await T("не цилиндрическая", "thread x=25 y=10 z=100");
+        await T("не лежит на плоской грани", "hole diameter=2 depth=2 x=300 y=10 z=5");
         Assert.Matches(@"точек\): op_\d+, op_\d+\.", await T("", "hole diameter=2 depth=2 points=[{'x':5,'y':5,'z':5},{'x':35,'y':5,'z':5}]"));
         await T("объём 3202.035 мм³", $"pattern kind=linear featureIds=['{Id(through)}'] axis=X count=2 step=12");
         await T("объём 6404.071 мм³", "pattern kind=mirror plane=XOZ");

@@ -10,7 +10,7 @@ namespace Kompas.StandIn;
 
 public sealed partial class Document3D
 {
-    private static readonly JsonSerializerOptions Pieces = new() { IgnoreReadOnlyProperties = true };
+    internal static readonly JsonSerializerOptions Pieces = new() { IgnoreReadOnlyProperties = true };
 
     public bool SaveAsToAdditionFormat(string fileName, D3FormatConvType format, bool binary)
     {
@@ -53,14 +53,18 @@ public sealed partial class Document3D
         }
         if (bodies.Count == 0) return false;
         string name = "Импорт " + Path.GetFileName(fileName), stem = Path.ChangeExtension(Path.GetFullPath(fileName), null);
-        TopPart.Add(new ExchangeFeature { Name = name, Bodies = bodies });
-        if (!createComponentFiles || DocumentType != DocumentTypeEnum.ksDocumentAssembly) return true;
-        // the converter writes each body as a part next to the source, and the assembly beside them
+        if (!createComponentFiles || DocumentType != DocumentTypeEnum.ksDocumentAssembly)
+        {
+            TopPart.Add(new ExchangeFeature { Name = name, Bodies = bodies });
+            return true;
+        }
+        // the converter writes each body as a part next to the source, inserts it as a component and saves the assembly beside them
         for (int i = 0; i < bodies.Count; i++)
         {
             var part = new Document3D { DocumentType = DocumentTypeEnum.ksDocumentPart, TopPart = { Name = bodies[i].Name } };
             part.TopPart.Add(new ExchangeFeature { Name = name, Bodies = [bodies[i]] });
             part.SaveAs($"{stem}_{i + 1}.m3d");
+            TopPart.AddFromFile($"{stem}_{i + 1}.m3d");
         }
         return SaveAs(stem + ".a3d");
     }

@@ -36,7 +36,7 @@ public sealed partial class FeatureExtrusion : FeatureOperation
             }
             foreach (Contour c in contours)
             {
-                Prism piece = Extruded(f, thin ? Offset(c, outer) : c, sign, from, length, Cut);
+                Prism piece = Extruded(f, thin ? Offset(c, outer) : c, sign, from, length, Cut != (!thin && Hole(contours, c)));
                 foreach (Body b in body is null ? Add(model, piece, false) : Touch(body.Box(), piece.Box()) ? [body] : [])
                 {
                     if (Cut) Put(b, piece);

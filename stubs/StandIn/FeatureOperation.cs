@@ -83,7 +83,11 @@ public abstract partial class FeatureOperation : Feature
     protected Sketch SketchAt(int n) => Refs.ElementAtOrDefault(n)?.Node is Sketch { Excluded: false, Error: "" } s
         ? s : throw Fail($"Эскиз опоры удалён, исключён из расчёта или с ошибкой.");
 
-    protected IReadOnlyList<Contour> Loops(Sketch s) => s.Contours() is { Count: > 0 } c ? c : throw Fail($"В эскизе «{s.Name}» нет замкнутого контура.");
+    // отверстия в профиле — после внешних контуров: их кусок ложится в тело внешнего
+    protected IReadOnlyList<Contour> Loops(Sketch s) => s.Contours() is { Count: > 0 } c ? [.. c.OrderBy(x => Hole(c, x))] : throw Fail($"В эскизе «{s.Name}» нет замкнутого контура.");
+
+    // Контур внутри нечётного числа других — отверстие в профиле: его кусок со знаком наоборот.
+    protected static bool Hole(IReadOnlyList<Contour> all, Contour c) => all.Count(o => o != c && o.Depth(c.Polygon[0].X, c.Polygon[0].Y) > 0) % 2 == 1;
 
     protected static Vec3 V(double[] p) => new(p[0], p[1], p[2]);
 
@@ -123,9 +127,11 @@ public abstract partial class FeatureOperation : Feature
         _ => null,
     }).OfType<Segment>()];
 
+    // на поверхности грани и на самой грани: на границе её куска (у сетки глубины нет — ей хватает поверхности)
     protected static (Body Body, Face Face)? FaceAt(Model3D model, Vec3 p, FaceKind kind) => model.Faces
         .Where(f => f.Face.Kind == kind && Math.Abs(kind == FaceKind.Plane ? f.Face.Direction.Unit().Dot(p - f.Face.Point)
-            : (p - f.Face.Origin - f.Face.Direction.Unit() * f.Face.Direction.Unit().Dot(p - f.Face.Origin)).Length() - f.Face.Radius) < 1e-4)
+            : (p - f.Face.Origin - f.Face.Direction.Unit() * f.Face.Direction.Unit().Dot(p - f.Face.Origin)).Length() - f.Face.Radius) < 1e-4
+            && f.Body.Pieces[f.Face.Piece] is var piece && (piece is Mesh || Math.Abs(piece.Depth(p)) < 1e-4))
         .OrderBy(f => (f.Face.Centre - p).Length()).Cast<(Body, Face)?>().FirstOrDefault();
 
     protected static string At(Vec3 p) => FormattableString.Invariant($"({p.X:0.###}, {p.Y:0.###}, {p.Z:0.###})");

@@ -11,7 +11,8 @@ public sealed partial class FeatureRotation : FeatureOperation
         if (angle > 360 + Tol) throw Fail($"Угол вращения больше 360°: {angle}.");
         Frame f = sketch.Frame;
         Vec3 a = axis.A, u = (axis.B - axis.A).Unit(), v = new(-u.Y, u.X, 0);
-        foreach (Contour c in Loops(sketch))
+        IReadOnlyList<Contour> loops = Loops(sketch);
+        foreach (Contour c in loops)
         {
             double[] r = [.. c.Polygon.Select(p => (p - a).Dot(v))];
             if (r.Min() < -Tol && r.Max() > Tol) throw Fail($"Контур пересекает ось вращения.");
@@ -20,7 +21,7 @@ public sealed partial class FeatureRotation : FeatureOperation
             Vec3 x = f.Dir(u), y = f.Dir(v * side);
             Frame turn = new(f.Point(a), x, y, x.Cross(y));
             if (!Forward) turn = turn.In(Frame.Rotation(turn.Origin, x, -angle * Math.PI / 180));
-            Add(model, new Revolution(turn, local, Math.Min(angle, 360) * Math.PI / 180, Cut), Cut);
+            Add(model, new Revolution(turn, local, Math.Min(angle, 360) * Math.PI / 180, Cut != Hole(loops, c)), Cut);
         }
     }
 }

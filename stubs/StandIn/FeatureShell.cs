@@ -6,9 +6,10 @@ public sealed partial class FeatureShell : FeatureOperation
     protected override void Make(Model3D model)
     {
         double t = Positive("Толщина");
-        Body body = model.Bodies.FirstOrDefault() ?? throw Fail($"Нет тела для оболочки.");
-        Box3 box = body.Box();
         var faces = model.Faces;
+        Body body = (Refs.FirstOrDefault()?.Index is { } i0 && i0 >= 0 && i0 < faces.Count ? faces[i0].Body : model.Bodies.FirstOrDefault())
+            ?? throw Fail($"Нет тела для оболочки.");
+        Box3 box = body.Box();
         double[] lo = [t, t, t], hi = [t, t, t];
         foreach (FeatureRef at in Refs)
         {

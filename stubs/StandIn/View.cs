@@ -39,10 +39,11 @@ public sealed partial class View : IView
         var model = Model();
         List<Vec3> p = [.. Enumerable.Range(0, points.Length / 2).Select(i => Axes.Point(points[2 * i], points[2 * i + 1]))];
         var look = Axes.Z.Cross((p[1] - p[0]).Unit()) * (rightArrows ? -1 : 1);
+        // the section is turned as the view that looks the same way: the base view's frame turned 90° until it faces -look
         var view = new View
         {
             Number = Doc!.Views.Max(v => v.Number) + 1, Name = $"{(section ? "Сечение" : "Разрез")} {label}-{label}", Label = label,
-            X = x, Y = y, Scale = scale > 0 ? scale : Scale, SourceFileName = SourceFileName, Axes = Frame.Of(Axes.Origin, Axes.Z.Cross(-look), Axes.Z), Doc = Doc,
+            X = x, Y = y, Scale = scale > 0 ? scale : Scale, SourceFileName = SourceFileName, Axes = Axes.In(Frame.Rotation(Axes.Origin, look.Cross(Axes.Z), Math.PI / 2)), Doc = Doc,
         };
         for (int i = 0; i + 1 < p.Count && model is not null; i++)
         {
