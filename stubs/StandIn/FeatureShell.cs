@@ -7,8 +7,8 @@ public sealed partial class FeatureShell : FeatureOperation
     {
         double t = Positive("Толщина");
         var faces = model.Faces;
-        Body body = (Refs.FirstOrDefault()?.Index is { } i0 && i0 >= 0 && i0 < faces.Count ? faces[i0].Body : model.Bodies.FirstOrDefault())
-            ?? throw Fail($"Нет тела для оболочки.");
+        // the body of the first face given
+        Body body = faces.ElementAtOrDefault(Refs.FirstOrDefault()?.Index ?? -1).Body ?? model.Bodies.FirstOrDefault() ?? throw Fail($"Нет тела для оболочки.");
         Box3 box = body.Box();
         double[] lo = [t, t, t], hi = [t, t, t];
         foreach (FeatureRef at in Refs)
