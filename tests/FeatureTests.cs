@@ -67,6 +67,7 @@ public class FeatureTests : IAsyncLifetime
         string square = await Sk(Rect(0, 0, 5, 5));
         Assert.DoesNotContain("Сверка", await T("объём 4012.168 мм³", $"extrude sketchId={square} depth=3"));
         await T("только у cut", $"extrude sketchId={square} throughAll=true");
+        await T("Сторону выбрал сервер", $"extrude sketchId={await Sk(Circle(30, 10, 2))} mode=cut throughAll=true");
         var v = _s.Services.GetRequiredService<AutoValidation>();
         BoundingBox box = new() { MaxX = 40, MaxY = 20, MaxZ = 5 };
         PartBuildState was = new(4000, 1, box, []), smaller = was with { Volume = 3000, Box = box with { MaxZ = 4 } };

@@ -195,8 +195,7 @@ public sealed class FeatureTools
 
         (string createdId, string note) = await CutWithChosenSide(
             cut
-                // A through-all cut or one bounded by a face is not retried on the other side.
-                && !throughAll
+                // A cut bounded by a face is not retried on the other side: the face sets it.
                 && untilFace is null,
             forward,
             before,
