@@ -59,6 +59,7 @@ public sealed class DrawingTests
         Assert.Contains("прочитано обратно: +0.2/-0.1", lin);
         Assert.Contains("90°", await Dim(new() { ["kind"] = "angular", ["xc"] = 0, ["yc"] = 0, ["x1"] = 9, ["y1"] = 0, ["x2"] = 0, ["y2"] = 9, ["x3"] = 5, ["y3"] = 5 }));
         Assert.Contains("Ø8 мм (ассоциативно", await Dim(new() { ["kind"] = "diametral", ["objectKind"] = "circle", ["objectIndex"] = 0 }));
+        Assert.Contains("diametralDimension[0]: Ø8", await s.TextAsync("describe_drawing", new() { ["kind"] = "Dimension" }));
         Assert.Contains("R7 мм (СВОБОДНЫЙ", await Dim(new() { ["kind"] = "radial", ["radius"] = 7 }));
         Assert.Contains("не двигается", await Move(s, "diametralDimension", 0));
         Assert.Contains("сдвинут на (5, -2)", await Move(s, "radialDimension", 0));

@@ -26,7 +26,7 @@ public sealed class Drawing2dService(KompasSession session)
             if (kind is "" or "all")
                 continue;
             var chosen = kinds.SelectMany(g => g.Select((o, i) => (o, Address: $"{g.Key}[{i}]")))
-                .Where(a => kind == "dimension" ? a.Address.Contains("Dimension[") : a.Address.StartsWith(kind + "[", StringComparison.OrdinalIgnoreCase)).ToList();
+                .Where(a => kind.Equals("dimension", StringComparison.OrdinalIgnoreCase) ? a.Address.Contains("Dimension[") : a.Address.StartsWith(kind + "[", StringComparison.OrdinalIgnoreCase)).ToList();
             lines.AddRange(chosen.Take(Math.Max(limit, 0)).Select(a => $"  {a.Address}: {Detail(a.o)}"));
             if (chosen.Count > limit)
                 lines.Add($"  … ещё {chosen.Count - limit} (limit={limit})");
