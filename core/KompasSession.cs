@@ -29,10 +29,10 @@ public sealed class KompasSession : IDisposable
     public KompasSession(KompasDispatcher dispatcher) => _dispatcher = dispatcher;
 
     /// <summary>Подключение есть и не потеряно.</summary>
-    public bool IsConnected => _application is not null && !IsConnectionLost;
+    public bool IsConnected => LastInfo is not null && !IsConnectionLost;
 
     /// <summary>Процесс КОМПАС, к которому был подключён сеанс, больше не существует.</summary>
-    public bool IsConnectionLost => _lost || (_application is not null && LastInfo is { ProcessId: not 0 } info && !ProcessAlive(info.ProcessId));
+    public bool IsConnectionLost => _lost || (LastInfo is { ProcessId: not 0 } info && !ProcessAlive(info.ProcessId));
 
     /// <summary>Сведения последнего подключения.</summary>
     public KompasInfo? LastInfo { get; private set; }
@@ -43,7 +43,7 @@ public sealed class KompasSession : IDisposable
         await _gate.WaitAsync(cancellationToken);
         try
         {
-            // Сборки грузятся прежде, чем компилируется код с типами КОМПАС (IsConnected читает IApplication).
+            // Сборки грузятся прежде, чем компилируется код с типами КОМПАС (лямбда ниже держит IApplication).
             KompasInteropLoader.EnsureLoaded();
             if (IsConnected && LastInfo is { } current) return current;
             var mode = _mode ?? instance ?? KompasInstanceSettings.FromEnvironment();
