@@ -129,6 +129,7 @@ public class FeatureTests : IAsyncLifetime
     public async Task TreeEdits()
     {
         string sketch = await Plate(), hole = Id(await T("", "hole diameter=10 x=20 y=10 z=5 throughAll=true"));
+        await T("не живой хендл", $"feature_suppress ids=['{hole}','op_99']");
         await T($"{hole} «Отверстие:1»: исключён из расчёта.\nПроверка построения: ошибок нет; тел: 1, объём 4000 мм³", $"feature_suppress id={hole}");
         await T("переименован в «Плита»", "feature_rename featureIndex=1 name=Плита");
         await T("Документ перестроен.", "rebuild");
@@ -149,6 +150,8 @@ public class FeatureTests : IAsyncLifetime
         Assert.Contains("не принимает plane", Assert.Throws<ArgumentException>(() => PatternKinds.Parse("linear", 1, "X", 2, 5, "XOY", false, false)).Message);
         Assert.Contains("требует featureIds", Assert.Throws<ArgumentException>(() => PatternKinds.Parse("circular", 0, "Z", 3, 120, null, true, false)).Message);
         Assert.Contains("несколькими", Assert.Throws<ArgumentException>(() => ExtrudeUntilFace.Validate(true, false, 2)).Message);
+        double h = 10 * Math.Sqrt(0.5);
+        Assert.Equal(1, SilhouetteMeasure.Measure([new("arc", [(0, 0)], 10, 45, 315), new("line", [(h, -h), (h, h)])], 0, null).Regions);
     }
 
     [Theory]

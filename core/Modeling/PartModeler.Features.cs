@@ -129,7 +129,7 @@ public sealed partial class PartModeler
         IFeature7[] tree = part.Features;
         int changed = 0;
         List<string> lines = [];
-        foreach ((string at, IFeature7? node) in ids.Select(id => (id, (IFeature7?)Resolve<IFeature7>(id))).Concat(indices.Select(i => ($"[{i}]", Node(tree, i)))))
+        foreach ((string at, IFeature7? node) in ids.Select(id => (id, (IFeature7?)Resolve<IFeature7>(id))).ToList().Concat(indices.Select(i => ($"[{i}]", Node(tree, i)))))
         {
             bool change = node is not null && node.Excluded != suppressed;
             if (change) (node!.Excluded, changed) = (suppressed, changed + 1);

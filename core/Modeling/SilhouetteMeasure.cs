@@ -14,7 +14,7 @@ public static class SilhouetteMeasure
         if (edges.Where(e => e.Sweep < 360).SelectMany(e => new[] { e.A, e.B }).GroupBy(p => (Math.Round(p.X, 4), Math.Round(p.Y, 4)))
             .FirstOrDefault(g => g.Count() % 2 == 1) is { } free)
             throw new ArgumentException(FormattableString.Invariant($"Контур не замкнут: свободный конец в ({free.Key.Item1}, {free.Key.Item2})."));
-        var all = edges.SelectMany(e => e.Polyline(1e9)).ToList();
+        var all = edges.SelectMany(e => e.Polyline(1e-3)).ToList();
         double x0 = all.Min(p => p.X), y0 = all.Min(p => p.Y), w = all.Max(p => p.X) - x0, h = all.Max(p => p.Y) - y0;
         double res = resolution > 0 ? resolution : Math.Clamp(Math.Max(w, h) / 400, 0.002, 1.0), ox = x0 - res, oy = y0 - res;
         // Кайма в пиксель: крайние пиксели снаружи, соседи не переходят через край строки.
