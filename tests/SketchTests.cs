@@ -58,6 +58,7 @@ public class SketchTests
         var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "a.frw");
         Dictionary<string, object?> F(string json) => new(A(json)) { ["path"] = path };
         Assert.Contains("Примитивов: 4, габарит содержимого 10×2 мм", await s.TextAsync("fragment_create", F("{'entities':[RECT]}")));
+        Assert.Contains("Примитивов: 1", await s.TextAsync("fragment_create", new(A("{'entities':[{'type':'text','text':'A','height':5,'fontName':'NoSuchFont 123'}]}")) { ["path"] = path + ".frw" }));
         Assert.Contains("не чертёж и не фрагмент", await s.TextAsync("fragment_place", F("{}")));
         await s.TextAsync("document_create", A("{'type':'fragment'}"));
         Assert.EndsWith("(explode). Состав документа: отрезков 4; габарит 2×10 мм, X [98; 100], Y [0; 10].",

@@ -128,7 +128,7 @@ public sealed partial class PartModeler(KompasSession session)
             SketchDrawing.Draw(content, entities, notes);
             var (box, _) = SketchDrawing.Gabarit(content.Objects);
             Directory.CreateDirectory(Path.GetDirectoryName(full)!);
-            if (notes.Count > 0 || !doc.SaveAs(full))
+            if (notes.Any(n => !n.Contains('⚠')) || !doc.SaveAs(full))
                 throw new InvalidOperationException($"Фрагмент «{full}» не сохранён. {string.Join("; ", notes)}");
             return new FragmentResult(full, content.Objects.Length, box?.X1 ?? 0, box?.Y1 ?? 0, box?.X2 ?? 0, box?.Y2 ?? 0);
         });
