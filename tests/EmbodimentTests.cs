@@ -38,6 +38,9 @@ public sealed class EmbodimentTests
         Assert.Contains("[1] ПРОБА.001-01, габарит 600.00 × 50.00 × 10.00 мм", table);
         Assert.Contains("[0] ПРОБА.001, габарит 200.00 × 50.00 × 10.00 мм", table);
         Assert.Contains("[3] ПРОБА.001-02 (текущее), габарит", table);
+        await server.TextAsync("embodiment", Args("set", ("target", "1")));
+        await server.TextAsync("embodiment", Args("add", ("number", "03"), ("parent", "")));
+        Assert.Contains("[4] ПРОБА.001-03 (текущее), габарит 600.00", await server.TextAsync("describe_model", new() { ["sections"] = "embodiments" }));
     }
 
     [Fact]
@@ -68,6 +71,7 @@ public sealed class EmbodimentTests
         var deleted = await server.TextAsync("embodiment", Args("delete", ("target", "В")));
         Assert.Contains("Удалено: вариант «В». Текущим стало «05»", deleted);
         Assert.Contains("Исполнения: [0] «ПРОБА.001», [1] «05».", deleted);
+        Assert.Contains("Исполнение [1] теперь «06»", await server.TextAsync("embodiment", Args("rename", ("target", ""), ("number", "06"))));
     }
 
     [Fact]

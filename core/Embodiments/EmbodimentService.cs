@@ -27,7 +27,7 @@ public sealed class EmbodimentService(KompasSession session)
         var (part, m, all) = Table(app);
         number = Unique(all, Required(number, "number"));
         // without a table the only parent is the base one it starts with
-        int from = parent is null || all.Count == 0 ? m.CurrentEmbodimentIndex : Resolve(all, parent).Index;
+        int from = string.IsNullOrWhiteSpace(parent) || all.Count == 0 ? m.CurrentEmbodimentIndex : Resolve(all, parent).Index;
         prepare();
         Check(m.AddEmbodiment(from, (ksEmbodimentTypeEnum)kind, depended, number, additionalNumber?.Trim() ?? ""));
         var change = Change(part);
@@ -48,7 +48,7 @@ public sealed class EmbodimentService(KompasSession session)
     public Task<EmbodimentChange> RenameAsync(string target, string number) => session.RunAsync(app =>
     {
         var (part, m, all) = Table(app);
-        var e = target is null && all.Count > 0 ? all[m.CurrentEmbodimentIndex] : Resolve(all, target!);
+        var e = string.IsNullOrWhiteSpace(target) && all.Count > 0 ? all[m.CurrentEmbodimentIndex] : Resolve(all, target!);
         if (e.Kind == EmbodimentKind.Variant)
             throw new ArgumentException($"{Label(e)} — вариант: номера у него нет, только имя.");
         m.GetEmbodiment(e.Index).Number = Unique(all, Required(number, "number"));
