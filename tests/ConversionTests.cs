@@ -105,6 +105,7 @@ public class ConversionTests
         Assert.Equal("⚠ STL не несёт: цвет модели #A8B4C0, свои цвета тел (1), прозрачность, вырезы — в файл это не попало.",
             ModelExchangeText.AppearanceLoss(look, ModelExportFormat.Stl));
         Assert.Equal("", ModelExchangeText.AppearanceLoss(look with { HasCutouts = false }, ModelExportFormat.Ap242));
+        Assert.Contains("прозрачность", ModelExchangeText.AppearanceLoss(look, ModelExportFormat.Ap203));
         var step = Path.Combine(Dir, "c.step");
         File.WriteAllText(step, "#1=COLOUR_RGB('',1.,0.5,0.);\n#2=COLOUR_RGB('x',1,0.5,0);");
         Assert.Equal(", цвета в файле: #FF8000", ModelExchangeText.MeshFacts(step, ModelExportFormat.Ap214));

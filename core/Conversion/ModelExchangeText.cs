@@ -15,7 +15,7 @@ public static class ModelExchangeText
         {
             plain ? "цвет модели " + a.Color : "",
             plain && a.Objects.Count > 0 ? $"свои цвета тел ({a.Objects.Count})" : "",
-            stl && (a.Transparency > 0 || a.Objects.Any(o => o.Transparency > 0)) ? "прозрачность" : "",
+            plain && (a.Transparency > 0 || a.Objects.Any(o => o.Transparency > 0)) ? "прозрачность" : "",
             a.HasTextures ? "текстуры" : "",
             a.HasCutouts ? "вырезы" : "",
         }.Where(s => s.Length > 0));
