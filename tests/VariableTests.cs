@@ -43,7 +43,7 @@ public class VariableTests : IAsyncLifetime
     [Fact]
     public async Task ListAndLinkParametersRebuildTheBlock()
     {
-        await Has("дерево построения пусто", "list_parameters");
+        await Has("нет узлов с параметрами", "list_parameters");
         await Set(V("width", "20"), V("spare", "1"));
         await Do("primitive", "kind", "block", "length", 10, "width", 4, "height", 5, "name", "Блок");
         var list = await Do("list_parameters", "feature", "Блок");
@@ -57,6 +57,9 @@ public class VariableTests : IAsyncLifetime
         await Has("хендл сессии построения", "list_parameters", "feature", "op_1");
         await Has("Узла «Нет» в дереве нет. Узлы: [0] «Блок».", "list_parameters", "feature", "Нет");
         Assert.Contains("Узла [3] нет", await Link("3", p, "1"));
+        await Do("document_create", "type", "part");
+        await Do("sketch_create", "plane", "XOY", "entities", new[] { new { type = "circle", points = new[] { new[] { 0, 0 } }, radius = 5 } });
+        await Has("Параметров операций нет: в дереве построения нет узлов с параметрами.", "list_parameters", "feature", " ");
     }
 
     [Fact]

@@ -93,6 +93,7 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
         string? feature = null)
     {
         await _session.ConnectAsync();
+        feature = string.IsNullOrWhiteSpace(feature) ? null : feature;
 
         // list_parameters принимает узел, а не сессию построения 3D-эскиза: хендл отвергается
         // явно, иначе он упал бы в проверку «узел не найден» (5.4.37).
@@ -103,7 +104,7 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
         // A null feature means the whole tree, so an empty result there means the tree has no
         // parameters at all.
         if (all.Count == 0)
-            return feature is null ? "Параметров операций нет: дерево построения пусто." : $"У операции «{feature}» параметров нет.";
+            return feature is null ? "Параметров операций нет: в дереве построения нет узлов с параметрами." : $"У операции «{feature}» параметров нет.";
 
         // Группа по операции (tools-audit 7.2): имя параметра повторяется у разных операций
         // («Расстояние 1» у «Вырез прямоугольника» и «Якорный контур»),
