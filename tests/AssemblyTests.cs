@@ -78,6 +78,8 @@ public sealed class AssemblyTests
         await server.TextAsync("document_close");
         await server.TextAsync("document_open", new() { ["path"] = path });
         Assert.Contains("[0] angle: plane_yz компонента [0] «Плита» ↔ axis_x компонента [2] «Штифт»", await Call(server, "describe_model", ("sections", "mates")));
+        await server.TextAsync("document_create", new() { ["type"] = "assembly" });
+        Assert.Contains("не на грани компонента", await Mate(server, "coincidence", ("x1", 0), ("y1", 0), ("z1", 0), ("object2", "origin")));
     }
 
     [Fact]

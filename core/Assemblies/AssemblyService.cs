@@ -129,7 +129,7 @@ public sealed class AssemblyService(KompasSession session)
         IKompasDocument3D doc = ActiveModel.Document(app);
         // measured on the placed faces, answered with the component's own (the mate keeps its index)
         var near = doc.TopPart.Parts.SelectMany(p => p.PlacedBodies.SelectMany(b => b.Faces)
-            .Zip(Faces(p), (w, face) => (p, face, doc.Measure(w, new[] { x, y, z }).Distance))).MinBy(h => h.Distance);
+            .Zip(Faces(p), (w, face) => (p, face, doc.Measure(w, new[] { x, y, z }).Distance))).DefaultIfEmpty((null!, null!, Distance: double.PositiveInfinity)).MinBy(h => h.Distance);
         return near.p is not null && near.Distance <= 0.01 ? (near.p, near.face) : throw new ArgumentException(Invariant(
             $"Точка {n} ({x}, {y}, {z}) не на грани компонента (ближайшая в {near.Distance:F3} мм): передайте faceIndex{n} + componentIndex{n}."));
     }
