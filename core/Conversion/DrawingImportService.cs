@@ -39,7 +39,10 @@ public sealed class DrawingImportService(KompasSession session)
             }
             Directory.CreateDirectory(Path.GetDirectoryName(saved)!);
             if (!doc.SaveAs(saved))
+            {
+                doc.Close(DocumentCloseOptions.kdDoNotSaveChanges);
                 throw new InvalidOperationException($"КОМПАС не сохранил {saved}.");
+            }
             var boxes = objects.Select(o => o.GetGabarit(out var x1, out var y1, out var x2, out var y2) ? new[] { x1, y1, x2, y2 } : null).OfType<double[]>().ToList();
             double Extent(int k) => boxes.Count == 0 ? 0 : boxes.Max(b => b[k + 2]) - boxes.Min(b => b[k]);
             var content = new DrawingContent(objects.GroupBy(o => Words.ElementAtOrDefault((int)o.DrawingObjectType - 1) ?? o.DrawingObjectType.ToString())
