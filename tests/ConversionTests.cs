@@ -31,6 +31,7 @@ public class ConversionTests
         Assert.Contains("STEP AP203 не несёт: цвет модели #A8B4C0", await server.TextAsync("export_model", new() { ["path"] = step, ["format"] = "ap203" }));
         Assert.Contains("STL, двоичный: " + stl + ", 0.7 КБ, треугольников 12, 684 байт", await server.TextAsync("export_model", new() { ["path"] = stl }));
         Assert.Contains("треугольников 12", await server.TextAsync("export_model", new() { ["path"] = stl, ["binary"] = false }));
+        Assert.EndsWith("Текущим осталось «базовое».", await server.TextAsync("export_model", new() { ["path"] = stl, ["embodiment"] = "0" }));
 
         var imported = await server.TextAsync("import_model", new() { ["path"] = step, ["type"] = "part" });
         Assert.StartsWith("STEP импортирован в документ типа Part", imported);

@@ -277,7 +277,7 @@ public sealed class ConversionTools(
 
     /// <summary>
     /// Экспорт исполнений модели: одного выбранного или каждого ('all') в свой файл с суффиксом.
-    /// Каждое выгружаемое исполнение становится текущим, сессия построения сбрасывается —
+    /// Каждое выгружаемое исполнение становится текущим, сессия построения сбрасывается, если оно не было текущим, —
     /// в ответе об этом сказано, чтобы следующий шаг не стрелял в уже недействительные хендлы.
     /// </summary>
     private async Task<string> ExportEmbodimentsAsync(
@@ -303,11 +303,12 @@ public sealed class ConversionTools(
         var taken = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         var loss = new List<string>();
         var step = 0;
+        var reset = false;
         foreach (var info in targets)
         {
             // Смена текущего исполнения переоткрывает модель: без STA-резета хендлы сессии остались
             // бы от предыдущего.
-            await _embodiments.SetCurrentAsync(info.Index, _modeler.ResetOnSta);
+            reset |= !(await _embodiments.SetCurrentAsync(info.Index, _modeler.ResetOnSta)).AlreadyCurrent;
             // При 'all' каждое исполнение пишется в свой файл с суффиксом, а не поверх одного и того же.
             var target = string.Equals(embodiment, "all", StringComparison.OrdinalIgnoreCase)
                 ? EmbodimentFileName.ForEmbodiment(path, info, taken)
@@ -346,6 +347,6 @@ public sealed class ConversionTools(
         return $"Экспортировано в {ModelExportFormats.Describe(fmt)}{mesh}, исполнений: {targets.Count}\n" +
                $"{string.Join("\n", lines)}" +
                $"{string.Concat(loss.Select(l => "\n" + l))}" +
-               $"\nТекущим осталось {EmbodimentTarget.Label(last)}; сессия построения сброшена (хендлы sk_…/op_… недействительны).";
+               $"\nТекущим осталось {EmbodimentTarget.Label(last)}{(reset ? "; сессия построения сброшена (хендлы sk_…/op_… недействительны)" : "")}.";
     }
 }
