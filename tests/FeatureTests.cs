@@ -76,6 +76,7 @@ public class FeatureTests : IAsyncLifetime
         Assert.Contains("в обратную сторону на 1 мм", await v.AnnotateAsync("x", new AxialExtrusion(CoordinateAxis.Z, false, 1), smaller));
         Assert.Contains("за огибающую сечений", await v.AnnotateAsync("x", new SectionCoverage(box with { MaxX = 30 }, CoordinateAxis.Z, false), was with { Box = null }));
         Assert.DoesNotContain("Сверка", await v.AnnotateAsync("x", new VolumeRemoval(), was with { Volume = 5000 }));
+        Assert.DoesNotContain("Сверка", await T("", $"extrude sketchId={await Sk(Circle(20, 10, 2), offset: 30)} depth=25 forward=false"));
         v.Enabled = false;
         Assert.Equal("x", await v.AnnotateAsync("x", new VolumeRemoval(), was));
     }

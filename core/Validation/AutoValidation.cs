@@ -51,7 +51,9 @@ public sealed class AutoValidation(KompasSession session)
         if (was is null)
             return a.Depth is { } full && Math.Abs(hi - lo - full) > Tol ? $"габарит по {a.Axis} — {F(hi - lo)} мм, а запрошено {F(full)} мм." : null;
         (double wasLo, double wasHi) = was.Span(a.Axis);
-        double grow = a.TowardPositive ? hi - wasHi : wasLo - lo, back = a.TowardPositive ? wasLo - lo : hi - wasHi;
+        // Назад — лишь за плоскость эскиза: бобышка с плоскости вне тела растит габарит и до неё.
+        (double atLo, double atHi) = a.Sketch?.Span(a.Axis) ?? (wasLo, wasHi);
+        double grow = a.TowardPositive ? hi - wasHi : wasLo - lo, back = a.TowardPositive ? Math.Min(wasLo, atLo) - lo : hi - Math.Max(wasHi, atHi);
         return grow > Tol ? null : back > Tol
             ? $"тело выросло в обратную сторону на {F(back)} мм, а ожидался рост в {dir}{depth}: проверьте forward."
             : added ? null : $"габарит по {dir} не вырос (ожидался рост{depth}): выдавливание ушло в материал тела.";

@@ -189,7 +189,7 @@ public sealed class FeatureTools
             expectation =
                 plane is null
                     ? null
-                    : new AxialExtrusion(plane.Axis, plane.GrowsTowardPositive(forward ?? true), depthMm);
+                    : new AxialExtrusion(plane.Axis, plane.GrowsTowardPositive(forward ?? true), depthMm, (await modeler.SectionBoxesAsync([sketch]))[0]);
         }
         PartBuildState? before = await autoValidation.CaptureAsync(expectation);
 
