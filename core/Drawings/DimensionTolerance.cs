@@ -10,9 +10,9 @@ public sealed record DimensionTolerance(ToleranceKind Kind, string Fit = "", dou
     {
         ToleranceKind.Fit => Fit,
         ToleranceKind.Symmetric => "±" + Upper.ToString("0.###", CultureInfo.InvariantCulture),
-        ToleranceKind.Deviations => $"{S(Upper)}/{S(Lower)}",
+        ToleranceKind.Deviations => $"{Signed(Upper)}/{Signed(Lower)}",
         _ => "",
     };
 
-    private static string S(double v) => v.ToString("+0.###;-0.###;0", CultureInfo.InvariantCulture);
+    private static string Signed(double v) => v.ToString("+0.###;-0.###;0", CultureInfo.InvariantCulture);
 }
