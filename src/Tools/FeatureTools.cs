@@ -45,7 +45,7 @@ public sealed class FeatureTools
             : "⚠ Хендл операции выдать не удалось (узел дерева не опознан) — удалить или размножить эту операцию будет нечем; сама операция построена.";
 
     /// <summary>What a holes service hands back for a set of holes: one <c>Handle:</c> when a single hole comes back,
-    /// otherwise the serial's handles by input order.</summary>
+    /// otherwise the series' handles by input order.</summary>
     private static string HandlesText(IReadOnlyList<string> ids)
     {
         // An empty list gives an empty string, so the reply carries no handle line at all, not
@@ -210,16 +210,16 @@ public sealed class FeatureTools
         if (untilFace is null && expectation is AxialExtrusion extrude && extrude.Depth is null)
         {
             // A depth not known up front (an expression or through-all) is checked against the depth the build resolved.
-            if (report.ResolvedDepth is double thinned)
-                expectation = extrude with { Depth = thinned };
+            if (report.ResolvedDepth is double resolvedDepth)
+                expectation = extrude with { Depth = resolvedDepth };
         }
         string act = cut ? "Вырез" : "Выдавливание";
         string how = throughAll ? "насквозь"
             : (untilFace is { } face ? $"до грани {face}" : $"на {depthInput} мм");
-        string sheet = (thicknessInput.IsExpression || thicknessInput.Value > 0)
+        string wall = (thicknessInput.IsExpression || thicknessInput.Value > 0)
             ? $", стенка {thicknessInput} мм ({side.ToString().ToLowerInvariant()})" : "";
         return await autoValidation.AnnotateAsync(
-            $"{act} выдавливанием {how}{sheet} создан(о). Хендл операции: {createdId}.{note}{report.Text}",
+            $"{act} выдавливанием {how}{wall} создан(о). Хендл операции: {createdId}.{note}{report.Text}",
             expectation,
             before
         );
@@ -325,10 +325,10 @@ public sealed class FeatureTools
     {
         await session.ConnectAsync();
         ParameterInput radiusInput = ParameterInputs.Parse(radius, "radius", 0d);
-        OneEdgeSelector(edgeIndices, points, x, y, z);
+        RequireOneEdgeSelector(edgeIndices, points, x, y, z);
         FeatureLinkReport report = new();
         // Indices take this branch, points the next one, and a single point the last.
-        // OneEdgeSelector has already rejected any combination of them.
+        // RequireOneEdgeSelector has already rejected any combination of them.
         if (edgeIndices is { Length: > 0 })
         {
             string createdByIndex = await modeler.FilletEdgesAsync(edgeIndices, radiusInput, name, report: report);
@@ -369,7 +369,7 @@ public sealed class FeatureTools
     {
         await session.ConnectAsync();
         ParameterInput distanceInput = ParameterInputs.Parse(distance, "distance", 0d);
-        OneEdgeSelector(edgeIndices, points, x, y, z);
+        RequireOneEdgeSelector(edgeIndices, points, x, y, z);
         FeatureLinkReport report = new();
         if (edgeIndices is { Length: > 0 })
         {
@@ -408,9 +408,9 @@ public sealed class FeatureTools
         string createdId = await modeler.ShellAsync(faceIndices, thicknessInput, outward, name, report: report);
         // A null faceIndices array counts as zero faces in the reply. Repeated indices are counted
         // once.
-        int remoteFaces = faceIndices?.Distinct().Count() ?? 0;
+        int removedFaces = faceIndices?.Distinct().Count() ?? 0;
         return await autoValidation.AnnotateAsync(
-            $"Оболочка толщиной {thicknessInput} мм создана (удалено граней: {remoteFaces}). Хендл операции: {createdId}.{report.Text}"
+            $"Оболочка толщиной {thicknessInput} мм создана (удалено граней: {removedFaces}). Хендл операции: {createdId}.{report.Text}"
         );
     }
 
@@ -585,7 +585,7 @@ public sealed class FeatureTools
     )
     {
         // The kind and its combination of arguments are checked before anything is connected.
-        PatternKind kindParsed = PatternKinds.Parse(
+        PatternKind parsedKind = PatternKinds.Parse(
             kind,
             featureIds?.Length ?? 0,
             axis,
@@ -598,7 +598,7 @@ public sealed class FeatureTools
         // The source handles are parsed before connecting as well.
         IReadOnlyList<string> sources = BuildHandleInputs.ParseMany(featureIds, "featureIds");
         // Mirror needs no axis, count or step. With no sources, the whole body is mirrored.
-        if (kindParsed == PatternKind.Mirror)
+        if (parsedKind == PatternKind.Mirror)
         {
             // The plane is parsed before connecting, so a bad plane fails without touching the session.
             BasePlane basePlane = BasePlanes.Parse(plane);
@@ -615,7 +615,7 @@ public sealed class FeatureTools
         FeatureLinkReport report = new();
         // As with mirror, axis, step and count are all parsed before connecting.
         await session.ConnectAsync();
-        if (kindParsed == PatternKind.Circular)
+        if (parsedKind == PatternKind.Circular)
         {
             string createdCircular = await modeler.CircularPatternAsync(sources, parsedAxis, countInput, stepInput, reverse, geometric, name, report: report);
             return await autoValidation.AnnotateAsync(
@@ -727,9 +727,9 @@ public sealed class FeatureTools
         ParameterInput angleInput = ParameterInputs.Parse(angle, "angle", 0d);
         FeatureLinkReport report = new();
         string createdId = await modeler.DraftAsync(faceIndices, BasePlanes.Parse(neutralPlane), angleInput, outward, name, report: report);
-        int remoteFaces = faceIndices?.Distinct().Count() ?? 0;
+        int draftedFaces = faceIndices?.Distinct().Count() ?? 0;
         return await autoValidation.AnnotateAsync(
-            $"Уклон {angleInput}° создан на {remoteFaces} гранях (нейтральная плоскость {neutralPlane}). Хендл операции: {createdId}.{report.Text}"
+            $"Уклон {angleInput}° создан на {draftedFaces} гранях (нейтральная плоскость {neutralPlane}). Хендл операции: {createdId}.{report.Text}"
         );
     }
 
@@ -894,7 +894,7 @@ public sealed class FeatureTools
         };
 
     /// <summary>Edge targeting takes exactly one way: indices of the list, points, or one point — no priority between them.</summary>
-    private static void OneEdgeSelector(int[]? edgeIndices, Point3dInput[]? points, double? x, double? y, double? z)
+    private static void RequireOneEdgeSelector(int[]? edgeIndices, Point3dInput[]? points, double? x, double? y, double? z)
     {
         // Only non-empty arrays count as chosen, so an empty edgeIndices next to x,y,z is not a
         // conflict. Choosing none passes this check and fails later in RequirePoint.
@@ -946,19 +946,19 @@ public sealed class FeatureTools
     {
         // The points are parsed first because the selection check needs their count. An empty or
         // null array counts as not given.
-        IReadOnlyList<Point3d> serial = Point3dInputs.Parse(points, "points");
-        // One way, or a refusal that lists the three: a serial, a face, or a point — never a tie
+        IReadOnlyList<Point3d> series = Point3dInputs.Parse(points, "points");
+        // One way, or a refusal that lists the three: a series, a face, or a point — never a tie
         // broken by who comes first.
         TargetSelection.RequireOne(
-            (serial.Count > 0, "points (серия точек-центров)"),
+            (series.Count > 0, "points (серия точек-центров)"),
             (faceIndex is not null, "faceIndex (центр грани из list_faces)"),
             (x is not null || y is not null || z is not null, "x,y,z (одна точка на грани)")
         );
         // Each selection below returns on its own branch. RequireOne above guarantees that at most
         // one of them is set.
-        if (serial.Count > 0)
+        if (series.Count > 0)
         {
-            return (serial, $"в точках {string.Join(", ", serial.Select(p => $"({p.X}, {p.Y}, {p.Z})"))}");
+            return (series, $"в точках {string.Join(", ", series.Select(p => $"({p.X}, {p.Y}, {p.Z})"))}");
         }
         if (faceIndex is { } fi)
         {

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using ModelContextProtocol.Server;
 using Kompas.Mcp.Core;
-using Kompas.Mcp.Core.Interop;
 using Kompas.Mcp.Core.Modeling;
 using Kompas.Mcp.Core.Validation;
 
@@ -42,8 +41,8 @@ public sealed class SketchTools
     [Description(
         "Создать эскиз детали и сразу построить контур (entities); эскиз закрывается, дописать — sketch_update(mode=append). " +
         "Основание — одно из: plane (+offset или +planeAngle/planeAxis), faceIndex, точка x,y,z на грани, planePoints — " +
-        "help(topic=\"auxiliary-planes\")" + ". " +
-        "dimensions — управляющие размеры: " + "help(topic=\"sketch-dimensions\")" + ". " +
+        "help(topic=\"auxiliary-planes\"). " +
+        "dimensions — управляющие размеры: help(topic=\"sketch-dimensions\"). " +
         "Возвращает хендл «sk_…».")]
     public async Task<string> Create(
         [Description("Базовая плоскость: XOY | XOZ | YOZ")] string? plane = null,
@@ -161,7 +160,7 @@ public sealed class SketchTools
         }
         else if (!string.IsNullOrWhiteSpace(plane))
         {
-            BasePlane basePlane = BasePlanes.Parse(plane!);
+            BasePlane basePlane = BasePlanes.Parse(plane);
             // An offset that SketchOffsetPlane.Required treats as zero opens the sketch directly
             // on the base plane, without an auxiliary plane.
             if (!SketchOffsetPlane.Required(shift))
@@ -173,7 +172,7 @@ public sealed class SketchTools
             {
                 id = await _modeler.OpenSketchOnOffsetPlaneAsync(
                     basePlane, shift, offsetDirection, name, default, report);
-                on = SketchOffsetPlane.Describe(plane!, shift);
+                on = SketchOffsetPlane.Describe(plane, shift);
             }
         }
         else
@@ -199,11 +198,11 @@ public sealed class SketchTools
         // is omitted here because minSegment is always 0 on this path.
         if (dims.Count > 0)
         {
-            (IReadOnlyList<string> notes, IReadOnlyList<(string, double?)> reachedDims, SketchConstraintState? ten) =
+            (IReadOnlyList<string> notes, IReadOnlyList<(string, double?)> reachedDims, SketchConstraintState? state) =
                 await _modeler.AddDimensionedEntitiesAsync(id, parsed, dims);
             return
                 $"Эскиз создан на {on}, добавлено примитивов: {parsed.Count}, закрыт — можно строить операцию. Хендл эскиза: {id}.{report.Text}{frame}" +
-                SketchDimensions.Describe(dims, reachedDims, ten) + anchoring + Notes(notes);
+                SketchDimensions.Describe(dims, reachedDims, state) + anchoring + Notes(notes);
         }
 
         IReadOnlyList<string> added = await _modeler.AddEntitiesAsync(id, parsed, true);
@@ -306,7 +305,7 @@ public sealed class SketchTools
 
     [McpServerTool(Name = "measure_text", ReadOnly = true, OpenWorld = false)]
     [Description(
-        "Замерить надпись без построения: габарит глифов и ширина ячейки строки. Документ не нужен, активная деталь не трогается. Координаты — от левого края базовой линии. " + "help(topic=\"sketch-text\")" + ".")]
+        "Замерить надпись без построения: габарит глифов и ширина ячейки строки. Документ не нужен, активная деталь не трогается. Координаты — от левого края базовой линии. help(topic=\"sketch-text\").")]
     public async Task<string> MeasureText(
         [Description("Содержимое надписи")] string text,
         [Description("Высота прописной буквы (cap height), мм")] double height,
@@ -328,7 +327,7 @@ public sealed class SketchTools
 
     [McpServerTool(Name = "sketch_measure_thickness", ReadOnly = true, OpenWorld = false)]
     [Description(
-        "Замерить плоский силуэт без построения: ширина штриха, самое узкое место с координатами, число областей и таблица «внутренний офсет c (катет фаски 45°) → число кусков лица». Контур замкнут и без самопересечений — " + "help(topic=\"silhouette-thickness\")" + ".")]
+        "Замерить плоский силуэт без построения: ширина штриха, самое узкое место с координатами, число областей и таблица «внутренний офсет c (катет фаски 45°) → число кусков лица». Контур замкнут и без самопересечений — help(topic=\"silhouette-thickness\").")]
     public string MeasureThickness(
         [Description(Entities)] SketchEntityInput[]? entities = null,
         [Description(EntitiesFile)] string? entitiesFile = null,
@@ -502,7 +501,7 @@ public sealed class SketchTools
 
     [McpServerTool(Name = "sketch_describe", ReadOnly = true, OpenWorld = false)]
     [Description(
-        "Прочитать эскиз без изменений: примитивы с координатами (мм), их число и габарит. Координаты — у отрезков, окружностей, точек и дуг; прочие типы только в счёте. " + "help(topic=\"sketch-entities\")" + ".")]
+        "Прочитать эскиз без изменений: примитивы с координатами (мм), их число и габарит. Координаты — у отрезков, окружностей, точек и дуг; прочие типы только в счёте. help(topic=\"sketch-entities\").")]
     public async Task<string> Describe(
         [Description(SketchHandle)] object? sketchId)
     {
