@@ -88,9 +88,9 @@ public sealed class AssemblyTools(
         var flip = alignment == MateAlignment.Closest ? "" : $", ориентация {alignment}";
         // A negative index means the mate's index is not known, so the sentence is left out
         // instead of printing a wrong index.
-        var index = added.Index >= 0 ? $" Индекс сопряжения: {added.Index}." : "";
+        var indexNote = added.Index >= 0 ? $" Индекс сопряжения: {added.Index}." : "";
         return await autoValidation.AnnotateAsync(
-            $"Сопряжение '{type}'{gap}{flip} наложено (valid={added.Valid}).{index} " +
+            $"Сопряжение '{type}'{gap}{flip} наложено (valid={added.Valid}).{indexNote} " +
             $"Сторона 1 → {added.Side1}; сторона 2 → {added.Side2}.");
     }
 

@@ -99,7 +99,7 @@ public sealed class ConversionTools(
     /// Свежесть и не-пустота выгруженного файла — для ответа экспорта. Если метка времени и размер
     /// до записи известны и не изменились, файл считается не обновившимся.
     /// </summary>
-    private static WriteCheck FileSize(string path, (DateTime Time, long Length)? known = null)
+    private static WriteCheck CheckWrite(string path, (DateTime Time, long Length)? known = null)
     {
         try
         {
@@ -189,14 +189,14 @@ public sealed class ConversionTools(
         {
             // Failure path: if the converter still left side files, attach them to the error so
             // the caller learns about them.
-            var witness = watch.Detect().Describe();
-            if (witness.Length == 0)
+            var sideFiles = watch.Detect().Describe();
+            if (sideFiles.Length == 0)
             {
                 // With no side files, rethrow as is to keep the original exception type and stack.
                 throw;
             }
 
-            throw new InvalidOperationException(failure.Message + "\n" + witness, failure);
+            throw new InvalidOperationException(failure.Message + "\n" + sideFiles, failure);
         }
 
         progress?.Report(new ProgressNotificationValue { Progress = 1, Total = 2, Message = "Чтение модели" });
@@ -270,7 +270,7 @@ public sealed class ConversionTools(
         // not reported as this export's result.
         var before = WriteStamp(path);
         await _conversion.ExportModelAsync(path, fmt, binary);
-        var written = FileSize(path, before);
+        var written = CheckWrite(path, before);
         return $"Экспортировано в {ModelExportFormats.Describe(fmt)}{(ModelExportFormats.IsMesh(fmt) ? (binary ? ", двоичный" : ", текстовый") : "")}: {path}{written.Text}{MeshFacts(written, path, fmt)}\n{Line(loss)}" +
                $"{content}";
     }
@@ -334,7 +334,7 @@ public sealed class ConversionTools(
             // gets its own stale check.
             var before = WriteStamp(target);
             await _conversion.ExportModelAsync(target, fmt, binary);
-            var written = FileSize(target, before);
+            var written = CheckWrite(target, before);
             lines.Add($"• {EmbodimentTarget.Label(info)} → {target}{written.Text}{MeshFacts(written, target, fmt)}");
         }
 

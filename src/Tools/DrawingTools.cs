@@ -1,12 +1,6 @@
-using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Linq;
-using System.Threading;
-using System.Threading.Tasks;
 using Kompas.Mcp.Core;
 using Kompas.Mcp.Core.Drawings;
-using Kompas.Mcp.Core.Query;
 using Kompas.Mcp.Core.Vision;
 using ModelContextProtocol.Server;
 
@@ -263,10 +257,10 @@ public sealed class DrawingTools
                     : await _drawing.AddRadialDimensionAsync(viewNumber, cx, cy, radiusValue, associate, text, address, CancellationToken.None);
                 // Associated results get the binding address. Free ones get a note saying the
                 // value came from the supplied radius and is not tied to geometry.
-                var freeNote = $"{AssociationTail(r, " (СВОБОДНЫЙ размер: значение вычислено из переданного radius и с геометрией не связано)")}";
+                var tail = AssociationTail(r, " (СВОБОДНЫЙ размер: значение вычислено из переданного radius и с геометрией не связано)");
                 return diametral
-                    ? $"Диаметральный размер поставлен на виде {r.ViewNumber}, Ø{r.Value:0.###} мм{freeNote}.{TextTail(text, r)}"
-                    : $"Радиальный размер поставлен на виде {r.ViewNumber}, R{r.Value:0.###} мм{freeNote}.{TextTail(text, r)}";
+                    ? $"Диаметральный размер поставлен на виде {r.ViewNumber}, Ø{r.Value:0.###} мм{tail}.{TextTail(text, r)}"
+                    : $"Радиальный размер поставлен на виде {r.ViewNumber}, R{r.Value:0.###} мм{tail}.{TextTail(text, r)}";
             }
         }
     }
@@ -287,7 +281,7 @@ public sealed class DrawingTools
 
     /// <summary>Хвост сообщения с точкой размещения обозначения.</summary>
     private static string PlacedAt(DrawingAnnotationResult r) =>
-        $" в ({r.Placement.Item1:0.###}, {r.Placement.Item2:0.###})";
+        $" в ({r.Placement.X:0.###}, {r.Placement.Y:0.###})";
 
     [McpServerTool(Name = "drawing_add_rough", ReadOnly = false, Destructive = false, OpenWorld = false)]
     [Description("Знак шероховатости. " +
@@ -341,15 +335,15 @@ public sealed class DrawingTools
             case "unspecified":
             {
                 // Место общего знака выбирает КОМПАС: заданные x/y/angle/viewNumber отвергаются, а не игнорируются молча.
-                var areas = new List<string>();
-                if (x is not null) areas.Add(nameof(x));
-                if (y is not null) areas.Add(nameof(y));
+                var rejected = new List<string>();
+                if (x is not null) rejected.Add(nameof(x));
+                if (y is not null) rejected.Add(nameof(y));
                 // Angle and viewNumber are checked against their defaults, 0 and -1. An explicitly
                 // passed 0 or -1 cannot be told apart from omission and is accepted.
-                if (angle != 0) areas.Add(nameof(angle));
-                if (viewNumber != -1) areas.Add(nameof(viewNumber));
-                if (areas.Count > 0)
-                    throw new ArgumentException($"target=unspecified не принимает {string.Join(", ", areas)}: место общего знака выбирает КОМПАС.");
+                if (angle != 0) rejected.Add(nameof(angle));
+                if (viewNumber != -1) rejected.Add(nameof(viewNumber));
+                if (rejected.Count > 0)
+                    throw new ArgumentException($"target=unspecified не принимает {string.Join(", ", rejected)}: место общего знака выбирает КОМПАС.");
                 return true;
             }
             default:
@@ -577,7 +571,7 @@ public sealed class DrawingTools
                 if (string.IsNullOrWhiteSpace(kind) || index is null)
                     throw new ArgumentException("target=object: нужны kind и index (из describe_drawing(sections=objects, kind=…)).");
                 await _session.ConnectAsync(cancellationToken: CancellationToken.None);
-                return await _drawing.DeleteObjectAsync(viewNumber, kind!, index.Value, CancellationToken.None);
+                return await _drawing.DeleteObjectAsync(viewNumber, kind, index.Value, CancellationToken.None);
             }
             case "view":
             {
