@@ -26,7 +26,7 @@ public class PlumbingTests
     }
 
     [Fact]
-    public async Task DisabledModuleCallIsBothTextNamingModuleAndVariable()
+    public async Task DisabledModuleCallIsErrorTextNamingModuleAndVariable()
     {
         await using var server = await TestServer.StartAsync(new Dictionary<string, ToolModuleMode> { ["variables"] = ToolModuleMode.Disabled });
         var log = EnableLog(server);

@@ -24,7 +24,7 @@ public sealed partial class Document3D
         BodyVertex v => Proximity.Point(v.At),
         Body body => new Proximity().Mesh(body.Triangles()),
         double[] { Length: 3 } p => Proximity.Point(new(p[0], p[1], p[2])),
-        ksObj3dTypeEnum t when SketchKinds.Frame(t) is { } plane => Proximity.Plane(plane),
+        ksObj3dTypeEnum t when SketchKinds.PlaneFrame(t) is { } plane => Proximity.Plane(plane),
         ksObj3dTypeEnum t => Proximity.Axis(default, Vec3.Axis(t - ksObj3dTypeEnum.o3d_axisOX)),
         _ => throw new ArgumentException($"Этот объект не измеряется: {o}."),
     };

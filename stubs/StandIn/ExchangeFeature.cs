@@ -13,8 +13,8 @@ public sealed partial class ExchangeFeature : Feature
     /// <summary>Тела в файле документа — как их пишет обмен: куски-записи не читаются при ссылках формата документа.</summary>
     public string[] Stored
     {
-        get => [.. Bodies.Select(b => JsonSerializer.Serialize(b, Document3D.Pieces))];
-        set => Bodies = [.. value.Select(s => JsonSerializer.Deserialize<Body>(s, Document3D.Pieces)!)];
+        get => [.. Bodies.Select(b => JsonSerializer.Serialize(b, Document3D.BodyFormat))];
+        set => Bodies = [.. value.Select(s => JsonSerializer.Deserialize<Body>(s, Document3D.BodyFormat)!)];
     }
 
     public override void Build(Model3D model) => model.Bodies.AddRange(Bodies.Select(b => Copy(b)));

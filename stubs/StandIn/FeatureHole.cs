@@ -23,17 +23,17 @@ public sealed partial class FeatureHole : FeatureOperation
             case o3d_holeCountersink:
                 double sink = Positive("Угол зенковки");
                 top = Wider(Positive("Диаметр зенковки") / 2, r);
-                head = Shallow((top - r) / Tan(sink), depth);
+                head = Shallow((top - r) / HalfAngleTan(sink), depth);
                 Put(body, Piece.Cone(f, top, r, head, true));
                 break;
             case o3d_holeConic:
-                Put(body, Piece.Cone(f, r + depth * Tan(Positive("Угол конуса")), r, depth, true));
+                Put(body, Piece.Cone(f, r + depth * HalfAngleTan(Positive("Угол конуса")), r, depth, true));
                 return;
         }
         Put(body, Piece.Cylinder(f with { Origin = f.Point(0, 0, head) }, r, depth - head, true));
     }
 
-    private static double Tan(double angle) => Math.Tan(Math.Min(angle, 179.999) * Math.PI / 360);
+    private static double HalfAngleTan(double angle) => Math.Tan(Math.Min(angle, 179.999) * Math.PI / 360);
 
     private static double Wider(double head, double r) => head > r ? head : throw Fail($"Диаметр головки {2 * head} должен быть больше диаметра отверстия {2 * r}.");
 

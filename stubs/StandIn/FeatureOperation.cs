@@ -116,7 +116,7 @@ public abstract partial class FeatureOperation : Feature
     protected static Vec3 DatumDir(ksObj3dTypeEnum? datum) => datum switch
     {
         o3d_axisOX or o3d_axisOY or o3d_axisOZ => Vec3.Axis(datum - o3d_axisOX ?? 0),
-        { } plane when SketchKinds.Frame(plane) is { } f => f.Z,
+        { } plane when SketchKinds.PlaneFrame(plane) is { } f => f.Z,
         _ => throw Fail($"Нет базовой плоскости или оси."),
     };
 

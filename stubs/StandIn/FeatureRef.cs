@@ -9,7 +9,7 @@ public sealed record FeatureRef
     public int? Index { get; init; }
     public double[]? Point { get; init; }
     public ksObj3dTypeEnum? Datum { get; init; }
-    public object Object => (object?)Node ?? (object?)Index ?? (object?)Point ?? Datum!;
+    public object Object => Node ?? (object?)Index ?? (object?)Point ?? Datum!;
 
     public static FeatureRef Of(object o) => o switch
     {

@@ -32,13 +32,13 @@ public sealed class PngCanvas(int width, int height)
                 z.Write([0, .. _rgb.AsSpan(y * width * 3, width * 3)]);
         var png = new MemoryStream();
         png.Write([137, 80, 78, 71, 13, 10, 26, 10]);
-        Chunk(png, "IHDR", [.. Be(width), .. Be(height), 8, 2, 0, 0, 0]);
+        Chunk(png, "IHDR", [.. BigEndian(width), .. BigEndian(height), 8, 2, 0, 0, 0]);
         Chunk(png, "IDAT", raw.ToArray());
         Chunk(png, "IEND", []);
         return png.ToArray();
     }
 
-    private static byte[] Be(int v) => [(byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v];
+    private static byte[] BigEndian(int v) => [(byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v];
 
     private static void Chunk(Stream s, string type, byte[] data)
     {
@@ -49,6 +49,6 @@ public sealed class PngCanvas(int width, int height)
             c ^= b;
             for (int k = 0; k < 8; k++) c = c >> 1 ^ (c & 1) * 0xEDB88320;
         }
-        s.Write([.. Be(data.Length), .. body, .. Be((int)~c)]);
+        s.Write([.. BigEndian(data.Length), .. body, .. BigEndian((int)~c)]);
     }
 }

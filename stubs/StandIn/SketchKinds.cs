@@ -16,11 +16,11 @@ public static class SketchKinds
     };
 
     // Как в КОМПАС: XOY — X, Y, нормаль +Z; XOZ — X, −Z, нормаль +Y; YOZ — Z, Y, нормаль −X.
-    public static Frame? Frame(ksObj3dTypeEnum plane) => plane switch
+    public static Frame? PlaneFrame(ksObj3dTypeEnum plane) => plane switch
     {
-        o3d_planeXOY => StandIn.Frame.World,
-        o3d_planeXOZ => StandIn.Frame.Of(default, Vec3.Axis(0), -Vec3.Axis(2)),
-        o3d_planeYOZ => StandIn.Frame.Of(default, Vec3.Axis(2), Vec3.Axis(1)),
+        o3d_planeXOY => Frame.World,
+        o3d_planeXOZ => Frame.Of(default, Vec3.Axis(0), -Vec3.Axis(2)),
+        o3d_planeYOZ => Frame.Of(default, Vec3.Axis(2), Vec3.Axis(1)),
         _ => null,
     };
 
@@ -36,9 +36,9 @@ public static class SketchKinds
         Vec3 n = face?.Direction.Unit() ?? default, x = Math.Abs(n.X) > 0.9 ? Vec3.Axis(2) : Vec3.Axis(0), u = x - n * n.Dot(x);
         Frame? frame = at switch
         {
-            ksObj3dTypeEnum plane => Frame(plane),
+            ksObj3dTypeEnum plane => PlaneFrame(plane),
             SketchAuxPlane aux => aux.Frame,
-            _ when face is { Kind: FaceKind.Plane } => StandIn.Frame.Of(n * n.Dot(face.Point), u, n.Cross(u)),
+            _ when face is { Kind: FaceKind.Plane } => Frame.Of(n * n.Dot(face.Point), u, n.Cross(u)),
             _ => null,
         };
         error = frame is not null ? "" : at is int or double[] ? "Плоская грань не найдена — грани даёт list_faces." : "Основание — не плоскость.";

@@ -52,7 +52,7 @@ public abstract record Piece(Frame Frame, bool Cut)
     protected static double Turn(Vec3 d1, Vec3 d2) => Math.Atan2(d1.X * d2.Y - d1.Y * d2.X, d1.Dot(d2));
 
     protected static Edge CurveEdge(Segment s, Func<Vec3, Vec3> map, Vec3 axis, int face1, int face2, double turn) => s.IsArc
-        ? new(Math.Abs(s.Sweep) > 2 * Math.PI - 1e-9 ? EdgeKind.Circle : EdgeKind.Arc, map(s.A), map(s.B), map(s.At(0.5)), s.Length,
+        ? new(Math.Abs(s.Sweep) > 2 * Math.PI - Eps ? EdgeKind.Circle : EdgeKind.Arc, map(s.A), map(s.B), map(s.At(0.5)), s.Length,
             face1, face2, turn, map(s.Centre), axis, s.Radius)
         : new(EdgeKind.Line, map(s.A), map(s.B), map(s.At(0.5)), s.Length, face1, face2, turn);
 }

@@ -52,7 +52,7 @@ public sealed record Revolution(Frame Frame, Contour Contour, double Angle = 2 *
     public override IEnumerable<Triangle> Triangles()
     {
         int[] of = Faces();
-        int steps = Math.Max(1, (int)Math.Ceiling(Angle / Segment.Step - 1e-9));
+        int steps = Math.Max(1, (int)Math.Ceiling(Angle / Segment.Step - Eps));
         for (int j = 0; j < of.Length; j++)
         {
             if (of[j] < 0) continue;

@@ -10,7 +10,7 @@ namespace Kompas.StandIn;
 
 public sealed partial class Document3D
 {
-    internal static readonly JsonSerializerOptions Pieces = new() { IgnoreReadOnlyProperties = true };
+    internal static readonly JsonSerializerOptions BodyFormat = new() { IgnoreReadOnlyProperties = true };
 
     public bool SaveAsToAdditionFormat(string fileName, D3FormatConvType format, bool binary)
     {
@@ -27,7 +27,7 @@ public sealed partial class Document3D
         {
             bool colour = format != format_STEP_AP203;
             File.WriteAllText(fileName, $"ISO-10303-21;\nHEADER;\nFILE_SCHEMA(('{(colour ? "AUTOMOTIVE_DESIGN" : "CONFIG_CONTROL_DESIGN")}'));\nENDSEC;\nDATA;\n"
-                + string.Concat(bodies.Select((b, i) => $"#{2 * i + 1}=STAND_IN_BODY('{JsonSerializer.Serialize(ExchangeFeature.Copy(b, colour), Pieces)}');\n"
+                + string.Concat(bodies.Select((b, i) => $"#{2 * i + 1}=STAND_IN_BODY('{JsonSerializer.Serialize(ExchangeFeature.Copy(b, colour), BodyFormat)}');\n"
                     + (colour ? $"#{2 * i + 2}=COLOUR_RGB('',{string.Join(",", new[] { 16, 8, 0 }.Select(k => Invariant($"{(b.Color >> k & 255) / 255.0:0.###}")))});\n" : "")))
                 + "ENDSEC;\nEND-ISO-10303-21;\n");
         }
@@ -42,7 +42,7 @@ public sealed partial class Document3D
         {
             bodies = format switch
             {
-                format_STEP => [.. Regex.Matches(File.ReadAllText(fileName), @"STAND_IN_BODY\('(.*)'\);").Select(m => JsonSerializer.Deserialize<Body>(m.Groups[1].Value, Pieces)!)],
+                format_STEP => [.. Regex.Matches(File.ReadAllText(fileName), @"STAND_IN_BODY\('(.*)'\);").Select(m => JsonSerializer.Deserialize<Body>(m.Groups[1].Value, BodyFormat)!)],
                 format_STL when ReadStl(File.ReadAllBytes(fileName)) is { Count: > 0 } t => [new Body { Name = Path.GetFileNameWithoutExtension(fileName), Pieces = [new Mesh(Frame.World, t)] }],
                 _ => [],
             };
