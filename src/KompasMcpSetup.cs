@@ -104,9 +104,9 @@ public static class KompasMcpSetup
             ArgumentNullException.ThrowIfNull(builder);
             ArgumentNullException.ThrowIfNull(operationLog);
 
-            // Each parameter left null falls back to the shipped TTL or to values read from
+            // Each parameter left null falls back to the default TTL or to values read from
             // environment variables, so tests can pass explicit values.
-            var ttl = catalogTtl ?? ToolCatalogCache.ShippedTtl;
+            var ttl = catalogTtl ?? ToolCatalogCache.DefaultTtl;
             var modes = moduleModes ?? ToolModules.ReadModesFromEnvironment();
             // Hidden tools are removed from the list, while disabled tools are rejected when
             // called; the two sets come from the same module modes.
@@ -153,19 +153,19 @@ public static class KompasMcpSetup
                     var result = await next(context, ct);
                     // The entry is built inside a lambda, so the log can skip building it when
                     // logging is off.
-                    operationLog.Write(() => KompasMcpSetup.RequestLog(
+                    operationLog.Write(() => RequestLog(
                         name, context.Server, context.Params?.Meta, Stopwatch.GetElapsedTime(started), null));
                     return result;
                 }
                 catch (OperationCanceledException) when (ct.IsCancellationRequested)
                 {
-                    operationLog.Write(() => KompasMcpSetup.RequestLog(
+                    operationLog.Write(() => RequestLog(
                         name, context.Server, context.Params?.Meta, Stopwatch.GetElapsedTime(started), "Запрос отменён клиентом."));
                     throw;
                 }
                 catch (Exception ex)
                 {
-                    operationLog.Write(() => KompasMcpSetup.RequestLog(
+                    operationLog.Write(() => RequestLog(
                         name, context.Server, context.Params?.Meta, Stopwatch.GetElapsedTime(started), ex.Message));
                     throw;
                 }
@@ -179,19 +179,19 @@ public static class KompasMcpSetup
                 try
                 {
                     var result = await next(context, ct);
-                    operationLog.Write(() => KompasMcpSetup.RequestLog(
+                    operationLog.Write(() => RequestLog(
                         name, context.Server, context.Params?.Meta, Stopwatch.GetElapsedTime(started), null));
                     return result;
                 }
                 catch (OperationCanceledException) when (ct.IsCancellationRequested)
                 {
-                    operationLog.Write(() => KompasMcpSetup.RequestLog(
+                    operationLog.Write(() => RequestLog(
                         name, context.Server, context.Params?.Meta, Stopwatch.GetElapsedTime(started), "Запрос отменён клиентом."));
                     throw;
                 }
                 catch (Exception ex)
                 {
-                    operationLog.Write(() => KompasMcpSetup.RequestLog(
+                    operationLog.Write(() => RequestLog(
                         name, context.Server, context.Params?.Meta, Stopwatch.GetElapsedTime(started), ex.Message));
                     throw;
                 }
@@ -274,24 +274,24 @@ public static class KompasMcpSetup
 
     /// <summary>
     /// Дописывает к сообщению описание живых дескрипторов модели, если в цепочке исключений есть
-    /// <see cref="Kompas.Mcp.Core.Modeling.BuildHandleInputException"/>.
+    /// <see cref="BuildHandleInputException"/>.
     /// </summary>
     private static string AppendLiveHandles(string message, Exception exception, IServiceProvider? services)
     {
         // Without a service provider there is no PartModeler to ask, so the message is returned
         // untouched.
         if (services is null) return message;
-        var touchesSpecification = false;
+        var isHandleInputError = false;
         // The loop walks the whole InnerException chain and stops at the first
         // BuildHandleInputException, because the handle error can be wrapped by other exceptions.
-        for (var cursor = exception; cursor is not null && !touchesSpecification; cursor = cursor.InnerException)
-            touchesSpecification = cursor is Kompas.Mcp.Core.Modeling.BuildHandleInputException;
-        if (!touchesSpecification) return message;
+        for (var cursor = exception; cursor is not null && !isHandleInputError; cursor = cursor.InnerException)
+            isHandleInputError = cursor is BuildHandleInputException;
+        if (!isHandleInputError) return message;
         // A failure while describing live handles must not replace the original error, so any
         // exception here leaves the message unchanged.
         try
         {
-            return services.GetService<Kompas.Mcp.Core.Modeling.PartModeler>() is { } modeler
+            return services.GetService<PartModeler>() is { } modeler
                 ? $"{message} {modeler.DescribeLiveHandles()}"
                 : message;
         }

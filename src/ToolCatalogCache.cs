@@ -6,7 +6,7 @@ namespace Kompas.Mcp.Host;
 public static class ToolCatalogCache
 {
     /// <summary>Срок по умолчанию: каталог не меняется, пока сервер работает.</summary>
-    public static readonly TimeSpan ShippedTtl = TimeSpan.FromHours(1);
+    public static readonly TimeSpan DefaultTtl = TimeSpan.FromHours(1);
 
     /// <summary>Ставит срок и общую область кэша: списки одинаковы для всех пользователей сервера.</summary>
     public static T Apply<T>(T result, TimeSpan ttl) where T : ICacheableResult

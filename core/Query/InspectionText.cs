@@ -5,7 +5,7 @@ namespace Kompas.Mcp.Core.Query;
 /// <summary>Разделы осмотра и их текст: мм, г (от 1000 г — кг).</summary>
 public static class InspectionText
 {
-    /// <summary>Разделы describe_model; 448 — только у сборки.</summary>
+    /// <summary>Разделы describe_model; Components, Mates, Embodiments — только у сборки.</summary>
     [Flags]
     public enum ModelSections
     {

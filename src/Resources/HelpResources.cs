@@ -35,15 +35,13 @@ public static class HelpResources
 
         foreach (var article in library.Articles)
         {
-            // A local copy per iteration keeps each lambda bound to its own article; the URI and
-            // name come from the article Id, so duplicate Ids would give duplicate URIs.
-            var current = article;
-            result.Add(McpServerResource.Create(() => Render(current), new()
+            // The URI and name come from the article Id, so duplicate Ids would give duplicate URIs.
+            result.Add(McpServerResource.Create(() => Render(article), new()
             {
-                UriTemplate = ArticleUri(current.Id),
-                Name = current.Id,
-                Title = current.Title,
-                Description = current.Summary,
+                UriTemplate = ArticleUri(article.Id),
+                Name = article.Id,
+                Title = article.Title,
+                Description = article.Summary,
                 MimeType = "text/markdown"
             }));
         }

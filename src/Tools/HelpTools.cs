@@ -34,21 +34,19 @@ public sealed class HelpTools
         // ignored, and all blank falls through to the index.
         if (!string.IsNullOrWhiteSpace(topic))
         {
-            // The null-forgiving operator is needed because IsNullOrWhiteSpace has already ruled
-            // out null.
-            return Topic(topic!);
+            return Topic(topic);
         }
 
         if (!string.IsNullOrWhiteSpace(tool))
         {
-            return Tool(tool!);
+            return Tool(tool);
         }
 
         if (!string.IsNullOrWhiteSpace(query))
         {
             // The limit is passed through unchecked; whatever Find does with zero or negative
             // values is what the caller gets.
-            return Query(query!, limit);
+            return Query(query, limit);
         }
 
         return Index();
@@ -95,9 +93,9 @@ public sealed class HelpTools
         else
         {
             answer.AppendLine(" Оглавление:");
-            foreach (HelpArticle index in _library.Articles)
+            foreach (HelpArticle entry in _library.Articles)
             {
-                answer.AppendLine("- " + index.IndexLine());
+                answer.AppendLine("- " + entry.IndexLine());
             }
         }
 

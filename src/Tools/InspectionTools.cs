@@ -13,7 +13,8 @@ namespace Kompas.Mcp.Host.Tools;
 public sealed class InspectionTools
 {
     /// <summary>Разделы, которые не возвращаются в ответе о компоненте сборки.</summary>
-    private const InspectionText.ModelSections AssemblyOnlySections = (InspectionText.ModelSections)448;
+    private const InspectionText.ModelSections AssemblyOnlySections =
+        InspectionText.ModelSections.Components | InspectionText.ModelSections.Mates | InspectionText.ModelSections.Embodiments;
 
     private readonly KompasSession _session;
     private readonly ModelInspectionService _inspection;

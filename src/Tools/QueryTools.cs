@@ -112,8 +112,8 @@ public sealed class QueryTools
             string text = InspectionText.EdgeSummary(edge);
             if (edge.AdjacentFace1 is not null || edge.AdjacentFace2 is not null)
                 text += ", смежные грани: " + (edge.AdjacentFace1 ?? "?") + " / " + (edge.AdjacentFace2 ?? "?");
-            if (edge.Start is { } s && edge.End is { } z)
-                text += Inv($", концы ({s.X:F2}, {s.Y:F2}, {s.Z:F2}) → ({z.X:F2}, {z.Y:F2}, {z.Z:F2})");
+            if (edge.Start is { } start && edge.End is { } end)
+                text += Inv($", концы ({start.X:F2}, {start.Y:F2}, {start.Z:F2}) → ({end.X:F2}, {end.Y:F2}, {end.Z:F2})");
             return ToolAnswer.Structured(text + InspectionText.EdgeCircular(edge), InspectionJson.Edge(edge));
         }
         EdgeFilter filter = new()
@@ -142,8 +142,8 @@ public sealed class QueryTools
         IEnumerable<string> lines = edges.Select(e =>
         {
             string line = Inv($"  [{e.Index}] {e.Type}, длина {e.Length:F2} мм");
-            if (e.Start is not { } s || e.End is not { } z) return line + AngleText(e);
-            return line + Inv($", концы ({s.X:F2}, {s.Y:F2}, {s.Z:F2}) → ({z.X:F2}, {z.Y:F2}, {z.Z:F2})")
+            if (e.Start is not { } start || e.End is not { } end) return line + AngleText(e);
+            return line + Inv($", концы ({start.X:F2}, {start.Y:F2}, {start.Z:F2}) → ({end.X:F2}, {end.Y:F2}, {end.Z:F2})")
                 + AngleText(e);
         });
         return ToolAnswer.Structured(head + "\n" + indices + "\n" + string.Join("\n", lines), InspectionJson.Edges(edges, true));

@@ -37,7 +37,7 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
         var message = FormatApplied(applied);
 
         // Две молчаливые потери: пакет из одного несуществующего узла раньше давал пустой
-        // ответ (5.4.5), а признак, снятый перестроением, — чистый «ок» (5.4.18).
+        // ответ, а признак, снятый перестроением, — чистый «ок».
         var rejected = VariableFlagCheck.NotApplied(specs, applied);
         // Flags are compared against what the batch actually produced, so a flag dropped by the
         // rebuild still shows up as a warning.
@@ -76,7 +76,7 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
         var word = created == applied.Count ? "созданы" : created == 0 ? "изменены" : $"создано {created}, изменено {applied.Count - created}";
         var message = $"Переменные {word} ({lines.Count}): {string.Join("; ", lines)}.";
 
-        // Признак «ничего не ведет» (5.4.8, 5.4.12): set_variable заводит справочный размер из
+        // Признак «ничего не ведет»: set_variable заводит справочный размер из
         // ТЗ, операция остаётся без него, эскиз строит вызывающий своими
         // числами, а геометрия не двигается. Переменными такой модель быть перестаёт.
         var unused = applied.Where(r => r.Unused).Select(r => r.Name).ToList();
@@ -96,7 +96,7 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
         feature = string.IsNullOrWhiteSpace(feature) ? null : feature;
 
         // list_parameters принимает узел, а не сессию построения 3D-эскиза: хендл отвергается
-        // явно, иначе он упал бы в проверку «узел не найден» (5.4.37).
+        // явно, иначе он упал бы в проверку «узел не найден».
         if (feature is not null && BuildHandles.TryParse(feature, out _))
             throw new ArgumentException($"«{feature}» — это хендл сессии построения, а здесь адресуется узел ДЕРЕВА ПОСТРОЕНИЯ: его имя («Рельеф букв OldMan») или индекс («2») из describe_model(sections=tree) либо list_parameters. Дерево принадлежит модели, а не сессии, поэтому хендлы там не действуют.", nameof(feature));
 
@@ -106,10 +106,10 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
         if (all.Count == 0)
             return feature is null ? "Параметров операций нет: в дереве построения нет узлов с параметрами." : $"У операции «{feature}» параметров нет.";
 
-        // Группа по операции (tools-audit 7.2): имя параметра повторяется у разных операций
+        // Группа по операции: имя параметра повторяется у разных операций
         // («Расстояние 1» у «Вырез прямоугольника» и «Якорный контур»),
         // и плоский список не отличает одно от другого. Внутреннее имя v15 показывается
-        // только у тёзок в группе (5.4.40).
+        // только у тёзок в группе.
         var lines = all.GroupBy(p => (p.FeatureIndex, p.FeatureName))
                        .Select(g => $"[{g.Key.FeatureIndex}] «{g.Key.FeatureName}»: " + string.Join(", ", FormatGroup(g.ToList())));
         return string.Join("\n", lines);
@@ -157,15 +157,15 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
         var failed = results.Count(r => !r.Applied);
         // A single link gets a short "linked / not linked" sentence. A batch gets a count of
         // applied out of total.
-        var message = lines.Count() == 1
+        var message = lines.Count == 1
             ? failed == 0 ? $"Параметр связан: {lines.Single()}." : $"Параметр НЕ связан: {lines.Single()}."
-            : $"Параметров связано ({lines.Count() - failed} из {lines.Count()}): {string.Join("; ", lines)}.";
+            : $"Параметров связано ({lines.Count - failed} из {lines.Count}): {string.Join("; ", lines)}.";
         // Rejected entries are already marked in their own lines. This adds the shared cause once
         // per reply, not per entry.
         if (failed > 0)
             message += " КОМПАС молча заменяет выражение, которого не понял, прежним значением — проверьте синтаксис (только + − * / ( ) и имена переменных) и что переменная существует.";
 
-        // Признак «ничего не ведет» (5.4.12): связали
+        // Признак «ничего не ведет»: связали
         // скетч и высоту, а операция ведёт фиксированный размер; геометрия стоит, паспорт чист.
         if (unusedVariables.Count > 0)
             message += $" Ничего не ведут ({unusedVariables.Count}): {string.Join(", ", unusedVariables)} — "
@@ -240,7 +240,7 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
     }
 
     /// <summary>Отчёт об удалённом: при небольшом числе переменных — с выражениями и
-    /// примечаниями, чтобы их можно было вернуть через set_variable (5.4.32).</summary>
+    /// примечаниями, чтобы их можно было вернуть через set_variable.</summary>
     public static string FormatRemoved(IReadOnlyList<VariableSpec> removed)
     {
         // Above this threshold only names are listed. With 6 removed the reply names them; with 5
