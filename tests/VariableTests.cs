@@ -90,7 +90,7 @@ public class VariableTests : IAsyncLifetime
 
         VariableSpec[] specs = [new("a", "1", Information: true), new("b", "1", External: true), new("c", "1", Information: false), new("d", "1", External: false)];
         VariableResult[] applied = [new("a", 1, false, true, true, false), new("b", 1, false, false, true, false), new("c", 1, false, true, true, false)];
-        Assert.Equal(["c"], VariableFlagCheck.NotApplied(specs, applied));
+        Assert.Equal(["c"], VariableFlagCheck.InformationNotApplied(specs, applied));
         Assert.Equal(["b", "d"], VariableFlagCheck.ExternalNotApplied(specs, applied));
 
         Assert.Equal("sin,cos|max,min|b_1|", string.Join("|", new[] { "sin(a) + cos (b)*sin(c)", "max(a;min(b;2))", "a*2 + b_1(", "1.5e3 + x" }

@@ -11,7 +11,7 @@ public sealed class FeatureParameterService(KompasSession session)
     public Task<IReadOnlyList<FeatureParameterInfo>> ListParametersAsync(string? feature) => session.RunAsync(app =>
     {
         var nodes = ActiveModel.Part(app).Features;
-        var picked = feature is null ? Enumerable.Range(0, nodes.Length) : [Node(nodes, feature)];
+        var picked = feature is null ? Enumerable.Range(0, nodes.Length) : [NodeIndex(nodes, feature)];
         return (IReadOnlyList<FeatureParameterInfo>)[.. picked.SelectMany(i => nodes[i].Variables.Select(v => new FeatureParameterInfo(
             i, nodes[i].Name, v.ParameterNote, v.Name, v.Value,
             double.TryParse(v.Expression, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? "" : v.Expression)))];
@@ -25,7 +25,7 @@ public sealed class FeatureParameterService(KompasSession session)
         var nodes = part.Features;
         var links = specs.Select(s =>
         {
-            var i = Node(nodes, s.Feature!);
+            var i = NodeIndex(nodes, s.Feature!);
             var p = Parameter(nodes[i], s.Parameter!);
             return (Spec: s, Index: i, Parameter: p, Old: p.Expression);
         }).ToList();
@@ -41,7 +41,7 @@ public sealed class FeatureParameterService(KompasSession session)
             (IReadOnlyList<string>)[.. VariableService.Unused(part).Select(v => v.Name)]);
     });
 
-    private static int Node(IFeature7[] nodes, string feature)
+    private static int NodeIndex(IFeature7[] nodes, string feature)
     {
         feature = feature.Trim();
         if (int.TryParse(feature, NumberStyles.None, CultureInfo.InvariantCulture, out var index))

@@ -17,10 +17,10 @@ public static class SketchAuxPlane
         + Math.Pow((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X), 2) < 1e-18,
         "planePoints: нужны три вершины; эти лежат на одной прямой или их не три.", "planePoints");
 
-    public static void CheckAngleInputs(bool plane, bool hasAngle, bool hasAxis, bool hasOffset)
+    public static void CheckAngleInputs(bool hasPlane, bool hasAngle, bool hasAxis, bool hasOffset)
     {
         Check(hasAxis && !hasAngle, "planeAxis задаётся только вместе с planeAngle.", "planeAxis");
-        Check(hasAngle && !plane, "planeAngle поворачивает базовую плоскость: задайте plane (XOY | XOZ | YOZ).", "planeAngle");
+        Check(hasAngle && !hasPlane, "planeAngle поворачивает базовую плоскость: задайте plane (XOY | XOZ | YOZ).", "planeAngle");
         Check(hasAngle && hasOffset, "offset и planeAngle не сочетаются: задайте что-то одно.", "planeAngle");
     }
 

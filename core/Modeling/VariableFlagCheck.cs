@@ -3,7 +3,7 @@ namespace Kompas.Mcp.Core.Modeling;
 /// <summary>Признаки, которые пакет просил, а КОМПАС не показал.</summary>
 public static class VariableFlagCheck
 {
-    public static IReadOnlyList<string> NotApplied(IReadOnlyList<VariableSpec> specs, IReadOnlyList<VariableResult> applied) =>
+    public static IReadOnlyList<string> InformationNotApplied(IReadOnlyList<VariableSpec> specs, IReadOnlyList<VariableResult> applied) =>
         Check(specs, applied, s => s.Information, r => r.Information);
 
     public static IReadOnlyList<string> ExternalNotApplied(IReadOnlyList<VariableSpec> specs, IReadOnlyList<VariableResult> applied) =>

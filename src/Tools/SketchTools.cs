@@ -83,7 +83,7 @@ public sealed class SketchTools
             (x.HasValue || y.HasValue || z.HasValue, "x,y,z (точка на грани)"),
             (vertices is not null, "planePoints (три вершины)"));
         SketchAuxPlane.CheckAngleInputs(
-            plane: !string.IsNullOrWhiteSpace(plane),
+            hasPlane: !string.IsNullOrWhiteSpace(plane),
             hasAngle: tilt.HasValue,
             hasAxis: axis is not null,
             hasOffset: hasOffset);
@@ -126,7 +126,7 @@ public sealed class SketchTools
         // the tree.
         dims = SketchDimensions.WithValues(dims, await _modeler.ResolveDimensionValuesAsync(dims));
 
-        string frame = "";
+        string normal = "";
         string id;
         string on;
         // The branch order sets precedence: points, then angle, face index, face point, and
@@ -137,7 +137,7 @@ public sealed class SketchTools
             id = opened.Handle;
             on = SketchAuxPlane.DescribePoints(vertices);
             // В ответе — единичная нормаль плоскости.
-            frame = SketchAuxPlane.DescribeNormal(opened.Frame);
+            normal = SketchAuxPlane.DescribeNormal(opened.Normal);
         }
         else if (tilt is not null)
         {
@@ -146,7 +146,7 @@ public sealed class SketchTools
                 basePlane, tilt.Value, axis, name, default, report);
             id = opened.Handle;
             on = SketchAuxPlane.DescribeAngle(basePlane, tilt.Value, axis);
-            frame = SketchAuxPlane.DescribeNormal(opened.Frame);
+            normal = SketchAuxPlane.DescribeNormal(opened.Normal);
         }
         else if (faceIndex is { } index)
         {
@@ -189,7 +189,7 @@ public sealed class SketchTools
             // Пустой эскиз не остаётся открытым: он закрывается, геометрию дописывает sketch_update.
             await _modeler.CloseSketchAsync(id);
             return
-                $"Эскиз создан на {on}, пустой. Хендл эскиза: {id}.{report.Text}{frame} " +
+                $"Эскиз создан на {on}, пустой. Хендл эскиза: {id}.{report.Text}{normal} " +
                 "Геометрию добавляет sketch_update(mode=append).";
         }
 
@@ -201,13 +201,13 @@ public sealed class SketchTools
             (IReadOnlyList<string> notes, IReadOnlyList<(string, double?)> reachedDims, SketchConstraintState? state) =
                 await _modeler.AddDimensionedEntitiesAsync(id, parsed, dims);
             return
-                $"Эскиз создан на {on}, добавлено примитивов: {parsed.Count}, закрыт — можно строить операцию. Хендл эскиза: {id}.{report.Text}{frame}" +
+                $"Эскиз создан на {on}, добавлено примитивов: {parsed.Count}, закрыт — можно строить операцию. Хендл эскиза: {id}.{report.Text}{normal}" +
                 SketchDimensions.Describe(dims, reachedDims, state) + anchoring + Notes(notes);
         }
 
         IReadOnlyList<string> added = await _modeler.AddEntitiesAsync(id, parsed, true);
         return
-            $"Эскиз создан на {on}, добавлено примитивов: {parsed.Count}, закрыт — можно строить операцию. Хендл эскиза: {id}.{report.Text}{frame}" + Notes(added) + Cleanup(cleanup);
+            $"Эскиз создан на {on}, добавлено примитивов: {parsed.Count}, закрыт — можно строить операцию. Хендл эскиза: {id}.{report.Text}{normal}" + Notes(added) + Cleanup(cleanup);
     }
 
     /// <summary>

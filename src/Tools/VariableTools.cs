@@ -38,7 +38,7 @@ public sealed class VariableTools(KompasSession session, VariableService variabl
 
         // Две молчаливые потери: пакет из одного несуществующего узла раньше давал пустой
         // ответ, а признак, снятый перестроением, — чистый «ок».
-        var rejected = VariableFlagCheck.NotApplied(specs, applied);
+        var rejected = VariableFlagCheck.InformationNotApplied(specs, applied);
         // Flags are compared against what the batch actually produced, so a flag dropped by the
         // rebuild still shows up as a warning.
         if (rejected.Count > 0)
