@@ -3,7 +3,6 @@ using System.Globalization;
 using Kompas.Mcp.Core;
 using Kompas.Mcp.Core.Embodiments;
 using Kompas.Mcp.Core.Modeling;
-using Kompas.Mcp.Core.Query;
 using Kompas.Mcp.Core.Validation;
 using ModelContextProtocol.Server;
 
